@@ -1,0 +1,3039 @@
+#define DEBUG
+using System;
+using System.Threading;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Permissions;
+using System.Diagnostics;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+unsafe internal partial class Module1
+{
+    [FixedAddressValueType]
+    internal static int uninitStarted;
+    [FixedAddressValueType]
+    internal static b.Progress.State nativeInitState;
+    [FixedAddressValueType]
+    internal static bool processInitialized;
+    [FixedAddressValueType]
+    internal static b.Progress.State processInitState;
+    [FixedAddressValueType]
+    internal static int domainInitialized;
+    [FixedAddressValueType]
+    internal static b.Progress.State domainInitState;
+    [FixedAddressValueType]
+    internal static b.Progress.State vtablesInitState;
+    [FixedAddressValueType]
+    internal static uint __exit_list_size_app_domain;
+    [FixedAddressValueType]
+    internal static delegate*<void>* __onexitbegin_app_domain;
+    [FixedAddressValueType]
+    internal static delegate*<void>* __onexitend_app_domain;
+    [FixedAddressValueType]
+    internal static void* lockHandle;
+    [FixedAddressValueType]
+    internal static int lockRefCount;
+
+    [DllImport("KERNEL32.dll", EntryPoint = "DecodePointer")]
+    [SuppressUnmanagedCodeSecurity]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    public extern static void* DecodePointer(void* Ptr);
+
+    [DllImport("KERNEL32.dll", EntryPoint = "EncodePointer")]
+    [SuppressUnmanagedCodeSecurity]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    public extern static void* EncodePointer(void* Ptr);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint _mainCRTStartup();
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern std._Container_base12* ContainerBaseInit(std._Container_base12* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void ContainerBaseRelease(std._Container_base12* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void ContainerBaseOrphanAll(std._Container_base12* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern std.locale.id* LocaleIdInit(std.locale.id* p0, uint p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern bool IosBaseCheck(std.ios_base* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int IosBaseFlags(std.ios_base* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern long IosBaseWidth(std.ios_base* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern long IosBaseWidth(std.ios_base* p0, long p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void IosSetState(std.ef* p0, int p1, [MarshalAs(UnmanagedType.U1)] bool p2);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern std.dx* IosRdbuf(std.ef* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern std.dk* OstreamInsert(std.dk* p0, double p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern std.dk* OstreamFlush(std.dk* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int StreamBufPutc(std.dx* p0, sbyte p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern sbyte IosFill(std.ef* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern std.dk* IosTie(std.ef* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void OstreamOsfx(std.dk* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern long StreamBufPutn(std.dx* p0, sbyte* p1, long p2);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void* @new(uint p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int __CxxQueryExceptionSize();
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int __CxxDetectRethrow(void* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void __CxxUnregisterExceptionObject(void* p0, int p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void delete(void* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void DestroyExceptionObject(void* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int __CxxRegisterExceptionObject(void* p0, void* p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern uint strlen(sbyte* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern double pow(double p0, double p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void* NewArray(uint p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void* memmove(void* p0, void* p1, uint p2);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void __ExceptionPtrCopy(void* p0, void* p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern bool UncaughtException();
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void ThrowLengthError(sbyte* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern std._Lockit* LockitInit(std._Lockit* p0, int p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void LockitRelease(std._Lockit* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void ThrowOutOfRange(sbyte* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern std.exception* ExceptionCopy(std.exception* p0, std.exception* p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void ExceptionDestroy(std.exception* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void ThrowBadAlloc();
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern sbyte* GenericErrorName(int p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void InvalidParameterWide(char* p0, char* p1, uint p2);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern std.gg* FposInit(std.gg* p0, long p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern sbyte* SystemErrorName(int p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void* memcpy(void* p0, void* p1, uint p2);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern double fabs(double p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int fclose(_iobuf* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int abs(int p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern uint fwrite(void* p0, uint p1, uint p2, _iobuf* p3);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern double floor(double p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void* memset(void* p0, int p1, uint p2);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern _iobuf* fopen(sbyte* p0, sbyte* p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern sbyte* strncpy(sbyte* p0, sbyte* p1, uint p2);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern double ceil(double p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern sbyte* strcat(sbyte* p0, sbyte* p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void _wassert(char* p0, char* p1, uint p2);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern std._Iterator_base12** ContainerBaseFirstIterator(std._Container_base12* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void ContainerBaseSwap(std._Container_base12* p0, std._Container_base12* p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern std.dk* OstreamInsert(std.dk* p0, int p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void exit(int p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int FindNextFileA(void* p0, _WIN32_FIND_DATAA* p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern double exp(double p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void* FindFirstFileA(sbyte* p0, _WIN32_FIND_DATAA* p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int strcmp(sbyte* p0, sbyte* p1);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void* memchr(void* p0, int p1, uint p2);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern double log(double p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int memcmp(void* p0, void* p1, uint p2);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern double sqrt(double p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern sbyte* itoa(int p0, sbyte* p1, int p2);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern long _time64(long* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void srand(uint p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int rand();
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern double atof(sbyte* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void* _getFiberPtrId();
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void _amsg_exit(int p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void __security_init_cookie();
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void Sleep(uint p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void _cexit();
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void terminate();
+
+    [SpecialName]
+    internal static std.exception_ptr* ExceptionPtrAssign(std.exception_ptr* c, std.exception_ptr* _Rhs) {
+        void* _Dest = (void*)c;
+        void* _Src = (void*)_Rhs;
+        __ExceptionPtrCopy(_Dest, _Src);
+        return c;
+    }
+
+    internal static char* wmemcpy(char* _S1, char* _S2, uint _N) {
+        char* c = (char*)memcpy((void*)_S1, (void*)_S2, _N * 2U);
+        return c;
+    }
+
+    internal static char* wmemmove(char* _S1, char* _S2, uint _N) {
+        char* c = (char*)memmove((void*)_S1, (void*)_S2, _N * 2U);
+        return c;
+    }
+
+    internal static void* @new(uint __unnamed000, void* _Where) {
+        void* _Ptr = _Where;
+        return _Ptr;
+    }
+
+    internal static void delete(void* A_0, void* A_1) {
+    }
+
+    internal static char* WideCopy(char* _First1, char* _First2, uint _Count) {
+        char* result;
+        if (_Count == 0U) {
+            result = _First1;
+        } else {
+            result = wmemcpy(_First1, _First2, _Count);
+        }
+        return result;
+    }
+
+    internal static char* WideMove(char* _First1, char* _First2, uint _Count) {
+        char* result;
+        if (_Count == 0U) {
+            result = _First1;
+        } else {
+            result = wmemmove(_First1, _First2, _Count);
+        }
+        return result;
+    }
+
+    internal static void WideAssign(char* _Left, char* _Right) {
+        *_Left = *_Right;
+    }
+
+    internal static uint CharLength(sbyte* _First) {
+        uint c;
+        if (*_First == 0) {
+            c = 0U;
+        } else {
+            c = strlen(_First);
+        }
+        return c;
+    }
+
+    internal static sbyte* CharCopy(sbyte* _First1, sbyte* _First2, uint _Count) {
+        sbyte* result;
+        if (_Count == 0U) {
+            result = _First1;
+        } else {
+            result = (sbyte*)memcpy((void*)_First1, (void*)_First2, _Count);
+        }
+        return result;
+    }
+
+    internal static sbyte* CharMove(sbyte* _First1, sbyte* _First2, uint _Count) {
+        sbyte* result;
+        if (_Count == 0U) {
+            result = _First1;
+        } else {
+            result = (sbyte*)memmove((void*)_First1, (void*)_First2, _Count);
+        }
+        return result;
+    }
+
+    internal static void CharAssign(sbyte* _Left, sbyte* _Right) {
+        *_Left = *_Right;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IntEquals(int* _Left, int* _Right) {
+        bool result;
+        if (*_Left == *_Right) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    internal static int EofValue() {
+        int NegOne = -1;
+        return NegOne;
+    }
+
+    internal static std._Container_proxy* ContainerProxyInit(std._Container_proxy* c) {
+        *(int*)c = 0;
+        *(int*)((byte*)c + 4) = 0;
+        return c;
+    }
+
+    [SpecialName]
+    internal static std._Iterator_base12* IteratorBaseCopy(std._Iterator_base12* c, std._Iterator_base12* _Right) {
+        *(int*)c = 0;
+        *(int*)((byte*)c + 4) = 0;
+        amq(c, _Right);
+        return c;
+    }
+
+    [SpecialName]
+    internal static std.dc* DcCopy(std.dc* c, std.dc* A_0) {
+        return c;
+    }
+
+    internal static void RuntimeErrorDestroy(std.runtime_error* c) {
+        ExceptionDestroy((std.exception*)c);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool CategoryEquals(std.error_category* c, std.error_category* _Right) {
+        bool result;
+        if (c == _Right) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    internal static int ErrorCodeValue(std.error_code* c) {
+        return *(int*)c;
+    }
+
+    internal static std.error_category* ErrorCodeCategory(std.error_code* c) {
+        return *(std.error_category**)((byte*)c + 4);
+    }
+
+    internal static std.error_condition* ErrorConditionInit(std.error_condition* c, int _Val, std.error_category* _Cat) {
+        *(int*)c = _Val;
+        *(std.error_category**)((byte*)c + 4) = _Cat;
+        return c;
+    }
+
+    internal static int ErrorConditionValue(std.error_condition* c) {
+        return *(int*)c;
+    }
+
+    internal static std.error_category* ErrorConditionCategory(std.error_condition* c) {
+        return *(std.error_category**)((byte*)c + 4);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool ErrorConditionEquals(std.error_condition* c, std.error_condition* _Right) {
+        bool result;
+        if (CategoryEquals(ErrorConditionCategory(c), ErrorConditionCategory(_Right)) && ErrorConditionValue(c) == ErrorConditionValue(_Right)) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    internal static std.error_condition* CategoryDefaultCondition(std.error_category* c, std.error_condition* d, int _Errval) {
+        ErrorConditionInit(d, _Errval, c);
+        std.error_condition* e = d;
+        return e;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool CategoryEquivalent(std.error_category* c, std.error_code* _Code, int _Errval) {
+        bool result;
+        if (CategoryEquals(c, ErrorCodeCategory(_Code)) && ErrorCodeValue(_Code) == _Errval) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    internal static void SystemErrorDestroy(std.system_error* c) {
+        RuntimeErrorDestroy((std.runtime_error*)c);
+    }
+
+    internal static void GenericCategoryDestroy(std._Generic_error_category* c) {
+        anb((std.error_category*)c);
+    }
+
+    internal static void IostreamCategoryDestroy(std._Iostream_error_category* c) {
+        GenericCategoryDestroy((std._Generic_error_category*)c);
+    }
+
+    internal static std.error_condition* SystemCategoryDefaultCondition(std._System_error_category* c, std.error_condition* d, int _Errval) {
+        std.error_condition* result;
+        if (GenericErrorName(_Errval) != null) {
+            ErrorConditionInit(d, _Errval, aof());
+            result = d;
+        } else {
+            ErrorConditionInit(d, _Errval, aog());
+            result = d;
+        }
+        return result;
+    }
+
+    internal static void SystemCategoryDestroy(std._System_error_category* c) {
+        GenericCategoryDestroy((std._Generic_error_category*)c);
+    }
+
+    internal static void IosFailureDestroy(std.ios_base.failure* c) {
+        SystemErrorDestroy((std.system_error*)c);
+    }
+
+    internal static void IndexOutOfBoundsDestroy(IndexOutOfBoundsException* c) {
+        apo((std.dd*)c);
+    }
+
+    internal static void IncompatibleMatricesDestroy(IncompatibleMatricesException* c) {
+        apo((std.dd*)c);
+    }
+
+    internal static void NotInvertibleMatrixDestroy(NotInvertibleMatrixException* c) {
+        apo((std.dd*)c);
+    }
+
+    internal static Matrix* MatrixInit(Matrix* c) {
+        *(int*)((byte*)c + 4) = 0;
+        *(int*)((byte*)c + 8) = 0;
+        *(int*)c = 0;
+        return c;
+    }
+
+    internal static void* MatrixDeletingDestroy(Matrix* c, uint A_0) {
+        aos(c);
+        if ((A_0 & 1U) != 0U) {
+            delete((void*)c);
+        }
+        void* pvVar1 = (void*)c;
+        return pvVar1;
+    }
+
+    [SpecialName]
+    internal static NotInvertibleMatrixException* NotInvertibleMatrixCopy(NotInvertibleMatrixException* c, NotInvertibleMatrixException* A_0) {
+        apn((std.dd*)c, (std.dd*)A_0);
+        return c;
+    }
+
+    [SpecialName]
+    internal static IndexOutOfBoundsException* IndexOutOfBoundsCopy(IndexOutOfBoundsException* c, IndexOutOfBoundsException* A_0) {
+        apn((std.dd*)c, (std.dd*)A_0);
+        return c;
+    }
+
+    [SpecialName]
+    internal static IncompatibleMatricesException* IncompatibleMatricesCopy(IncompatibleMatricesException* c, IncompatibleMatricesException* A_0) {
+        apn((std.dd*)c, (std.dd*)A_0);
+        return c;
+    }
+
+    internal static sbyte* StringCStr(std.dd* c) {
+        sbyte* pbVar1 = StringPtr((std.fr*)c);
+        return pbVar1;
+    }
+
+    internal static void StringIteratorDestroy(std.fe* c) {
+        StringConstIteratorDestroy((std.ff*)c);
+    }
+
+    internal static void StringConstIteratorDestroy(std.ff* c) {
+        StringIteratorBaseDestroy((std.fh*)c);
+    }
+
+    internal static void WideIteratorDestroy(std.fg* c) {
+        WideConstIteratorDestroy((std.fi*)c);
+    }
+
+    [SpecialName]
+    internal static std.fh* StringIteratorBaseCopy(std.fh* c, std.fh* A_0) {
+        IteratorBaseCopy((std._Iterator_base12*)c, (std._Iterator_base12*)A_0);
+        return c;
+    }
+
+    internal static void StringIteratorBaseDestroy(std.fh* c) {
+        amr((std._Iterator_base12*)c);
+    }
+
+    internal static void WideConstIteratorDestroy(std.fi* c) {
+        WideIteratorBaseDestroy((std.fj*)c);
+    }
+
+    internal static void WideIteratorBaseDestroy(std.fj* c) {
+        amr((std._Iterator_base12*)c);
+    }
+
+    internal static std.dd* StringAssign(std.dd* c, std.dd* _Right, uint _Roff, uint _Count) {
+        if (StringSize(_Right) < _Roff) {
+            ard(c);
+        }
+        uint _Num = StringSize(_Right) - _Roff;
+        if (_Count < _Num) {
+            _Num = _Count;
+        }
+        if (c == _Right) {
+            StringErase(c, _Roff + _Num);
+            StringErase(c, 0U, _Roff);
+        } else {
+            if (StringGrow(c, _Num, false)) {
+                CharCopy(StringMutablePtr((std.fr*)c), StringPtr((std.fr*)_Right) + _Roff, _Num);
+                ara(c, _Num);
+            }
+        }
+        return c;
+    }
+
+    internal static uint StringSize(std.dd* c) {
+        return *(uint*)((byte*)c + 20);
+    }
+
+    internal static std.fk* CharAllocatorInit(std.fk* c) {
+        return c;
+    }
+
+    internal static std.fo* GetCharAllocator(std.fm* c, std.fo* d) {
+        CharAllocatorWrapInit(d);
+        std.fo* e = d;
+        return e;
+    }
+
+    internal static sbyte* StringPtr(std.fr* c) {
+        sbyte* result;
+        if (16U <= *(uint*)((byte*)c + 24)) {
+            result = CharAddress(*(sbyte**)((byte*)c + 4));
+        } else {
+            result = (sbyte*)((byte*)c + 4);
+        }
+        return result;
+    }
+
+    internal static uint WideStringSize(std.dp* c) {
+        return *(uint*)((byte*)c + 20);
+    }
+
+    internal static std.fs* WideAllocatorInit(std.fs* c) {
+        return c;
+    }
+
+    internal static std.fv* GetWideAllocator(std.fu* c, std.fv* d) {
+        WideAllocatorWrapInit(d);
+        std.fv* e = d;
+        return e;
+    }
+
+    internal static char* WideStringPtr(std.fy* c) {
+        char* result;
+        if (8U <= *(uint*)((byte*)c + 24)) {
+            result = WideAddress(*(char**)((byte*)c + 4));
+        } else {
+            result = (char*)((byte*)c + 4);
+        }
+        return result;
+    }
+
+    internal static void StringValDestroy(std.fr* c) {
+        ContainerBaseRelease((std._Container_base12*)c);
+    }
+
+    internal static void WideStringValDestroy(std.fy* c) {
+        ContainerBaseRelease((std._Container_base12*)c);
+    }
+
+    [SpecialName]
+    internal static std.fj* WideIteratorBaseCopy(std.fj* c, std.fj* A_0) {
+        IteratorBaseCopy((std._Iterator_base12*)c, (std._Iterator_base12*)A_0);
+        return c;
+    }
+
+    internal static std.dd* StringAppend(std.dd* c, std.dd* _Right) {
+        std.dd* pddVar1 = StringAppend(c, _Right, 0U, sk);
+        return pddVar1;
+    }
+
+    internal static std.dd* StringErase(std.dd* c, uint _Off) {
+        if (*(uint*)((byte*)c + 20) < _Off) {
+            ard(c);
+        }
+        ara(c, _Off);
+        std.dd* pddVar1 = c;
+        return pddVar1;
+    }
+
+    internal static std.dd* StringErase(std.dd* c, uint _Off, uint _Count) {
+        if (*(uint*)((byte*)c + 20) < _Off) {
+            ard(c);
+        }
+        uint _Num;
+        if (*(uint*)((byte*)c + 20) - _Off <= _Count) {
+            ara(c, _Off);
+        } else {
+            if (0U < _Count) {
+                sbyte* _First = StringMutablePtr((std.fr*)c) + _Off;
+                _Num = *(uint*)((byte*)c + 20) - _Count;
+                CharMove(_First, _First + _Count, _Num - _Off);
+                ara(c, _Num);
+            }
+        }
+        std.dd* pddVar1 = c;
+        return pddVar1;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool StringGrow(std.dd* c, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim) {
+        if (arz(c) < _Newsize) {
+            arc(c);
+        }
+        uint _Num;
+        bool result_91;
+        if (*(uint*)((byte*)c + 24) < _Newsize) {
+            asa(c, _Newsize, *(uint*)((byte*)c + 20));
+        } else {
+            if (_Trim && _Newsize < 16U) {
+                if (_Newsize < *(uint*)((byte*)c + 20)) {
+                    _Num = _Newsize;
+                } else {
+                    _Num = *(uint*)((byte*)c + 20);
+                }
+                aqc(c, true, _Num);
+            } else {
+                if (_Newsize == 0U) {
+                    ara(c, 0U);
+                }
+            }
+        }
+        if (0U < _Newsize) {
+            result_91 = true;
+        } else {
+            result_91 = false;
+        }
+        return result_91;
+    }
+
+    internal static std.fo* CharAllocatorWrapInit(std.fo* c) {
+        CharAllocatorInit((std.fk*)c);
+        return c;
+    }
+
+    internal static std.fo* CharAllocatorWrapInit(std.fo* c, std.fk* _Right) {
+        CharAllocatorInit((std.fk*)c, _Right);
+        return c;
+    }
+
+    internal static void CharDeallocate(std.fo* c, sbyte* _Ptr, uint _Count) {
+        CharAllocatorDeallocate((std.fk*)c, _Ptr, _Count);
+    }
+
+    internal static std.fk* SelectCharAllocator(std.fk* c, std.fk* _Al) {
+        SelectCharAllocatorOnCopy(_Al, c);
+        std.fk* e = c;
+        return e;
+    }
+
+    internal static sbyte* StringMutablePtr(std.fr* c) {
+        sbyte* result;
+        if (16U <= *(uint*)((byte*)c + 24)) {
+            result = CharAddress(*(sbyte**)((byte*)c + 4));
+        } else {
+            result = (sbyte*)((byte*)c + 4);
+        }
+        return result;
+    }
+
+    internal static std.dp* WideStringAssign(std.dp* c, std.dp* _Right, uint _Roff, uint _Count) {
+        if (WideStringSize(_Right) < _Roff) {
+            asg(c);
+        }
+        uint _Num = WideStringSize(_Right) - _Roff;
+        if (_Count < _Num) {
+            _Num = _Count;
+        }
+        if (c == _Right) {
+            WideStringErase(c, _Roff + _Num);
+            WideStringErase(c, 0U, _Roff);
+        } else {
+            if (WideStringGrow(c, _Num, false)) {
+                WideCopy(WideStringMutablePtr((std.fy*)c), WideStringPtr((std.fy*)_Right) + _Roff, _Num);
+                arm(c, _Num);
+            }
+        }
+        return c;
+    }
+
+    internal static std.dp* WideStringErase(std.dp* c, uint _Off) {
+        if (*(uint*)((byte*)c + 20) < _Off) {
+            asg(c);
+        }
+        arm(c, _Off);
+        std.dp* pdpVar1 = c;
+        return pdpVar1;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool WideStringGrow(std.dp* c, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim) {
+        if (ase(c) < _Newsize) {
+            aro(c);
+        }
+        uint _Num;
+        bool result_92;
+        if (*(uint*)((byte*)c + 24) < _Newsize) {
+            asf(c, _Newsize, *(uint*)((byte*)c + 20));
+        } else {
+            if (_Trim && _Newsize < 8U) {
+                if (_Newsize < *(uint*)((byte*)c + 20)) {
+                    _Num = _Newsize;
+                } else {
+                    _Num = *(uint*)((byte*)c + 20);
+                }
+                aql(c, true, _Num);
+            } else {
+                if (_Newsize == 0U) {
+                    arm(c, 0U);
+                }
+            }
+        }
+        if (0U < _Newsize) {
+            result_92 = true;
+        } else {
+            result_92 = false;
+        }
+        return result_92;
+    }
+
+    internal static std.fv* WideAllocatorWrapInit(std.fv* c) {
+        WideAllocatorInit((std.fs*)c);
+        return c;
+    }
+
+    internal static void WideDeallocate(std.fv* c, char* _Ptr, uint _Count) {
+        WideAllocatorDeallocate((std.fs*)c, _Ptr, _Count);
+    }
+
+    internal static char* WideStringMutablePtr(std.fy* c) {
+        char* result;
+        if (8U <= *(uint*)((byte*)c + 24)) {
+            result = WideAddress(*(char**)((byte*)c + 4));
+        } else {
+            result = (char*)((byte*)c + 4);
+        }
+        return result;
+    }
+
+    [SpecialName]
+    internal static std.fe* StringIteratorCopy(std.fe* c, std.fe* A_0) {
+        aps((std.ff*)c, (std.ff*)A_0);
+        return c;
+    }
+
+    [SpecialName]
+    internal static std.fg* WideIteratorCopy(std.fg* c, std.fg* A_0) {
+        aqw((std.fi*)c, (std.fi*)A_0);
+        return c;
+    }
+
+    internal static std.dd* StringAppend(std.dd* c, std.dd* _Right, uint _Roff, uint _Count) {
+        if (StringSize(_Right) < _Roff) {
+            ard(c);
+        }
+        uint _Num = StringSize(_Right) - _Roff;
+        if (_Num < _Count) {
+            _Count = _Num;
+        }
+        if ((uint)((int)sk - *(int*)((byte*)c + 20)) <= _Count) {
+            arc(c);
+        }
+        if (0U < _Count) {
+            _Num = *(uint*)((byte*)c + 20) + _Count;
+            if (StringGrow(c, _Num, false)) {
+                CharCopy(StringMutablePtr((std.fr*)c) + *(int*)((byte*)c + 20), StringPtr((std.fr*)_Right) + _Roff, _Count);
+                ara(c, _Num);
+            }
+        }
+        return c;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool StringInside(std.dd* c, sbyte* _Ptr) {
+        bool result;
+        if (_Ptr == null || _Ptr < StringMutablePtr((std.fr*)c) || StringMutablePtr((std.fr*)c) + *(int*)((byte*)c + 20) <= _Ptr) {
+            result = false;
+        } else {
+            result = true;
+        }
+        return result;
+    }
+
+    internal static std.fk* SelectCharAllocatorOnCopy(std.fk* c, std.fk* d) {
+        CharAllocatorInit(d, c);
+        std.fk* e = d;
+        return e;
+    }
+
+    [SpecialName]
+    internal static std.fk* CharAllocatorInit(std.fk* c, std.fk* A_0) {
+        return c;
+    }
+
+    internal static void CharAllocatorDeallocate(std.fk* c, sbyte* _Ptr, uint __unnamed001) {
+        delete((void*)_Ptr);
+    }
+
+    internal static std.dp* WideStringErase(std.dp* c, uint _Off, uint _Count) {
+        if (*(uint*)((byte*)c + 20) < _Off) {
+            asg(c);
+        }
+        uint _Num;
+        if (*(uint*)((byte*)c + 20) - _Off <= _Count) {
+            arm(c, _Off);
+        } else {
+            if (0U < _Count) {
+                char* _First = WideStringMutablePtr((std.fy*)c) + _Off;
+                _Num = *(uint*)((byte*)c + 20) - _Count;
+                WideMove(_First, _First + _Count, _Num - _Off);
+                arm(c, _Num);
+            }
+        }
+        std.dp* pdpVar1 = c;
+        return pdpVar1;
+    }
+
+    [SpecialName]
+    internal static std.fs* WideAllocatorInit(std.fs* c, std.fs* A_0) {
+        return c;
+    }
+
+    internal static void WideAllocatorDeallocate(std.fs* c, char* _Ptr, uint __unnamed001) {
+        delete((void*)_Ptr);
+    }
+
+    internal static std.fv* WideAllocatorWrapInit(std.fv* c, std.fs* _Right) {
+        WideAllocatorInit((std.fs*)c, _Right);
+        return c;
+    }
+
+    internal static std.fs* SelectWideAllocator(std.fs* c, std.fs* _Al) {
+        SelectWideAllocatorOnCopy(_Al, c);
+        std.fs* e = c;
+        return e;
+    }
+
+    internal static std.gf* ProxyAllocatorInit(std.gf* c) {
+        return c;
+    }
+
+    internal static void ProxyAllocatorDeallocate(std.gf* c, std._Container_proxy* _Ptr, uint __unnamed001) {
+        delete((void*)_Ptr);
+    }
+
+    internal static std._Container_proxy* ProxyAllocatorAllocate(std.gf* c, uint _Count) {
+        std._Container_proxy* pdVar1 = AllocateProxies(_Count, null);
+        return pdVar1;
+    }
+
+    internal static sbyte* CharAllocate(std.fo* c, uint _Count) {
+        sbyte* pbVar1 = CharAllocatorAllocate((std.fk*)c, _Count);
+        return pbVar1;
+    }
+
+    internal static uint CharMaxSize(std.fo* c) {
+        uint dVar1 = CharAllocatorMaxSize((std.fk*)c);
+        return dVar1;
+    }
+
+    internal static std.fs* SelectWideAllocatorOnCopy(std.fs* c, std.fs* d) {
+        WideAllocatorInit(d, c);
+        std.fs* e = d;
+        return e;
+    }
+
+    internal static char* WideAllocate(std.fv* c, uint _Count) {
+        char* pwVar1 = WideAllocatorAllocate((std.fs*)c, _Count);
+        return pwVar1;
+    }
+
+    internal static uint WideMaxSize(std.fv* c) {
+        uint dVar1 = WideAllocatorMaxSize((std.fs*)c);
+        return dVar1;
+    }
+
+    internal static sbyte* CharAllocatorAllocate(std.fk* c, uint _Count) {
+        sbyte* pbVar1 = AllocateChars(_Count, null);
+        return pbVar1;
+    }
+
+    internal static uint CharAllocatorMaxSize(std.fk* _Al) {
+        uint dVar1 = CharMaxSizeValue(_Al);
+        return dVar1;
+    }
+
+    internal static char* WideAllocatorAllocate(std.fs* c, uint _Count) {
+        char* pwVar1 = AllocateWideChars(_Count, null);
+        return pwVar1;
+    }
+
+    internal static uint WideAllocatorMaxSize(std.fs* _Al) {
+        uint dVar1 = WideMaxSizeValue(_Al);
+        return dVar1;
+    }
+
+    internal static uint CharMaxSizeValue(std.fk* c) {
+        uint max_size = uint.MaxValue;
+        return max_size;
+    }
+
+    internal static uint WideMaxSizeValue(std.fs* c) {
+        uint max_size = 2147483647U;
+        return max_size;
+    }
+
+    internal static std.dd* ForwardString(std.dd* _Arg) {
+        std.dd* d = _Arg;
+        return d;
+    }
+
+    internal static void CharAllocConstruct(std.fo* c, sbyte** _Ptr, sbyte** _V0) {
+        sbyte** pbVar1 = ForwardCharPtr(_V0);
+        CharTraitsConstruct((std.fk*)c, _Ptr, pbVar1);
+    }
+
+    internal static void CharAllocDestroy(std.fo* c, sbyte** _Ptr) {
+        CharTraitsDestroy((std.fk*)c, _Ptr);
+    }
+
+    internal static sbyte* CharAddress(sbyte* _Val) {
+        sbyte* d = _Val;
+        return d;
+    }
+
+    internal static void WideAllocConstruct(std.fv* c, char** _Ptr, char** _V0) {
+        char** pCVar1 = ForwardWidePtr(_V0);
+        WideTraitsConstruct((std.fs*)c, _Ptr, pCVar1);
+    }
+
+    internal static void WideAllocDestroy(std.fv* c, char** _Ptr) {
+        WideTraitsDestroy((std.fs*)c, _Ptr);
+    }
+
+    internal static char* WideAddress(char* _Val) {
+        char* d = _Val;
+        return d;
+    }
+
+    internal static void IgnoreValue(std.jj* A_0) {
+    }
+
+    internal static void ProxyDestroy(std.gf* c, std._Container_proxy* _Ptr) {
+    }
+
+    internal static std._Container_proxy* AllocateProxies(uint _Count, std._Container_proxy* __unnamed001) {
+        void* anyvar = null;
+        if (_Count != 0U) {
+            if (536870911U >= _Count) {
+                anyvar = @new(_Count * 8U);
+            }
+            if (anyvar == null) {
+                ThrowBadAlloc();
+            }
+        }
+        std._Container_proxy* retval = (std._Container_proxy*)anyvar;
+        return retval;
+    }
+
+    internal static sbyte* AllocateChars(uint _Count, sbyte* __unnamed001) {
+        void* anyvar = null;
+        if (_Count != 0U) {
+            if (uint.MaxValue >= _Count) {
+                anyvar = @new(_Count);
+            }
+            if (anyvar == null) {
+                ThrowBadAlloc();
+            }
+        }
+        sbyte* retval = (sbyte*)anyvar;
+        return retval;
+    }
+
+    internal static char* AllocateWideChars(uint _Count, char* __unnamed001) {
+        void* anyvar = null;
+        if (_Count != 0U) {
+            if (2147483647U >= _Count) {
+                anyvar = @new(_Count * 2U);
+            }
+            if (anyvar == null) {
+                ThrowBadAlloc();
+            }
+        }
+        char* retval = (char*)anyvar;
+        return retval;
+    }
+
+    internal static std.dd* StringInsert(std.dd* c, uint _Off, std.dd* _Right) {
+        std.dd* pddVar1 = StringInsert(c, _Off, _Right, 0U, uint.MaxValue);
+        return pddVar1;
+    }
+
+    internal static uint StringCapacity(std.dd* c) {
+        return *(uint*)((byte*)c + 24);
+    }
+
+    internal static std.dd* StringInsert(std.dd* c, uint _Off, std.dd* _Right, uint _Roff, uint _Count) {
+        if (*(uint*)((byte*)c + 20) < _Off || StringSize(_Right) < _Roff) {
+            ard(c);
+        }
+        uint _Num = StringSize(_Right) - _Roff;
+        if (_Num < _Count) {
+            _Count = _Num;
+        }
+        if ((uint)(-1 - *(int*)((byte*)c + 20)) <= _Count) {
+            arc(c);
+        }
+        uint _Oldlen;
+        if (0U < _Count) {
+            _Num = *(uint*)((byte*)c + 20) + _Count;
+            if (StringGrow(c, _Num, false)) {
+                CharMove(
+                    StringMutablePtr((std.fr*)c) + _Off + _Count,
+                    StringMutablePtr((std.fr*)c) + _Off,
+                    *(uint*)((byte*)c + 20) - _Off
+                );
+                if (c == _Right) {
+                    if (_Off < _Roff) {
+                        _Oldlen = _Roff + _Count;
+                    } else {
+                        _Oldlen = _Roff;
+                    }
+                    CharMove(
+                        StringMutablePtr((std.fr*)c) + _Off,
+                        StringMutablePtr((std.fr*)c) + _Oldlen,
+                        _Count
+                    );
+                } else {
+                    CharCopy(StringMutablePtr((std.fr*)c) + _Off, StringPtr((std.fr*)_Right) + _Roff, _Count);
+                }
+                ara(c, _Num);
+            }
+        }
+        return c;
+    }
+
+    internal static std.dd* ForwardStringRef(std.dd* _Arg) {
+        std.dd* d = _Arg;
+        return d;
+    }
+
+    internal static sbyte** ForwardCharPtr(sbyte** _Arg) {
+        sbyte** d = _Arg;
+        return d;
+    }
+
+    internal static void CharTraitsConstruct(std.fk* _Al, sbyte** _Ptr, sbyte** _V0) {
+        sbyte** pbVar1 = ForwardCharPtr(_V0);
+        auh(_Al, _Ptr, pbVar1);
+    }
+
+    internal static void CharTraitsDestroy(std.fk* _Al, sbyte** _Ptr) {
+        CharPtrDestroy(_Al, _Ptr);
+    }
+
+    internal static char** ForwardWidePtr(char** _Arg) {
+        char** d = _Arg;
+        return d;
+    }
+
+    internal static void WideTraitsConstruct(std.fs* _Al, char** _Ptr, char** _V0) {
+        char** pCVar1 = ForwardWidePtr(_V0);
+        auj(_Al, _Ptr, pCVar1);
+    }
+
+    internal static void WideTraitsDestroy(std.fs* _Al, char** _Ptr) {
+        WidePtrDestroy(_Al, _Ptr);
+    }
+
+    internal static std._Container_proxy* ForwardProxy(std._Container_proxy* _Arg) {
+        std._Container_proxy* d = _Arg;
+        return d;
+    }
+
+    internal static void CharPtrDestroy(std.fk* c, sbyte** _Ptr) {
+    }
+
+    internal static void WidePtrDestroy(std.fs* c, char** _Ptr) {
+    }
+
+    internal static void FileNotFoundDestroy(FileNotFoundException* c) {
+        apo((std.dd*)c);
+    }
+
+    internal static void IncompatibleDimensionsDestroy(IncompatibleDimensionsException* c) {
+        apo((std.dd*)c);
+    }
+
+    internal static void PictureSetName(Picture* c, sbyte* newName) {
+        strncpy((sbyte*)((byte*)c + 28), newName, 512U);
+    }
+
+    internal static double round(double d) {
+        double pdVar1 = floor(d + 0.5);
+        return pdVar1;
+    }
+
+    internal static Picture* PictureInit(Picture* c) {
+        *(int*)((byte*)c + 4) = 0;
+        *(int*)c = 0;
+        *(int*)((byte*)c + 544) = 0;
+        *(int*)((byte*)c + 12) = 0;
+        *(int*)((byte*)c + 20) = 0;
+        *(int*)((byte*)c + 16) = 0;
+        *(int*)((byte*)c + 24) = 0;
+        *((byte*)c + 540) = 1;
+        *((byte*)c + 8) = 0xFF;
+        PictureClear(c);
+        return c;
+    }
+
+    internal static Picture* PictureInit(Picture* c, int width, int height) {
+        uint pixelCount = (uint)(width * height);
+        *(pixelType**)((byte*)c + 4) = (pixelType*)NewArray(pixelCount <= 1431655765U ? pixelCount * 3U : uint.MaxValue);
+        *(pixelType**)c = (pixelType*)NewArray(pixelCount <= 1431655765U ? pixelCount * 3U : uint.MaxValue);
+        *(intensityType**)((byte*)c + 544) = (intensityType*)NewArray(pixelCount <= 357913941U ? pixelCount * 12U : uint.MaxValue);
+        *(int*)((byte*)c + 12) = width;
+        *(int*)((byte*)c + 20) = width;
+        *(int*)((byte*)c + 16) = height;
+        *(int*)((byte*)c + 24) = height;
+        *((byte*)c + 540) = 1;
+        *((byte*)c + 8) = 0xFF;
+        PictureClear(c);
+        return c;
+    }
+
+    [SpecialName]
+    internal static FileNotFoundException* FileNotFoundCopy(FileNotFoundException* c, FileNotFoundException* A_0) {
+        apn((std.dd*)c, (std.dd*)A_0);
+        return c;
+    }
+
+    [SpecialName]
+    internal static Picture* PictureInit(Picture* c, Picture* src) {
+        *(int*)((byte*)c + 20) = *(int*)((byte*)src + 20);
+        *(int*)((byte*)c + 12) = *(int*)((byte*)src + 12);
+        *(int*)((byte*)c + 24) = *(int*)((byte*)src + 24);
+        *(int*)((byte*)c + 16) = *(int*)((byte*)src + 16);
+        *((byte*)c + 540) = *((byte*)src + 540);
+        *((byte*)c + 8) = *((byte*)src + 8);
+        uint pixelCount = (uint)(*(int*)((byte*)c + 12) * *(int*)((byte*)c + 16));
+        *(pixelType**)((byte*)c + 4) = (pixelType*)NewArray(pixelCount <= 1431655765U ? pixelCount * 3U : uint.MaxValue);
+        *(pixelType**)c = (pixelType*)NewArray(pixelCount <= 1431655765U ? pixelCount * 3U : uint.MaxValue);
+        *(intensityType**)((byte*)c + 544) = (intensityType*)NewArray(pixelCount <= 357913941U ? pixelCount * 12U : uint.MaxValue);
+        PictureClear(c);
+        PictureSetName(c, (sbyte*)((byte*)src + 28));
+        memcpy(*(void**)((byte*)c + 4), *(void**)((byte*)src + 4), (uint)(*(int*)((byte*)c + 12) * 3 * *(int*)((byte*)c + 16)));
+        memcpy(*(void**)c, *(void**)src, (uint)(*(int*)((byte*)c + 20) * 3 * *(int*)((byte*)c + 24)));
+        memcpy(*(void**)((byte*)c + 544), *(void**)((byte*)src + 544), (uint)(*(int*)((byte*)c + 12) * 12 * *(int*)((byte*)c + 16)));
+        return c;
+    }
+
+    internal static void PictureDestroy(Picture* c) {
+        delete(*(void**)c);
+        delete(*(void**)((byte*)c + 4));
+        delete(*(void**)((byte*)c + 544));
+    }
+
+    internal static void PictureResize(Picture* c, int width, int height) {
+        if (*(int*)((byte*)c + 4) != 0 && *(int*)c != 0 && *(int*)((byte*)c + 12) > 0 && *(int*)((byte*)c + 16) > 0) {
+            delete(*(void**)c);
+            delete(*(void**)((byte*)c + 4));
+            delete(*(void**)((byte*)c + 544));
+        }
+        uint pixelCount = (uint)(width * height);
+        *(pixelType**)c = (pixelType*)NewArray(pixelCount <= 1431655765U ? pixelCount * 3U : uint.MaxValue);
+        *(pixelType**)((byte*)c + 4) = (pixelType*)NewArray(pixelCount <= 1431655765U ? pixelCount * 3U : uint.MaxValue);
+        *(intensityType**)((byte*)c + 544) = (intensityType*)NewArray(pixelCount <= 357913941U ? pixelCount * 12U : uint.MaxValue);
+        *(int*)((byte*)c + 12) = width;
+        *(int*)((byte*)c + 20) = width;
+        *(int*)((byte*)c + 16) = height;
+        *(int*)((byte*)c + 24) = height;
+        PictureClear(c);
+        *((byte*)c + 8) = 0xFF;
+    }
+
+    internal static void PictureClearInput(Picture* c) {
+        memset(*(void**)((byte*)c + 4), 0, (uint)(*(int*)((byte*)c + 12) * 3 * *(int*)((byte*)c + 16)));
+        memset(*(void**)((byte*)c + 544), 0, (uint)(*(int*)((byte*)c + 12) * 12 * *(int*)((byte*)c + 16)));
+    }
+
+    internal static void PictureClear(Picture* c) {
+        memset(*(void**)((byte*)c + 4), 0, (uint)(*(int*)((byte*)c + 12) * 3 * *(int*)((byte*)c + 16)));
+        memset(*(void**)c, 0, (uint)(*(int*)((byte*)c + 20) * 3 * *(int*)((byte*)c + 24)));
+        memset(*(void**)((byte*)c + 544), 0, (uint)(*(int*)((byte*)c + 12) * 12 * *(int*)((byte*)c + 16)));
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool PictureContains(Picture* c, int x, int y) {
+        bool result_95;
+        if (x >= 0 && x < *(int*)((byte*)c + 12) && y >= 0 && y < *(int*)((byte*)c + 16)) {
+            result_95 = true;
+        } else {
+            result_95 = false;
+        }
+        return result_95;
+    }
+
+    internal static Picture* PictureAssign(Picture* c, Picture* src) {
+        PictureClear(c);
+        *(int*)((byte*)c + 20) = *(int*)((byte*)src + 20);
+        *(int*)((byte*)c + 24) = *(int*)((byte*)src + 24);
+        *(int*)((byte*)c + 12) = *(int*)((byte*)src + 12);
+        *(int*)((byte*)c + 16) = *(int*)((byte*)src + 16);
+        *((byte*)c + 8) = *((byte*)src + 8);
+        strncpy((sbyte*)((byte*)c + 28), (sbyte*)((byte*)src + 28), 512U);
+        *((byte*)c + 540) = *((byte*)src + 540);
+        if (*(int*)c != 0) {
+            delete(*(void**)c);
+        }
+        if (*(int*)((byte*)c + 4) != 0) {
+            delete(*(void**)((byte*)c + 4));
+        }
+        if (*(int*)((byte*)c + 544) != 0) {
+            delete(*(void**)((byte*)c + 544));
+        }
+        uint outputCount = (uint)(*(int*)((byte*)c + 20) * *(int*)((byte*)c + 24));
+        *(pixelType**)c = (pixelType*)NewArray(outputCount <= 1431655765U ? outputCount * 3U : uint.MaxValue);
+        uint pixelCount = (uint)(*(int*)((byte*)c + 12) * *(int*)((byte*)c + 16));
+        *(pixelType**)((byte*)c + 4) = (pixelType*)NewArray(pixelCount <= 1431655765U ? pixelCount * 3U : uint.MaxValue);
+        *(intensityType**)((byte*)c + 544) = (intensityType*)NewArray(pixelCount <= 357913941U ? pixelCount * 12U : uint.MaxValue);
+        memcpy(*(void**)c, *(void**)src, (uint)(*(int*)((byte*)c + 20) * 3 * *(int*)((byte*)c + 24)));
+        memcpy(*(void**)((byte*)c + 4), *(void**)((byte*)src + 4), (uint)(*(int*)((byte*)c + 12) * 3 * *(int*)((byte*)c + 16)));
+        memcpy(*(void**)((byte*)c + 544), *(void**)((byte*)src + 544), (uint)(*(int*)((byte*)c + 12) * 12 * *(int*)((byte*)c + 16)));
+        Picture* result_93 = c;
+        return result_93;
+    }
+
+    [SpecialName]
+    internal static IncompatibleDimensionsException* IncompatibleDimensionsCopy(IncompatibleDimensionsException* c, IncompatibleDimensionsException* A_0) {
+        apn((std.dd*)c, (std.dd*)A_0);
+        return c;
+    }
+
+    internal static void PictureSetOk(Picture* c, [MarshalAs(UnmanagedType.U1)] bool ok) {
+        *(bool*)((byte*)c + 540) = ok;
+    }
+
+    internal static void FolderNotFoundDestroy(FolderNotFoundException* c) {
+        apo((std.dd*)c);
+    }
+
+    internal static sbyte* PictureName(Picture* c) {
+        return (sbyte*)((byte*)c + 28);
+    }
+
+    internal static int PictureWidth(Picture* c) {
+        return *(int*)((byte*)c + 12);
+    }
+
+    internal static int PictureHeight(Picture* c) {
+        return *(int*)((byte*)c + 16);
+    }
+
+    internal static sbyte* PictureListName(PictureList* c) {
+        return (sbyte*)((byte*)c + 20);
+    }
+
+    internal static void PictureListSetName(PictureList* c, sbyte* newName) {
+        strncpy((sbyte*)((byte*)c + 20), newName, 512U);
+    }
+
+    internal static int PictureListMinWidth(PictureList* c) {
+        return *(int*)c;
+    }
+
+    internal static int PictureListMaxWidth(PictureList* c) {
+        return *(int*)((byte*)c + 8);
+    }
+
+    internal static int PictureListMinHeight(PictureList* c) {
+        return *(int*)((byte*)c + 4);
+    }
+
+    internal static int PictureListMaxHeight(PictureList* c) {
+        return *(int*)((byte*)c + 12);
+    }
+
+    internal static int PictureListLength(PictureList* c) {
+        return *(int*)((byte*)c + 16);
+    }
+
+    internal static byte PictureListFlag(PictureList* c) {
+        return *((byte*)c + 532);
+    }
+
+    internal static PictureList* PictureListInit(PictureList* c) {
+        *(int*)((byte*)c + 536) = 0;
+        *(int*)c = 0;
+        *(int*)((byte*)c + 4) = 0;
+        *(int*)((byte*)c + 8) = 0;
+        *(int*)((byte*)c + 12) = 0;
+        *(int*)((byte*)c + 16) = 0;
+        *((byte*)c + 533) = 1;
+        *((byte*)c + 532) = 0xFF;
+        PictureListClear(c);
+        return c;
+    }
+
+    [SpecialName]
+    internal static FolderNotFoundException* FolderNotFoundCopy(FolderNotFoundException* c, FolderNotFoundException* A_0) {
+        apn((std.dd*)c, (std.dd*)A_0);
+        return c;
+    }
+
+    internal static void PictureListDestroy(PictureList* c) {
+        Picture* mylist = *(Picture**)((byte*)c + 536);
+        void* anyvar;
+        if (mylist != null) {
+            anyvar = awm(mylist, 3U);
+        } else {
+            anyvar = null;
+        }
+    }
+
+    internal static void* PictureDeletingDestroy(Picture* c, uint A_0) {
+        PictureDestroy(c);
+        if ((A_0 & 1U) != 0U) {
+            delete((void*)c);
+        }
+        void* pvVar1 = (void*)c;
+        return pvVar1;
+    }
+
+    internal static void PictureListClear(PictureList* c) {
+        for (int i = 0; i < *(int*)((byte*)c + 16); i = i + 1) {
+            PictureClear((Picture*)(*(byte**)((byte*)c + 536) + i * 548));
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool PictureListContains(PictureList* c, int x, int y, int l) {
+        bool result;
+        if (l >= *(int*)((byte*)c + 16) || l < 0) {
+            result = false;
+        } else {
+            Picture* picture = (Picture*)(*(byte**)((byte*)c + 536) + l * 548);
+            if (x >= PictureWidth(picture) || x < 0 || y >= PictureHeight(picture) || y < 0) {
+                result = false;
+            } else {
+                result = true;
+            }
+        }
+        return result;
+    }
+
+    internal static void PictureListSetOk(PictureList* c, [MarshalAs(UnmanagedType.U1)] bool ok) {
+        *(bool*)((byte*)c + 533) = ok;
+    }
+
+    internal static void PictureListSetPictures(PictureList* c, Picture* list, int length) {
+        PictureListClear(c);
+        if (*(int*)((byte*)c + 536) != 0) {
+            Picture* mylist = *(Picture**)((byte*)c + 536);
+            void* anyvar;
+            if (mylist != null) {
+                anyvar = awm(mylist, 3U);
+            } else {
+                anyvar = null;
+            }
+        }
+        *(Picture**)((byte*)c + 536) = list;
+        *(int*)((byte*)c + 16) = length;
+    }
+
+    internal static uint StringVectorSize(std.ju* c) {
+        return (uint)((*(int*)((byte*)c + 8) - *(int*)((byte*)c + 4)) / 28);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool StringVectorEmpty(std.ju* c) {
+        bool result_96;
+        if (*(int*)((byte*)c + 4) == *(int*)((byte*)c + 8)) {
+            result_96 = true;
+        } else {
+            result_96 = false;
+        }
+        return result_96;
+    }
+
+    internal static std.dd* StringVectorAt(std.ju* c, uint _Pos) {
+        if (StringVectorSize(c) <= _Pos) {
+            axj(c);
+        }
+        std.dd* pddVar1 = (std.dd*)(*(byte**)((byte*)c + 4) + _Pos * 28U);
+        return pddVar1;
+    }
+
+    internal static std.dd* StringAppendOp(std.dd* c, std.dd* _Right) {
+        std.dd* pddVar1 = StringAppend(c, _Right);
+        return pddVar1;
+    }
+
+    internal static void StringVectorValDestroy(std.jw* c) {
+        ContainerBaseRelease((std._Container_base12*)c);
+    }
+
+    internal static std.jx* GetStringAllocator(std.jv* c, std.jx* d) {
+        StringAllocatorWrapInit(d);
+        std.jx* e = d;
+        return e;
+    }
+
+    internal static void StringVectorDeallocate(std.jx* c, std.dd* _Ptr, uint _Count) {
+        StringAllocatorDeallocate((std.ka*)c, _Ptr, _Count);
+    }
+
+    internal static void StringAllocatorDeallocate(std.ka* c, std.dd* _Ptr, uint __unnamed001) {
+        delete((void*)_Ptr);
+    }
+
+    internal static std.jx* StringAllocatorWrapInit(std.jx* c) {
+        StringAllocatorInit((std.ka*)c);
+        return c;
+    }
+
+    internal static std.ka* StringAllocatorInit(std.ka* c) {
+        return c;
+    }
+
+    internal static void DestroyStringRange(std.dd* _First, std.dd* _Last, std.jx* _Al) {
+        std._Nonscalar_ptr_iterator_tag _Result = IteratorTag(_First, _Last);
+        DestroyStringRange(_First, _Last, _Al, _Result);
+    }
+
+    internal static std.dd* StringAppendOp(std.dd* c, sbyte* _Ptr) {
+        std.dd* pddVar1 = aqy(c, _Ptr);
+        return pddVar1;
+    }
+
+    internal static void StringReserve(std.dd* c, uint _Newcap) {
+        if (*(uint*)((byte*)c + 20) <= _Newcap && *(int*)((byte*)c + 24) != (int)_Newcap) {
+            uint _Len = *(uint*)((byte*)c + 20);
+            if (StringGrow(c, _Newcap, true)) {
+                ara(c, _Len);
+            }
+        }
+    }
+
+    internal static std._Nonscalar_ptr_iterator_tag IteratorTag(std.dd* A_0, std.dd* A_1) {
+        std._Nonscalar_ptr_iterator_tag _Scalar_ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
+        return _Scalar_ptr_iterator_tag;
+    }
+
+    internal static void DestroyStringRange(std.dd* _First, std.dd* _Last, std.jx* _Al, std._Nonscalar_ptr_iterator_tag __unnamed003) {
+        while (_First != _Last) {
+            StringAllocDestroy(_Al, _First);
+            _First = (std.dd*)((byte*)_First + 28);
+        }
+    }
+
+    internal static void StringAllocDestroy(std.jx* c, std.dd* _Ptr) {
+        StringTraitsDestroy((std.ka*)c, _Ptr);
+    }
+
+    internal static void StringTraitsDestroy(std.ka* _Al, std.dd* _Ptr) {
+        StringElementDestroy(_Al, _Ptr);
+    }
+
+    internal static void StringElementDestroy(std.ka* c, std.dd* _Ptr) {
+        StringDeletingDestroy(_Ptr, 0U);
+    }
+
+    internal static void* StringDeletingDestroy(std.dd* c, uint A_0) {
+        apo(c);
+        if ((A_0 & 1U) != 0U) {
+            delete((void*)c);
+        }
+        void* ptr_to_bool = (void*)c;
+        return ptr_to_bool;
+    }
+
+    internal static float expf(float _X) {
+        float aConvertTemp1 = (float)exp((double)_X);
+        return aConvertTemp1;
+    }
+
+    internal static float sqrtf(float _X) {
+        float aConvertTemp1 = (float)sqrt((double)_X);
+        return aConvertTemp1;
+    }
+
+    internal static double abs(double _X) {
+        double aConvertTemp1 = fabs(_X);
+        return aConvertTemp1;
+    }
+
+    internal static double pow(double _X, int _Y) {
+        double aConvertTemp1 = PowInt(_X, _Y);
+        return aConvertTemp1;
+    }
+
+    internal static float exp(float _X) {
+        float aConvertTemp1 = expf(_X);
+        return aConvertTemp1;
+    }
+
+    internal static float pow(float _X, int _Y) {
+        float aConvertTemp1 = PowFloat(_X, _Y);
+        return aConvertTemp1;
+    }
+
+    internal static float sqrt(float _X) {
+        float aConvertTemp1 = sqrtf(_X);
+        return aConvertTemp1;
+    }
+
+    internal static int CharCompare(sbyte* _First1, sbyte* _First2, uint _Count) {
+        int result;
+        if (_Count == 0U) {
+            result = 0;
+        } else {
+            result = memcmp((void*)_First1, (void*)_First2, _Count);
+        }
+        return result;
+    }
+
+    internal static void IteratorBaseClearProxy(std._Iterator_base12* c) {
+        *(int*)c = 0;
+    }
+
+    internal static std._Iterator_base12** IteratorBaseNext(std._Iterator_base12* c) {
+        std._Iterator_base12** mynext = (std._Iterator_base12**)((byte*)c + 4);
+        return mynext;
+    }
+
+    internal static int MatrixRows(Matrix* c) {
+        return *(int*)((byte*)c + 4);
+    }
+
+    internal static int MatrixCols(Matrix* c) {
+        return *(int*)((byte*)c + 8);
+    }
+
+    internal static int VideoWidth(Video* c) {
+        return *(int*)c;
+    }
+
+    internal static int VideoHeight(Video* c) {
+        return *(int*)((byte*)c + 4);
+    }
+
+    internal static int VideoTime(Video* c) {
+        return *(int*)((byte*)c + 8);
+    }
+
+    internal static void PictureListSetMinWidth(PictureList* c, int minWidth) {
+        *(int*)c = minWidth;
+    }
+
+    internal static void PictureListSetMaxWidth(PictureList* c, int maxWidth) {
+        *(int*)((byte*)c + 8) = maxWidth;
+    }
+
+    internal static void PictureListSetMinHeight(PictureList* c, int minHeight) {
+        *(int*)((byte*)c + 4) = minHeight;
+    }
+
+    internal static void PictureListSetMaxHeight(PictureList* c, int maxHeight) {
+        *(int*)((byte*)c + 12) = maxHeight;
+    }
+
+    internal static double Color_Diff(pixelType* p1, pixelType* p2, double thres) {
+        double result_97 = 0.0;
+        result_97 = result_97 + pow((double)(((byte*)p1)[0] - ((byte*)p2)[0]), 2.0);
+        result_97 = result_97 + pow((double)(((byte*)p1)[1] - ((byte*)p2)[1]), 2.0);
+        result_97 = result_97 + pow((double)(((byte*)p1)[2] - ((byte*)p2)[2]), 2.0);
+        double eINLINE24_tmp;
+        if (result_97 > thres) {
+            eINLINE24_tmp = result_97;
+        } else {
+            eINLINE24_tmp = 0.0;
+        }
+        result_97 = eINLINE24_tmp;
+        return result_97;
+    }
+
+    internal static double Gradient_Diff_2D(gradient2D* gradient, int x1, int y1, int x2, int y2) {
+        Matrix* gradX = *(Matrix**)gradient;
+        Matrix* gradY = *(Matrix**)((byte*)gradient + 4);
+        double result_98 = 0.0;
+        result_98 = result_98 + pow(ape(gradX, y1 + 1, x1 + 1) - ape(gradX, y2 + 1, x2 + 1), 2.0);
+        result_98 = result_98 + pow(ape(gradY, y1 + 1, x1 + 1) - ape(gradY, y2 + 1, x2 + 1), 2.0);
+        return result_98;
+    }
+
+    internal static double Gradient_Diff_3D(gradient3D* gradient, int x1, int y1, int t1, int x2, int y2, int t2) {
+        byte* gradX = *(byte**)gradient;
+        byte* gradY = *(byte**)((byte*)gradient + 4);
+        byte* gradT = *(byte**)((byte*)gradient + 8);
+        double result_99 = 0.0;
+        result_99 = result_99 + pow(ape((Matrix*)(gradX + t1 * 12), y1 + 1, x1 + 1) - ape((Matrix*)(gradX + t2 * 12), y2 + 1, x2 + 1), 2.0);
+        result_99 = result_99 + pow(ape((Matrix*)(gradY + t1 * 12), y1 + 1, x1 + 1) - ape((Matrix*)(gradY + t2 * 12), y2 + 1, x2 + 1), 2.0);
+        result_99 = result_99 + pow(ape((Matrix*)(gradT + t1 * 12), y1 + 1, x1 + 1) - ape((Matrix*)(gradT + t2 * 12), y2 + 1, x2 + 1), 2.0);
+        return result_99;
+    }
+
+    internal static double GradientContrast(gradient3D* gradient, int time, int x, int y, int t) {
+        byte* gradX = *(byte**)gradient;
+        byte* gradY = *(byte**)((byte*)gradient + 4);
+        byte* gradT = *(byte**)((byte*)gradient + 8);
+        int cols = MatrixCols((Matrix*)(gradX + t * 12));
+        int rows = MatrixRows((Matrix*)(gradX + t * 12));
+        double GradValSum = 0.0;
+        for (int q = -1; q <= 1; q = q + 1) {
+            for (int p = -1; p <= 1; p = p + 1) {
+                for (int r = -1; r <= 1; r = r + 1) {
+                    if (t + q >= 0 && t + q < time && y + p > 0 && y + p <= rows && x + r > 0 && x + r <= cols) {
+                        GradValSum = GradValSum + pow(ape((Matrix*)(gradX + t * 12), y, x) - ape((Matrix*)(gradX + (t + q) * 12), y + p, x + r), 2);
+                        GradValSum = GradValSum + pow(ape((Matrix*)(gradY + t * 12), y, x) - ape((Matrix*)(gradY + (t + q) * 12), y + p, x + r), 2);
+                        GradValSum = GradValSum + pow(ape((Matrix*)(gradT + t * 12), y, x) - ape((Matrix*)(gradT + (t + q) * 12), y + p, x + r), 2);
+                    }
+                }
+            }
+        }
+        return GradValSum;
+    }
+
+    internal static void* PictureListDeletingDestroy(PictureList* c, uint A_0) {
+        PictureListDestroy(c);
+        if ((A_0 & 1U) != 0U) {
+            delete((void*)c);
+        }
+        void* pvVar1 = (void*)c;
+        return pvVar1;
+    }
+
+    internal static int DownsamplingIndex(int p, imageSize* target_size, imageSize* previous_size, double ratio) {
+        int index;
+        int x = (int)floor(p % *(int*)target_size / ratio);
+        if (x == *(int*)previous_size) {
+            x = x - 1;
+        }
+        int y = (int)floor(p / *(int*)target_size / ratio);
+        if (y == *(int*)((byte*)previous_size + 4)) {
+            y = y - 1;
+        }
+        index = y * *(int*)previous_size + x;
+        if (index < 0) {
+            index = index + 1;
+        }
+        if (index == *(int*)previous_size * *(int*)((byte*)previous_size + 4)) {
+            index = index - 1;
+        }
+        return index;
+    }
+
+    internal static int Downsampling3DIndex(int p, videoSize* target_size, videoSize* previous_size, double ratio) {
+        int index;
+        int prevWidth = *(int*)previous_size;
+        int prevHeight = *(int*)((byte*)previous_size + 4);
+        int prevTime = *(int*)((byte*)previous_size + 8);
+        int x = (int)floor(p % (*(int*)target_size * *(int*)((byte*)target_size + 4)));
+        int z = (int)floor(p / (*(int*)target_size * *(int*)((byte*)target_size + 4)));
+        if (z >= prevTime) {
+            z = prevTime - 1;
+        }
+        int col = (int)floor(x % *(int*)target_size / ratio);
+        if (col >= prevWidth) {
+            col = prevWidth - 1;
+        }
+        int y = (int)floor(x / *(int*)target_size / ratio);
+        if (y >= prevHeight) {
+            y = prevHeight - 1;
+        }
+        index = z * (prevWidth * prevHeight) + y * prevWidth + col;
+        if (index < 0) {
+            index = index + 1;
+        }
+        if (index >= prevWidth * prevHeight * prevTime) {
+            index = prevWidth * prevHeight * prevTime - 1;
+        }
+        return index;
+    }
+
+    internal static uint StringLength(std.dd* c) {
+        return *(uint*)((byte*)c + 20);
+    }
+
+    internal static int StringCompare(std.dd* c, std.dd* _Right) {
+        int dVar1 = azo(c, 0U, *(uint*)((byte*)c + 20), StringPtr((std.fr*)_Right), StringSize(_Right));
+        return dVar1;
+    }
+
+    internal static void StringVectorSwap(std.ju* c, std.ju* _Right) {
+        ContainerBaseSwap((std._Container_base12*)c, (std._Container_base12*)_Right);
+        *(int*)((byte*)c + 4) = *(int*)((byte*)_Right + 4);
+        *(int*)((byte*)c + 8) = *(int*)((byte*)_Right + 8);
+        *(int*)((byte*)c + 12) = *(int*)((byte*)_Right + 12);
+        *(int*)((byte*)_Right + 4) = 0;
+        *(int*)((byte*)_Right + 8) = 0;
+        *(int*)((byte*)_Right + 12) = 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool StringVectorInside(std.ju* c, std.dd* _Ptr) {
+        bool result;
+        if (!(_Ptr >= *(std.dd**)((byte*)c + 8)) && !(*(std.dd**)((byte*)c + 4) > _Ptr)) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    internal static void StringVectorReserveExtra(std.ju* c, uint _Count) {
+        if (StringVectorUnused(c) < _Count) {
+            if (azy(c) - StringVectorSize(c) < _Count) {
+                bab(c);
+            }
+            baa(c, StringVectorGrowTo(c, StringVectorSize(c) + _Count));
+        }
+    }
+
+    internal static uint StringVectorUnused(std.ju* c) {
+        return (uint)((*(int*)((byte*)c + 12) - *(int*)((byte*)c + 8)) / 28);
+    }
+
+    internal static uint StringVectorGrowTo(std.ju* c, uint _Count) {
+        uint _Grow = StringVectorCapacity(c);
+        int eINLINE26_tmp;
+        if (azy(c) - _Grow / 2U < _Grow) {
+            eINLINE26_tmp = 0;
+        } else {
+            eINLINE26_tmp = (int)(_Grow + _Grow / 2U);
+        }
+        _Grow = (uint)eINLINE26_tmp;
+        if (_Grow < _Count) {
+            _Grow = _Count;
+        }
+        return _Grow;
+    }
+
+    internal static uint StringVectorCapacity(std.ju* c) {
+        return (uint)((*(int*)((byte*)c + 12) - *(int*)((byte*)c + 4)) / 28);
+    }
+
+    internal static std.dd* StringVectorAllocate(std.jx* c, uint _Count) {
+        std.dd* pddVar1 = StringAllocatorAllocate((std.ka*)c, _Count);
+        return pddVar1;
+    }
+
+    internal static uint StringVectorMaxSize(std.jx* c) {
+        uint dVar1 = StringAllocatorMaxSize((std.ka*)c);
+        return dVar1;
+    }
+
+    internal static std.dd* StringAllocatorAllocate(std.ka* c, uint _Count) {
+        std.dd* pddVar1 = AllocateStrings(_Count, null);
+        return pddVar1;
+    }
+
+    internal static uint StringAllocatorMaxSize(std.ka* _Al) {
+        uint dVar1 = StringMaxCount(_Al);
+        return dVar1;
+    }
+
+    internal static uint StringMaxCount(std.ka* c) {
+        uint max_size = 153391689U;
+        return max_size;
+    }
+
+    internal static double PowInt(double _X, int _Y) {
+        uint _Ux;
+        if (_Y >= 0) {
+            _Ux = (uint)_Y;
+        } else {
+            _Ux = (uint)(-_Y);
+        }
+        double _Wp = 1.0;
+        while (true) {
+            if ((_Ux & 1U) != 0U) {
+                _Wp = _Wp * _X;
+            }
+            _Ux = _Ux >> 1;
+            if (_Ux == 0U) {
+                break;
+            }
+            _X = _X * _X;
+        }
+        double eINLINE25_tmp;
+        if (_Y < 0) {
+            eINLINE25_tmp = 1.0 / _Wp;
+        } else {
+            eINLINE25_tmp = _Wp;
+        }
+        return eINLINE25_tmp;
+    }
+
+    internal static float PowFloat(float _X, int _Y) {
+        uint _Ux;
+        if (_Y >= 0) {
+            _Ux = (uint)_Y;
+        } else {
+            _Ux = (uint)(-_Y);
+        }
+        float _Wp = 1f;
+        while (true) {
+            if ((_Ux & 1U) != 0U) {
+                _Wp = (float)((double)_Wp * (double)_X);
+            }
+            _Ux = _Ux >> 1;
+            if (_Ux == 0U) {
+                break;
+            }
+            _X = (float)((double)_X * (double)_X);
+        }
+        float eINLINE25_tmp;
+        if (_Y < 0) {
+            eINLINE25_tmp = (float)(1.0 / _Wp);
+        } else {
+            eINLINE25_tmp = _Wp;
+        }
+        return eINLINE25_tmp;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool StringNotEquals(std.dd* _Left, std.dd* _Right) {
+        bool result;
+        if (!StringEquals(_Left, _Right)) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    internal static double PowIntBase(int _Left, double _Right) {
+        double aConvertTemp1 = pow((double)_Left, _Right);
+        return aConvertTemp1;
+    }
+
+    internal static std.ju* ForwardStringVector(std.ju* _Arg) {
+        std.ju* d = _Arg;
+        return d;
+    }
+
+    internal static std.dd* ForwardStringValue(std.dd* _Val) {
+        std.dd* d = _Val;
+        return d;
+    }
+
+    internal static void StringAllocConstruct(std.jx* c, std.dd* _Ptr, std.dd* _V0) {
+        std.dd* pddVar1 = ForwardStringConst(_V0);
+        StringTraitsConstruct((std.ka*)c, _Ptr, pddVar1);
+    }
+
+    internal static void StringAllocConstructMove(std.jx* c, std.dd* _Ptr, std.dd* _V0) {
+        std.dd* pddVar1 = ForwardStringMove(_V0);
+        StringTraitsConstructMove((std.ka*)c, _Ptr, pddVar1);
+    }
+
+    internal static std.dd* AllocateStrings(uint _Count, std.dd* __unnamed001) {
+        void* anyvar = null;
+        if (_Count != 0U) {
+            if (153391689U >= _Count) {
+                anyvar = @new(_Count * 28U);
+            }
+            if (anyvar == null) {
+                ThrowBadAlloc();
+            }
+        }
+        std.dd* retval = (std.dd*)anyvar;
+        return retval;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool StringEquals(std.dd* _Left, std.dd* _Right) {
+        bool result;
+        if (StringCompare(_Left, _Right) == 0) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    internal static std.dd* ForwardStringConst(std.dd* _Arg) {
+        std.dd* d = _Arg;
+        return d;
+    }
+
+    internal static void StringTraitsConstruct(std.ka* _Al, std.dd* _Ptr, std.dd* _V0) {
+        std.dd* pddVar1 = ForwardStringConst(_V0);
+        bbj(_Al, _Ptr, pddVar1);
+    }
+
+    internal static std.dd* ForwardStringMove(std.dd* _Arg) {
+        std.dd* d = _Arg;
+        return d;
+    }
+
+    internal static void StringTraitsConstructMove(std.ka* _Al, std.dd* _Ptr, std.dd* _V0) {
+        std.dd* pddVar1 = ForwardStringMove(_V0);
+        bbi(_Al, _Ptr, pddVar1);
+    }
+
+    internal static std.dd* UninitializedCopyStrings(std.dd* _First, std.dd* _Last, std.dd* _Dest, std.jx* _Al) {
+        std.dd* result;
+        std._Nonscalar_ptr_iterator_tag _Result = IteratorTag(_First, _Dest);
+        result = bbl(_First, _Last, _Dest, _Al, NullStringPtr(_First), _Result);
+        return result;
+    }
+
+    internal static std.dd* NullStringPtr(std.dd* A_0) {
+        std.dd* result;
+        result = null;
+        return result;
+    }
+
+    internal static void StringAllocConstructCopy(std.jx* c, std.dd* _Ptr, std.dd* _V0) {
+        std.dd* pddVar1 = ForwardString(_V0);
+        StringTraitsConstructCopy((std.ka*)c, _Ptr, pddVar1);
+    }
+
+    internal static void StringTraitsConstructCopy(std.ka* _Al, std.dd* _Ptr, std.dd* _V0) {
+        std.dd* pddVar1 = ForwardString(_V0);
+        bbs(_Al, _Ptr, pddVar1);
+    }
+
+    internal static void VideoSetName(Video* c, sbyte* newName) {
+        strncpy((sbyte*)((byte*)c + 12), newName, 512U);
+    }
+
+    internal static Video* VideoInit(Video* c) {
+        *(int*)((byte*)c + 528) = 0;
+        *(int*)c = 0;
+        *(int*)((byte*)c + 4) = 0;
+        *(int*)((byte*)c + 8) = 0;
+        *((byte*)c + 525) = 1;
+        *((byte*)c + 524) = 0xFF;
+        VideoClear(c);
+        return c;
+    }
+
+    internal static void VideoDestroy(Video* c) {
+        Picture* mylist = *(Picture**)((byte*)c + 528);
+        void* anyvar;
+        if (mylist != null) {
+            anyvar = awm(mylist, 3U);
+        } else {
+            anyvar = null;
+        }
+    }
+
+    internal static void VideoResize(Video* c, int width, int height, int time) {
+    }
+
+    internal static void VideoClear(Video* c) {
+        for (int i = 0; i < *(int*)((byte*)c + 8); i = i + 1) {
+            PictureClear((Picture*)(*(byte**)((byte*)c + 528) + i * 548));
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool VideoContains(Video* c, int x, int y, int t) {
+        bool result;
+        if (x >= 0 && x < *(int*)c && y >= 0 && y < *(int*)((byte*)c + 4) && t >= 0 && t < *(int*)((byte*)c + 8)) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    internal static void VideoSetOk(Video* c, [MarshalAs(UnmanagedType.U1)] bool ok) {
+        *(bool*)((byte*)c + 525) = ok;
+    }
+
+    internal static void VideoSetFrames(Video* c, Picture* frames, int time) {
+        VideoClear(c);
+        if (*(int*)((byte*)c + 528) != 0) {
+            Picture* mylist = *(Picture**)((byte*)c + 528);
+            void* anyvar;
+            if (mylist != null) {
+                anyvar = awm(mylist, 3U);
+            } else {
+                anyvar = null;
+            }
+        }
+        *(Picture**)((byte*)c + 528) = frames;
+        *(int*)((byte*)c + 8) = time;
+    }
+
+    internal static void EnergyDestroy(Energy* c) {
+        GraphDestroy((Graph*)c);
+    }
+
+    internal static void* EnergyAddVariable(Energy* c) {
+        void* pvVar1 = GraphAddNode((Graph*)c);
+        return pvVar1;
+    }
+
+    internal static void EnergyAddTerm1(Energy* c, void* x, double E0, double E1) {
+        GraphAddTweights((Graph*)c, x, E1, E0);
+    }
+
+    internal static void EnergyAddTerm2(Energy* c, void* x, void* y, double E00, double E01, double E10, double E11) {
+        GraphAddTweights((Graph*)c, x, E11, E00);
+        E01 = E01 - E00;
+        E10 = E10 - E11;
+        if (E01 < 0.0) {
+            GraphAddTweights((Graph*)c, x, 0.0, E01);
+            GraphAddTweights((Graph*)c, y, 0.0, -E01);
+            GraphAddEdge((Graph*)c, x, y, 0.0, E01 + E10);
+        } else {
+            if (E10 < 0.0) {
+                GraphAddTweights((Graph*)c, x, 0.0, -E10);
+                GraphAddTweights((Graph*)c, y, 0.0, E10);
+                GraphAddEdge((Graph*)c, x, y, E01 + E10, 0.0);
+            } else {
+                GraphAddEdge((Graph*)c, x, y, E01, E10);
+            }
+        }
+    }
+
+    internal static double EnergyValue(Energy* c) {
+        double retval = *(double*)((byte*)c + 56) + bjd((Graph*)c);
+        return retval;
+    }
+
+    internal static int EnergyGetVar(Energy* c, void* x) {
+        int iVar1 = (int)GraphWhatSegment((Graph*)c, x, Graph.termtype.SOURCE);
+        return iVar1;
+    }
+
+    internal static GCoptimization.DataCostFnFromArray* DataCostFnFromArrayInit(GCoptimization.DataCostFnFromArray* c, double* theArray, int num_labels) {
+        *(double**)c = theArray;
+        *(int*)((byte*)c + 4) = num_labels;
+        return c;
+    }
+
+    internal static GCoptimization.SmoothCostFnFromArray* SmoothCostFnFromArrayInit(GCoptimization.SmoothCostFnFromArray* c, double* theArray, int num_labels) {
+        *(double**)c = theArray;
+        *(int*)((byte*)c + 4) = num_labels;
+        return c;
+    }
+
+    internal static GCException* GCExceptionInit(GCException* c, sbyte* m) {
+        *(sbyte**)c = m;
+        return c;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool LinkedBlockListIsEmpty(LinkedBlockList* c) {
+        bool result;
+        if (*(int*)c == 0) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    internal static LinkedBlockList* LinkedBlockListInit(LinkedBlockList* c) {
+        *(int*)c = 0;
+        *((byte*)c + 4) = 4;
+        return c;
+    }
+
+    internal static void LinkedBlockListSetCursorToFront(LinkedBlockList* c) {
+        *(int*)((byte*)c + 8) = *(int*)c;
+        *((byte*)c + 5) = 0;
+    }
+
+    internal static long GetTime(long* _Time) {
+        long dVar1 = _time64(_Time);
+        return dVar1;
+    }
+
+    internal static double RunExpansion(GCoptimization* c, int max_num_iterations) {
+        double tmp;
+        int i = 1;
+        tmp = bec(c);
+        double thisRoundResult = tmp + 1.0;
+        while (thisRoundResult > tmp && i <= max_num_iterations) {
+            thisRoundResult = tmp;
+            tmp = bem(c);
+            i = i + 1;
+        }
+        return tmp;
+    }
+
+    internal static void SetLabelOrder(GCoptimization* c, [MarshalAs(UnmanagedType.U1)] bool RANDOM_LABEL_ORDER) {
+        *(int*)((byte*)c + 24) = (RANDOM_LABEL_ORDER ? 1 : 0);
+    }
+
+    internal static void* EnergyDeletingDestroy(Energy* c, uint A_0) {
+        EnergyDestroy(c);
+        if ((A_0 & 1U) != 0U) {
+            delete((void*)c);
+        }
+        void* pvVar1 = (void*)c;
+        return pvVar1;
+    }
+
+    internal static double RunSwap(GCoptimization* c, int max_num_iterations) {
+        double tmp;
+        int i = 1;
+        tmp = bec(c);
+        double thisRoundResult = tmp + 1.0;
+        while (thisRoundResult > tmp && i <= max_num_iterations) {
+            thisRoundResult = tmp;
+            tmp = beo(c);
+            i = i + 1;
+        }
+        return tmp;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool GridGraphReady(GCoptimizationGridGraph* c) {
+        beg((GCoptimization*)c);
+        bool result_97 = true;
+        return result_97;
+    }
+
+    internal static void GridGraphSetSmoothCostVH(GCoptimizationGridGraph* c, double* smoothArray, double* vCosts, double* hCosts) {
+        bdy((GCoptimization*)c, smoothArray);
+        *(int*)((byte*)c + 144) = 1;
+        bez(c, vCosts, hCosts);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool MultiGridGraphReady(GCoptimizationMultiGridGraph* c) {
+        beg((GCoptimization*)c);
+        bool result_97 = true;
+        return result_97;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool Grid3DGraphReady(GCoptimization3DGridGraph* c) {
+        beg((GCoptimization*)c);
+        bool result_97 = true;
+        return result_97;
+    }
+
+    internal static void Grid3DGraphSetSmoothCostVHT(GCoptimization3DGridGraph* c, double* smoothArray, double* vCosts, double* hCosts, double* tCosts) {
+        bdy((GCoptimization*)c, smoothArray);
+        *(int*)((byte*)c + 192) = 1;
+        bfn(c, vCosts, hCosts, tCosts);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool Seam2DGraphReady(GCoptimization2DSeamGraph* c) {
+        beg((GCoptimization*)c);
+        bool result_97 = true;
+        return result_97;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool FwdEnSeam2DGraphReady(GCoptimizationFwdEn2DSeamGraph* c) {
+        beg((GCoptimization*)c);
+        bool result_97 = true;
+        return result_97;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool Seam3DGraphReady(GCoptimization3DSeamGraph* c) {
+        beg((GCoptimization*)c);
+        bool result_97 = true;
+        return result_97;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool FwdEnSeam3DGraphReady(GCoptimizationFwdEn3DSeamGraph* c) {
+        beg((GCoptimization*)c);
+        bool result_97 = true;
+        return result_97;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool GeneralGraphReady(GCoptimizationGeneralGraph* c) {
+        beg((GCoptimization*)c);
+        if (*((byte*)c + 80) != 0) {
+            bgr(c);
+        }
+        bool result_97 = true;
+        return result_97;
+    }
+
+    internal static void DeleteDataCostFunction(void* f) {
+        delete(f);
+    }
+
+    internal static void SetupDataCostsFromFunction(GCoptimization* c, int size, int alpha_label, int beta_label, Energy* e, void** variables, int* activeSites) {
+        GCoptimization.DataCostFnFromFunction* xDataCost = *(GCoptimization.DataCostFnFromFunction**)((byte*)c + 36);
+        for (int i = 0; i < size; i = i + 1) {
+            EnergyAddTerm1(e, variables[i], bdf(xDataCost, activeSites[i], alpha_label), bdf(xDataCost, activeSites[i], beta_label));
+        }
+    }
+
+    internal static void DeleteDataCostFunctionExtra(void* f) {
+        delete(f);
+    }
+
+    internal static void SetupDataCostsFromFunctionExtra(GCoptimization* c, int size, int alpha_label, int beta_label, Energy* e, void** variables, int* activeSites) {
+        GCoptimization.DataCostFnFromFunctionExtra* xDataCost = *(GCoptimization.DataCostFnFromFunctionExtra**)((byte*)c + 36);
+        for (int i = 0; i < size; i = i + 1) {
+            EnergyAddTerm1(e, variables[i], bdh(xDataCost, activeSites[i], alpha_label), bdh(xDataCost, activeSites[i], beta_label));
+        }
+    }
+
+    internal static void DeleteDataCostArray(void* f) {
+        delete(f);
+    }
+
+    internal static void SetupDataCostsFromArray(GCoptimization* c, int size, int alpha_label, int beta_label, Energy* e, void** variables, int* activeSites) {
+        GCoptimization.DataCostFnFromArray* xDataCost = *(GCoptimization.DataCostFnFromArray**)((byte*)c + 36);
+        for (int i = 0; i < size; i = i + 1) {
+            EnergyAddTerm1(e, variables[i], bdd(xDataCost, activeSites[i], alpha_label), bdd(xDataCost, activeSites[i], beta_label));
+        }
+    }
+
+    internal static void DeleteSmoothCostArray(void* f) {
+        delete(f);
+    }
+
+    internal static void DeleteSmoothCostFunction(void* f) {
+        delete(f);
+    }
+
+    internal static void DeleteSmoothCostFunctionExtra(void* f) {
+        delete(f);
+    }
+
+    internal static void GraphDestroy(Graph* c) {
+        mh* nodes = *(mh**)c;
+        void* anyvar;
+        if (nodes != null) {
+            anyvar = NodeBlockDeletingDestroy(nodes, 1U);
+        } else {
+            anyvar = null;
+        }
+        mi* arcs = *(mi**)((byte*)c + 4);
+        if (arcs != null) {
+            anyvar = ArcBlockDeletingDestroy(arcs, 1U);
+        } else {
+            anyvar = null;
+        }
+    }
+
+    internal static void* NodeBlockDeletingDestroy(mh* c, uint A_0) {
+        bio(c);
+        if ((A_0 & 1U) != 0U) {
+            delete((void*)c);
+        }
+        void* pvVar1 = (void*)c;
+        return pvVar1;
+    }
+
+    internal static void* ArcBlockDeletingDestroy(mi* c, uint A_0) {
+        bir(c);
+        if ((A_0 & 1U) != 0U) {
+            delete((void*)c);
+        }
+        void* pvVar1 = (void*)c;
+        return pvVar1;
+    }
+
+    internal static void* GraphAddNode(Graph* c) {
+        Graph.node_st* node_pointer = bip(*(mh**)c, 1);
+        *(int*)node_pointer = 0;
+        *(double*)((byte*)node_pointer + 24) = 0.0;
+        void* pvVar1 = (void*)node_pointer;
+        return pvVar1;
+    }
+
+    internal static void GraphAddEdge(Graph* c, void* from, void* to, double cap, double rev_cap) {
+        Graph.arc_st* a = bis(*(mi**)((byte*)c + 4), 2);
+        Graph.arc_st* a_rev = (Graph.arc_st*)((byte*)a + 24);
+        *(Graph.arc_st**)((byte*)a + 8) = a_rev;
+        *(Graph.arc_st**)((byte*)a_rev + 8) = a;
+        *(Graph.arc_st**)((byte*)a + 4) = *(Graph.arc_st**)from;
+        *(Graph.arc_st**)from = a;
+        *(Graph.arc_st**)((byte*)a_rev + 4) = *(Graph.arc_st**)to;
+        *(Graph.arc_st**)to = a_rev;
+        *(void**)a = to;
+        *(void**)a_rev = from;
+        *(double*)((byte*)a + 16) = cap;
+        *(double*)((byte*)a_rev + 16) = rev_cap;
+    }
+
+    internal static void GraphSetTweights(Graph* c, void* i, double cap_source, double cap_sink) {
+        double eINLINE25_tmp;
+        if (cap_source < cap_sink) {
+            eINLINE25_tmp = cap_source;
+        } else {
+            eINLINE25_tmp = cap_sink;
+        }
+        *(double*)((byte*)c + 16) = *(double*)((byte*)c + 16) + eINLINE25_tmp;
+        *(double*)((byte*)i + 24) = cap_source - cap_sink;
+    }
+
+    internal static void GraphAddTweights(Graph* c, void* i, double cap_source, double cap_sink) {
+        double altered_cap = *(double*)((byte*)i + 24);
+        if (altered_cap > 0.0) {
+            cap_source = cap_source + altered_cap;
+        } else {
+            cap_sink = cap_sink - altered_cap;
+        }
+        double eINLINE29_tmp;
+        if (cap_source < cap_sink) {
+            eINLINE29_tmp = cap_source;
+        } else {
+            eINLINE29_tmp = cap_sink;
+        }
+        *(double*)((byte*)c + 16) = *(double*)((byte*)c + 16) + eINLINE29_tmp;
+        *(double*)((byte*)i + 24) = cap_source - cap_sink;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool LinkedBlockListHasNext(LinkedBlockList* c) {
+        bool result;
+        if (*(int*)((byte*)c + 8) != 0) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    internal static Graph.node_st* GraphNextActive(Graph* c) {
+        Graph.node_st* curr_active_node;
+        Graph.node_st* result;
+        while (true) {
+            curr_active_node = *(Graph.node_st**)((byte*)c + 24);
+            if (curr_active_node == null) {
+                curr_active_node = *(Graph.node_st**)((byte*)c + 28);
+                *(Graph.node_st**)((byte*)c + 24) = curr_active_node;
+                *(int*)((byte*)c + 32) = *(int*)((byte*)c + 36);
+                *(int*)((byte*)c + 28) = 0;
+                *(int*)((byte*)c + 36) = 0;
+                if (curr_active_node == null) {
+                    result = null;
+                    break;
+                }
+            }
+            if (*(Graph.node_st**)((byte*)curr_active_node + 8) == curr_active_node) {
+                *(int*)((byte*)c + 32) = 0;
+                *(int*)((byte*)c + 24) = 0;
+            } else {
+                *(int*)((byte*)c + 24) = *(int*)((byte*)curr_active_node + 8);
+            }
+            *(int*)((byte*)curr_active_node + 8) = 0;
+            if (*(int*)((byte*)curr_active_node + 4) != 0) {
+                result = curr_active_node;
+                break;
+            }
+        }
+        return result;
+    }
+
+    internal static void GraphMaxflowInit(Graph* c) {
+        *(int*)((byte*)c + 32) = 0;
+        *(int*)((byte*)c + 24) = 0;
+        *(int*)((byte*)c + 36) = 0;
+        *(int*)((byte*)c + 28) = 0;
+        *(int*)((byte*)c + 40) = 0;
+        for (Graph.node_st* i = NodeBlockScanFirst(*(mh**)c); i != null; i = bjh(*(mh**)c)) {
+            *(int*)((byte*)i + 8) = 0;
+            *(int*)((byte*)i + 12) = 0;
+            if (*(double*)((byte*)i + 24) > 0.0) {
+                *(short*)((byte*)i + 20) = 0;
+                *(int*)((byte*)i + 4) = 100;
+                bix(c, i);
+                *(int*)((byte*)i + 12) = 0;
+                *(int*)((byte*)i + 16) = 1;
+            } else {
+                if (*(double*)((byte*)i + 24) < 0.0) {
+                    *(short*)((byte*)i + 20) = 1;
+                    *(int*)((byte*)i + 4) = 100;
+                    bix(c, i);
+                    *(int*)((byte*)i + 12) = 0;
+                    *(int*)((byte*)i + 16) = 1;
+                } else {
+                    *(int*)((byte*)i + 4) = 0;
+                }
+            }
+        }
+        *(int*)((byte*)c + 48) = 0;
+    }
+
+    internal static void* NodePtrBlockDeletingDestroy(mj* c, uint A_0) {
+        bjj(c);
+        if ((A_0 & 1U) != 0U) {
+            delete((void*)c);
+        }
+        void* pvVar1 = (void*)c;
+        return pvVar1;
+    }
+
+    internal static Graph.termtype GraphWhatSegment(Graph* c, void* i, Graph.termtype defaultTerm) {
+        Graph.termtype result;
+        if (*(int*)((byte*)i + 4) == 0) {
+            result = defaultTerm;
+        } else {
+            if (*(int*)((byte*)i + 4) != 0 && *(short*)((byte*)i + 20) == 0) {
+                result = Graph.termtype.SOURCE;
+            } else {
+                result = Graph.termtype.SINK;
+            }
+        }
+        return result;
+    }
+
+    internal static Graph.node_st* NodeBlockScanFirst(mh* c) {
+        *(byte**)((byte*)c + 12) = *(byte**)((byte*)c + 4);
+        Graph.node_st* result;
+        if (*(int*)((byte*)c + 12) == 0) {
+            result = null;
+        } else {
+            *(byte**)((byte*)c + 16) = *(byte**)((byte*)c + 12) + 16;
+            Graph.node_st* eINLINE27_tmp = *(Graph.node_st**)((byte*)c + 16);
+            *(byte**)((byte*)c + 16) = *(byte**)((byte*)c + 16) + 32;
+            result = eINLINE27_tmp;
+        }
+        return result;
+    }
+
+    internal static void NodePtrBlockDelete(mj* c, Graph.nodeptr_st* t) {
+        *(Graph.nodeptr_st**)t = *(Graph.nodeptr_st**)((byte*)c + 8);
+        *(Graph.nodeptr_st**)((byte*)c + 8) = t;
+    }
+
+    internal static double GradientDiff(gradient2D* gradient, int x1, int y1, int x2, int y2, int l1, int l2) {
+        Matrix* gradX = *(Matrix**)gradient;
+        Matrix* gradY = *(Matrix**)((byte*)gradient + 4);
+        double result_98 = 0.0;
+        int cols = MatrixCols(gradX);
+        int rows = MatrixRows(gradX);
+        int xdiff_1 = x2 - x1;
+        int ydiff_1 = y2 - y1;
+        if (x2 + l2 > 0 && x2 + l2 <= cols && x1 + l1 + xdiff_1 > 0 && x1 + l1 + xdiff_1 <= cols) {
+            result_98 = result_98 + (pow(ape(gradX, y2, x2 + l2) - ape(gradX, y1 + ydiff_1, x1 + l1 + xdiff_1), 2) + pow(ape(gradY, y2, x2 + l2) - ape(gradY, y1 + ydiff_1, x1 + l1 + xdiff_1), 2));
+        } else {
+            result_98 = result_98 + 10000.0;
+        }
+        return result_98;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsInDllMain() {
+        bool result;
+        if (__native_dllmain_reason != uint.MaxValue) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsDllMainProcessAttach() {
+        bool result;
+        if (__native_dllmain_reason == 1U) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsDllMainProcessDetach() {
+        bool result;
+        if (__native_dllmain_reason == 0U) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsOutsideLoaderLock() {
+        bool result;
+        if (!IsInDllMain()) {
+            result = true;
+        } else {
+            result = !IsDllMainProcessAttach() && !IsDllMainProcessDetach();
+        }
+        return result;
+    }
+
+    internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException) {
+        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+    }
+
+    internal static void ThrowModuleLoadException(string errorMessage) {
+        throw new b.ModuleLoadException(errorMessage);
+    }
+
+    internal static void ThrowModuleLoadException(string errorMessage, Exception innerException) {
+        throw new b.ModuleLoadException(errorMessage, innerException);
+    }
+
+    internal static void RegisterModuleUninitializer(EventHandler handler) {
+        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+    }
+
+    [SecuritySafeCritical]
+    internal static Guid ToGuid(_GUID* guid) {
+        byte* bytes = (byte*)guid;
+        Guid retval = new Guid(*(uint*)guid, *(ushort*)(bytes + 4), *(ushort*)(bytes + 6), bytes[8], bytes[9], bytes[10], bytes[11], bytes[12], bytes[13], bytes[14], bytes[15]);
+        return retval;
+    }
+
+    [SecuritySafeCritical]
+    internal static int KeepAliveCallback(void* cookie) {
+        GC.KeepAlive((object)int.MaxValue);
+        return 0;
+    }
+
+    [SecuritySafeCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsReadyToInitialize() {
+        bool result_100;
+        if ((!bkj() || alg) && (!bkk() || ali || __native_startup_state != __enative_startup_state.__uninitialized)) {
+            result_100 = false;
+        } else {
+            result_100 = true;
+        }
+        return result_100;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsAppDomainInitialized() {
+        bool result = alh;
+        return result;
+    }
+
+    internal static void ClearDomainInitialized() {
+        domainInitialized = 0;
+    }
+
+    internal static void ClearUninitStarted() {
+        uninitStarted = 0;
+    }
+
+    internal static void ClearProcessInitialized() {
+        processInitialized = false;
+    }
+
+    internal static void ResetDomainInitState() {
+        domainInitState = b.Progress.State.Uninitialized;
+    }
+
+    internal static void ResetProcessInitState() {
+        processInitState = b.Progress.State.Uninitialized;
+    }
+
+    internal static void ResetVtablesInitState() {
+        vtablesInitState = b.Progress.State.Uninitialized;
+    }
+
+    internal static void ResetNativeInitState() {
+        nativeInitState = b.Progress.State.Uninitialized;
+    }
+
+    [SecurityCritical]
+    internal static void InitializeDefaultDomain(b.LanguageSupport* c) {
+        GcHandleSetTarget((mv*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        bkn();
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void InitializeUninitializer(b.LanguageSupport* c) {
+        EventHandler handler = null;
+        GcHandleSetTarget((mv*)c, "The C++ module failed to load during registration for the unload events.\n");
+        handler = new EventHandler(OnDomainUnload);
+        RegisterModuleUninitializer(handler);
+    }
+
+    [SecurityCritical]
+    internal static void RunAppExitCallbacks() {
+        _app_exit_callback();
+    }
+
+    [SecurityCritical]
+    internal static int UninitializeDefaultDomain(void* cookie) {
+        Debug.Assert(AppDomain.CurrentDomain.IsDefaultAppDomain(), "This function must be called in the default domain");
+        _exit_callback();
+        alg = false;
+        if (alr) {
+            _cexit();
+            __native_startup_state = __enative_startup_state.__uninitialized;
+            alr = false;
+        }
+        ali = false;
+        return 0;
+    }
+
+    [PrePrepareMethod]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    internal static void OnDomainUnload(object source, EventArgs arguments) {
+        if (domainInitialized != 0 && Interlocked.Exchange(ref uninitStarted, 1) == 0) {
+            bool finalThreadDomainContext = Interlocked.Decrement(ref alj) == 0;
+            RunAppExitCallbacks();
+            if (finalThreadDomainContext) {
+                ble();
+            }
+        }
+    }
+
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void CleanupOnFailure(b.LanguageSupport* c, Exception innerException) {
+        Exception handlerException = null;
+        try {
+            bool finalThreadDomainContext = Interlocked.Decrement(ref alj) == 0;
+            RunAppExitCallbacks();
+            if (finalThreadDomainContext) {
+                ble();
+            }
+        }
+        catch (Exception exception) {
+            handlerException = exception;
+            ThrowNestedModuleLoadException(innerException, handlerException);
+        }
+        catch {
+            ThrowNestedModuleLoadException(innerException, null);
+        }
+    }
+
+    [SecurityCritical]
+    internal static b.LanguageSupport* LanguageSupportInit(b.LanguageSupport* c) {
+        GcHandleInit((mv*)c);
+        return c;
+    }
+
+    [SecurityCritical]
+    internal static void LanguageSupportDestroy(b.LanguageSupport* c) {
+        GcHandleFree((mv*)c);
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    internal static void LanguageSupportInitialize(b.LanguageSupport* c) {
+        bool exceptionHandlerComplete = false;
+        RuntimeHelpers.PrepareConstrainedRegions();
+        try {
+            GcHandleSetTarget((mv*)c, "The C++ module failed to load.\n");
+            RuntimeHelpers.PrepareConstrainedRegions();
+            try {
+            }
+            finally {
+                Interlocked.Increment(ref alj);
+                exceptionHandlerComplete = true;
+            }
+            blb(c);
+        }
+        catch (Exception exception) {
+            if (exceptionHandlerComplete) {
+                CleanupOnFailure(c, exception);
+            }
+            ThrowModuleLoadException(GcHandleTarget((mv*)c), exception);
+        }
+        catch {
+            if (exceptionHandlerComplete) {
+                CleanupOnFailure(c, null);
+            }
+            ThrowModuleLoadException(GcHandleTarget((mv*)c), (Exception)null);
+        }
+    }
+
+    [SecuritySafeCritical]
+    [DebuggerStepThrough]
+    internal static mv* GcHandleInit(mv* c) {
+        IntPtr gcHandlePtr = (IntPtr)GCHandle.Alloc(null);
+        *(void**)c = gcHandlePtr.ToPointer();
+        return c;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void GcHandleFree(mv* c) {
+        IntPtr self = new IntPtr(*(void**)c);
+        GCHandle handle = (GCHandle)self;
+        handle.Free();
+        *(int*)c = 0;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static mv* GcHandleSetTarget(mv* c, string t) {
+        IntPtr self = new IntPtr(*(void**)c);
+        GCHandle handle = (GCHandle)self;
+        handle.Target = t;
+        mv* result_101 = c;
+        return result_101;
+    }
+
+    [SecuritySafeCritical]
+    internal static string GcHandleTarget(mv* c) {
+        IntPtr self = new IntPtr(*(void**)c);
+        GCHandle handle = (GCHandle)self;
+        string result_101 = (string)handle.Target;
+        return result_101;
+    }
+
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    [SecurityPermission(SecurityAction.Assert, UnmanagedCode = true)]
+    internal static int FilterNativeException(_EXCEPTION_POINTERS* pExPtrs) {
+        EHExceptionRecord* pExRecord = *(EHExceptionRecord**)pExPtrs;
+        if (*(int*)pExRecord == -529697949) {
+            terminate();
+        }
+        return 0;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static ValueType GetLockHandle() {
+        ValueType valType;
+        if (lockHandle != null) {
+            IntPtr gchPtr = new IntPtr(lockHandle);
+            valType = (ValueType)GCHandle.FromIntPtr(gchPtr);
+        } else {
+            valType = null;
+        }
+        return valType;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void SetLock(object value) {
+        lockHandle = null;
+        blr(value);
+    }
+
+    [SecuritySafeCritical]
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsLockInitialized() {
+        bool result;
+        if (bls() != null) {
+            result = true;
+        } else {
+            result = false;
+        }
+        return result;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void AddLockRef() {
+        if (!IsLockInitialized()) {
+            SetLock(new object());
+            lockRefCount = 0;
+        }
+        lockRefCount = lockRefCount + 1;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void ReleaseLockRef() {
+        Debug.Assert(lockRefCount > 0, "Reference count must be greater than zero");
+        lockRefCount = lockRefCount - 1;
+        if (lockRefCount == 0) {
+            Debug.Assert(IsLockInitialized(), "Lock must be initialized");
+            blt();
+        }
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void EnterLock() {
+        Monitor.Enter(bls());
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void ExitLock() {
+        Monitor.Exit(bls());
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryEnterLock() {
+        bool result = false;
+        if (IsLockInitialized()) {
+            EnterLock();
+            result = true;
+        }
+        return result;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryExitLock() {
+        bool result = false;
+        if (IsLockInitialized()) {
+            ExitLock();
+            result = true;
+        }
+        return result;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool InitializeLock() {
+        AddLockRef();
+        bool result = IsLockInitialized();
+        return result;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void ReleaseLock() {
+        ReleaseLockRef();
+    }
+
+    [SecurityCritical]
+    internal static int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e) {
+        bool ownsLock = true;
+        int result;
+        delegate*<void> registered = null;
+        if (func == null) {
+            result = -1;
+        } else {
+            if (TryEnterLock() == ownsLock) {
+                try {
+                    try {
+                        delegate*<void>* __onexitbase = (delegate*<void>*)DecodePointer((void*)*__ponexitbegin_e);
+                        delegate*<void>* __onexittop = (delegate*<void>*)DecodePointer((void*)*__ponexitend_e);
+                        if (*__pexit_list_size - 1U < (uint)((byte*)__onexittop - (byte*)__onexitbase) / 4U) {
+                            try {
+                                uint a_ulSize;
+                                if (*__pexit_list_size * 4U < 2048U) {
+                                    a_ulSize = *__pexit_list_size * 4U;
+                                } else {
+                                    a_ulSize = 2048U;
+                                }
+                                IntPtr ptrReallocSize = new IntPtr((int)(*__pexit_list_size * 4U + a_ulSize));
+                                IntPtr ptrFromFixedPtr = new IntPtr((void*)__onexitbase);
+                                IntPtr ptrTemp2 = Marshal.ReAllocHGlobal(ptrFromFixedPtr, ptrReallocSize);
+                                __onexittop = (delegate*<void>*)((byte*)ptrTemp2.ToPointer() + ((byte*)__onexittop - (byte*)__onexitbase));
+                                __onexitbase = (delegate*<void>*)ptrTemp2.ToPointer();
+                                uint size_inc;
+                                if (512U < *__pexit_list_size) {
+                                    size_inc = 512U;
+                                } else {
+                                    size_inc = *__pexit_list_size;
+                                }
+                                *__pexit_list_size = *__pexit_list_size + size_inc;
+                            }
+                            catch (OutOfMemoryException) {
+                                IntPtr ptrReallocSize = new IntPtr((int)(*__pexit_list_size * 4U + 8U));
+                                IntPtr ptrFromFixedPtr = new IntPtr((void*)__onexitbase);
+                                IntPtr ptrTemp2 = Marshal.ReAllocHGlobal(ptrFromFixedPtr, ptrReallocSize);
+                                __onexittop = (delegate*<void>*)((byte*)ptrTemp2.ToPointer() + ((byte*)__onexittop - (byte*)__onexitbase));
+                                __onexitbase = (delegate*<void>*)ptrTemp2.ToPointer();
+                                *__pexit_list_size = *__pexit_list_size + 4U;
+                            }
+                        }
+                        *__onexittop = func;
+                        __onexittop = __onexittop + 1;
+                        registered = func;
+                        *__ponexitbegin_e = (delegate*<void>*)EncodePointer((void*)__onexitbase);
+                        *__ponexitend_e = (delegate*<void>*)EncodePointer((void*)__onexittop);
+                    }
+                    catch (OutOfMemoryException) {
+                    }
+                }
+                finally {
+                    TryExitLock();
+                }
+            }
+            if (registered == null) {
+                result = -1;
+            } else {
+                result = 0;
+            }
+        }
+        return result;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static int _initatexit_m() {
+        bool ownsLock = true;
+        Debug.Assert(AppDomain.CurrentDomain.IsDefaultAppDomain(), "This function must be called in the default domain");
+        int retVal = 0;
+        if (InitializeLock() == ownsLock) {
+            IntPtr ptrFromFixedPtr = Marshal.AllocHGlobal(128);
+            alw = (delegate*<void>*)EncodePointer(ptrFromFixedPtr.ToPointer());
+            alx = alw;
+            alv = 32U;
+            retVal = 1;
+        }
+        return retVal;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static int _initatexit_app_domain() {
+        bool ownsLock = true;
+        if (InitializeLock() == ownsLock) {
+            IntPtr ptrFromFixedPtr = Marshal.AllocHGlobal(128);
+            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(ptrFromFixedPtr.ToPointer());
+            __onexitend_app_domain = __onexitbegin_app_domain;
+            __exit_list_size_app_domain = 32U;
+        }
+        return 1;
+    }
+
+    [DebuggerStepThrough]
+    internal static ModuleHandle GetThisModuleHandle() {
+        ModuleHandle result = typeof(b.ThisModule).Module.ModuleHandle;
+        return result;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static delegate*<void*> ResolveMethodPointer(delegate*<void*> methodToken) {
+        ModuleHandle module = GetThisModuleHandle();
+        RuntimeMethodHandle methodHandle = module.ResolveMethodHandle((int)methodToken);
+        IntPtr functionPointer = methodHandle.GetFunctionPointer();
+        delegate*<void*> pvVar1 = (delegate*<void*>)functionPointer.ToPointer();
+        return pvVar1;
+    }
+}
