@@ -55,6 +55,7 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern std._Container_base12* ContainerBaseInit(std._Container_base12* p0);
 
+    [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void ContainerBaseRelease(std._Container_base12* p0);
 
@@ -104,6 +105,7 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern long StreamBufPutn(std.dx* p0, sbyte* p1, long p2);
 
+    [DllImport("msvcrt", EntryPoint = "malloc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void* @new(uint p0);
 
@@ -119,6 +121,7 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void __CxxUnregisterExceptionObject(void* p0, int p1);
 
+    [DllImport("msvcrt", EntryPoint = "free")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void delete(void* p0);
 
@@ -131,19 +134,24 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern int __CxxRegisterExceptionObject(void* p0, void* p1);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern uint strlen(sbyte* p0);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern double pow(double p0, double p1);
 
+    [DllImport("msvcrt", EntryPoint = "malloc")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void* NewArray(uint p0);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void* memmove(void* p0, void* p1, uint p2);
 
+    [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void __ExceptionPtrCopy(void* p0, void* p1);
 
@@ -151,6 +159,7 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool UncaughtException();
 
+    [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void ThrowLengthError(sbyte* p0);
 
@@ -160,18 +169,22 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void LockitRelease(std._Lockit* p0);
 
+    [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void ThrowOutOfRange(sbyte* p0);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern std.exception* ExceptionCopy(std.exception* p0, std.exception* p1);
 
+    [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void ExceptionDestroy(std.exception* p0);
 
+    [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void ThrowBadAlloc();
 
+    [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern sbyte* GenericErrorName(int p0);
 
@@ -184,36 +197,45 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern sbyte* SystemErrorName(int p0);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void* memcpy(void* p0, void* p1, uint p2);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern double fabs(double p0);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern int fclose(_iobuf* p0);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern int abs(int p0);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern uint fwrite(void* p0, uint p1, uint p2, _iobuf* p3);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern double floor(double p0);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void* memset(void* p0, int p1, uint p2);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern _iobuf* fopen(sbyte* p0, sbyte* p1);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern sbyte* strncpy(sbyte* p0, sbyte* p1, uint p2);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern double ceil(double p0);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern sbyte* strcat(sbyte* p0, sbyte* p1);
 
@@ -223,6 +245,7 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern std._Iterator_base12** ContainerBaseFirstIterator(std._Container_base12* p0);
 
+    [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void ContainerBaseSwap(std._Container_base12* p0, std._Container_base12* p1);
 
@@ -232,15 +255,19 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void exit(int p0);
 
+    [DllImport("KERNEL32.dll")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern int FindNextFileA(void* p0, _WIN32_FIND_DATAA* p1);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern double exp(double p0);
 
+    [DllImport("KERNEL32.dll")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void* FindFirstFileA(sbyte* p0, _WIN32_FIND_DATAA* p1);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern int strcmp(sbyte* p0, sbyte* p1);
 
@@ -250,24 +277,31 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern double log(double p0);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern int memcmp(void* p0, void* p1, uint p2);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern double sqrt(double p0);
 
+    [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern sbyte* itoa(int p0, sbyte* p1, int p2);
 
+    [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern long _time64(long* p0);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void srand(uint p0);
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern int rand();
 
+    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern double atof(sbyte* p0);
 
@@ -278,6 +312,7 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void _amsg_exit(int p0);
 
+    [DllImport("stubs")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void __security_init_cookie();
@@ -285,12 +320,14 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void Sleep(uint p0);
 
+    [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void _cexit();
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
+    [DllImport("msvcrt", EntryPoint = "abort")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void terminate();
 
