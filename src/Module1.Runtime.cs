@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 
 unsafe internal partial class Module1
 {
@@ -9,59 +12,486 @@ unsafe internal partial class Module1
     internal static int alj;
     internal static bool alr;
     internal static uint alv;
-    internal static delegate*<void>* alw;
-    internal static delegate*<void>* alx;
+    internal static void** alw;
+    internal static void** alx;
     internal static __enative_startup_state __native_startup_state;
     internal static uint __native_dllmain_reason = uint.MaxValue;
+    [FixedAddressValueType]
+    internal static std._Generic_error_category _Generic_object;
+    [FixedAddressValueType]
+    internal static std._System_error_category _System_object;
+    // Initialiser tables as void*: Mono cannot load an array of function pointers.
+    internal static void*[] __xi = { (delegate*<void>)&__security_init_cookie };
+    internal static void*[] __xc_mp = { (delegate*<void>)&GenericObjectInit, (delegate*<void>)&SystemObjectInit };
+    internal static sbyte* invalidStringPosition = CString("invalid string position");
+    internal static sbyte* stringTooLong = CString("string too long");
+    internal static sbyte* invalidVectorSubscript = CString("invalid vector<T> subscript");
+    internal static sbyte* vectorTooLong = CString("vector<T> too long");
 
-    internal static void ara(std.dd* c, uint _Newsize) { throw new NotImplementedException(); }
-    internal static void arm(std.dp* c, uint _Newsize) { throw new NotImplementedException(); }
-    internal static void ard(std.dd* c) { throw new NotImplementedException(); }
-    internal static void arc(std.dd* c) { throw new NotImplementedException(); }
-    internal static void asg(std.dp* c) { throw new NotImplementedException(); }
-    internal static void aro(std.dp* c) { throw new NotImplementedException(); }
-    internal static uint arz(std.dd* c) { throw new NotImplementedException(); }
-    internal static uint ase(std.dp* c) { throw new NotImplementedException(); }
-    internal static void asa(std.dd* c, uint _Newsize, uint _Oldlen) { throw new NotImplementedException(); }
-    internal static void asf(std.dp* c, uint _Newsize, uint _Oldlen) { throw new NotImplementedException(); }
-    internal static void aqc(std.dd* c, bool _Built, uint _Newsize) { throw new NotImplementedException(); }
-    internal static void aql(std.dp* c, bool _Built, uint _Newsize) { throw new NotImplementedException(); }
-    internal static void apo(std.dd* c) { throw new NotImplementedException(); }
-    internal static std.dd* apn(std.dd* c, std.dd* _Right) { throw new NotImplementedException(); }
-    internal static std.dd* aqy(std.dd* c, sbyte* _Ptr) { throw new NotImplementedException(); }
-    internal static int azo(std.dd* c, uint _Off, uint _N0, sbyte* _Ptr, uint _Count) { throw new NotImplementedException(); }
-    internal static void amq(std._Iterator_base12* c, std._Iterator_base12* _Right) { throw new NotImplementedException(); }
-    internal static void amr(std._Iterator_base12* c) { throw new NotImplementedException(); }
-    internal static std.ff* aps(std.ff* c, std.ff* _Right) { throw new NotImplementedException(); }
-    internal static std.fi* aqw(std.fi* c, std.fi* _Right) { throw new NotImplementedException(); }
-    internal static void auh(std.fk* c, sbyte** _Ptr, sbyte** _V0) { throw new NotImplementedException(); }
-    internal static void auj(std.fs* c, char** _Ptr, char** _V0) { throw new NotImplementedException(); }
-    internal static void axj(std.ju* c) { throw new NotImplementedException(); }
-    internal static uint azy(std.ju* c) { throw new NotImplementedException(); }
-    internal static void bab(std.ju* c) { throw new NotImplementedException(); }
-    internal static void baa(std.ju* c, uint _Count) { throw new NotImplementedException(); }
-    internal static void bbj(std.ka* c, std.dd* _Ptr, std.dd* _V0) { throw new NotImplementedException(); }
-    internal static void bbi(std.ka* c, std.dd* _Ptr, std.dd* _V0) { throw new NotImplementedException(); }
-    internal static void bbs(std.ka* c, std.dd* _Ptr, std.dd* _V0) { throw new NotImplementedException(); }
-    internal static std.dd* bbl(std.dd* _First, std.dd* _Last, std.dd* _Dest, std.jx* _Al, std.dd* A_4, std._Nonscalar_ptr_iterator_tag A_5) { throw new NotImplementedException(); }
-    internal static void anb(std.error_category* c) { throw new NotImplementedException(); }
-    internal static std.error_category* aof() { throw new NotImplementedException(); }
-    internal static std.error_category* aog() { throw new NotImplementedException(); }
-    internal static void blb(b.LanguageSupport* c) { throw new NotImplementedException(); }
-    internal static void bkn() { throw new NotImplementedException(); }
-    internal static bool bkj() { throw new NotImplementedException(); }
-    internal static bool bkk() { throw new NotImplementedException(); }
-    internal static void ble() { throw new NotImplementedException(); }
-    internal static object bls() { throw new NotImplementedException(); }
-    internal static void blr(object value) { throw new NotImplementedException(); }
-    internal static void blt() { throw new NotImplementedException(); }
-    internal static void _exit_callback() { throw new NotImplementedException(); }
-    internal static void _app_exit_callback() { throw new NotImplementedException(); }
+    static Module1() {
+        b.LanguageSupport languageSupport;
+        LanguageSupportInit(&languageSupport);
+        try {
+            LanguageSupportInitialize(&languageSupport);
+        }
+        finally {
+            LanguageSupportDestroy(&languageSupport);
+        }
+    }
+
+    internal static void ara(std.dd* c, uint _Newsize) {
+        *(uint*)((byte*)c + 20) = _Newsize;
+        StringMutablePtr((std.fr*)c)[_Newsize] = 0;
+    }
+
+    internal static void arm(std.dp* c, uint _Newsize) {
+        *(uint*)((byte*)c + 20) = _Newsize;
+        WideStringMutablePtr((std.fy*)c)[_Newsize] = '\0';
+    }
+
+    internal static void ard(std.dd* c) {
+        ThrowOutOfRange(invalidStringPosition);
+    }
+
+    internal static void arc(std.dd* c) {
+        ThrowLengthError(stringTooLong);
+    }
+
+    internal static void asg(std.dp* c) {
+        ThrowOutOfRange(invalidStringPosition);
+    }
+
+    internal static void aro(std.dp* c) {
+        ThrowLengthError(stringTooLong);
+    }
+
+    internal static uint arz(std.dd* c) {
+        std.fo _Al;
+        uint _Num = CharMaxSize(GetCharAllocator((std.fm*)c, &_Al));
+        return _Num <= 1U ? 1U : _Num - 1U;
+    }
+
+    internal static uint ase(std.dp* c) {
+        std.fv _Al;
+        uint _Num = WideMaxSize(GetWideAllocator((std.fu*)c, &_Al));
+        return _Num <= 1U ? 1U : _Num - 1U;
+    }
+
+    internal static void asa(std.dd* c, uint _Newsize, uint _Oldlen) {
+        uint _Myres = *(uint*)((byte*)c + 24);
+        uint _Newres = _Newsize | 15U;
+        if (arz(c) < _Newres) {
+            _Newres = _Newsize;
+        } else if (_Newres / 3U < _Myres / 2U) {
+            _Newres = _Myres <= arz(c) - _Myres / 2U ? _Myres + _Myres / 2U : arz(c);
+        }
+        std.fo _Al;
+        sbyte* _Ptr = CharAllocate(GetCharAllocator((std.fm*)c, &_Al), _Newres + 1U);
+        CharCopy(_Ptr, StringMutablePtr((std.fr*)c), _Oldlen);
+        aqc(c, true, 0U);
+        CharAllocConstruct(&_Al, (sbyte**)((byte*)c + 4), &_Ptr);
+        *(uint*)((byte*)c + 24) = _Newres;
+        ara(c, _Oldlen);
+    }
+
+    internal static void asf(std.dp* c, uint _Newsize, uint _Oldlen) {
+        uint _Myres = *(uint*)((byte*)c + 24);
+        uint _Newres = _Newsize | 7U;
+        if (ase(c) < _Newres) {
+            _Newres = _Newsize;
+        } else if (_Newres / 3U < _Myres / 2U) {
+            _Newres = _Myres <= ase(c) - _Myres / 2U ? _Myres + _Myres / 2U : ase(c);
+        }
+        std.fv _Al;
+        char* _Ptr = WideAllocate(GetWideAllocator((std.fu*)c, &_Al), _Newres + 1U);
+        WideCopy(_Ptr, WideStringMutablePtr((std.fy*)c), _Oldlen);
+        aql(c, true, 0U);
+        WideAllocConstruct(&_Al, (char**)((byte*)c + 4), &_Ptr);
+        *(uint*)((byte*)c + 24) = _Newres;
+        arm(c, _Oldlen);
+    }
+
+    internal static void aqc(std.dd* c, bool _Built, uint _Newsize) {
+        if (_Built && 16U <= *(uint*)((byte*)c + 24)) {
+            sbyte* _Ptr = *(sbyte**)((byte*)c + 4);
+            std.fo _Al;
+            CharAllocDestroy(GetCharAllocator((std.fm*)c, &_Al), (sbyte**)((byte*)c + 4));
+            CharCopy((sbyte*)((byte*)c + 4), _Ptr, _Newsize);
+            CharDeallocate(&_Al, _Ptr, *(uint*)((byte*)c + 24) + 1U);
+        }
+        *(uint*)((byte*)c + 24) = 15U;
+        ara(c, _Newsize);
+    }
+
+    internal static void aql(std.dp* c, bool _Built, uint _Newsize) {
+        if (_Built && 8U <= *(uint*)((byte*)c + 24)) {
+            char* _Ptr = *(char**)((byte*)c + 4);
+            std.fv _Al;
+            WideAllocDestroy(GetWideAllocator((std.fu*)c, &_Al), (char**)((byte*)c + 4));
+            WideCopy((char*)((byte*)c + 4), _Ptr, _Newsize);
+            WideDeallocate(&_Al, _Ptr, *(uint*)((byte*)c + 24) + 1U);
+        }
+        *(uint*)((byte*)c + 24) = 7U;
+        arm(c, _Newsize);
+    }
+
+    internal static void ContainerProxyAlloc(void* c) {
+        std._Container_proxy* _Proxy = ContainerProxyInit(AllocateProxies(1U, null));
+        *(void**)_Proxy = c;
+        *(std._Container_proxy**)c = _Proxy;
+    }
+
+    internal static void ContainerProxyFree(void* c) {
+        std.gf _Alproxy;
+        ProxyAllocatorDeallocate(ProxyAllocatorInit(&_Alproxy), *(std._Container_proxy**)c, 1U);
+        *(int*)c = 0;
+    }
+
+    internal static void apo(std.dd* c) {
+        aqc(c, true, 0U);
+        StringValDestroy((std.fr*)c);
+        ContainerProxyFree(c);
+    }
+
+    internal static std.dd* apn(std.dd* c, std.dd* _Right) {
+        ContainerProxyAlloc(c);
+        aqc(c, false, 0U);
+        return StringAssign(c, _Right, 0U, sk);
+    }
+
+    internal static std.dd* StringInit(std.dd* c, sbyte* _Ptr) {
+        ContainerProxyAlloc(c);
+        aqc(c, false, 0U);
+        return aqy(c, _Ptr);
+    }
+
+    internal static std.dd* aqy(std.dd* c, sbyte* _Ptr) {
+        uint _Count = CharLength(_Ptr);
+        if (StringInside(c, _Ptr)) {
+            return StringAppend(c, c, (uint)(_Ptr - StringMutablePtr((std.fr*)c)), _Count);
+        }
+        if (sk - *(uint*)((byte*)c + 20) <= _Count) {
+            arc(c);
+        }
+        uint _Num = *(uint*)((byte*)c + 20) + _Count;
+        if (0U < _Count && StringGrow(c, _Num, false)) {
+            CharCopy(StringMutablePtr((std.fr*)c) + *(int*)((byte*)c + 20), _Ptr, _Count);
+            ara(c, _Num);
+        }
+        return c;
+    }
+
+    internal static int azo(std.dd* c, uint _Off, uint _N0, sbyte* _Ptr, uint _Count) {
+        uint _Mysize = *(uint*)((byte*)c + 20);
+        if (_Mysize < _Off) {
+            ard(c);
+        }
+        if (_Mysize - _Off < _N0) {
+            _N0 = _Mysize - _Off;
+        }
+        int _Ans = CharCompare(StringPtr((std.fr*)c) + _Off, _Ptr, _N0 < _Count ? _N0 : _Count);
+        return _Ans != 0 ? _Ans : _N0 < _Count ? -1 : _N0 == _Count ? 0 : 1;
+    }
+
+    internal static void amq(std._Iterator_base12* c, std._Iterator_base12* _Right) {
+        std._Container_proxy* _Proxy = *(std._Container_proxy**)_Right;
+        if (*(std._Container_proxy**)c != _Proxy) {
+            amr(c);
+            if (_Proxy != null) {
+                *IteratorBaseNext(c) = *(std._Iterator_base12**)((byte*)_Proxy + 4);
+                *(std._Iterator_base12**)((byte*)_Proxy + 4) = c;
+                *(std._Container_proxy**)c = _Proxy;
+            }
+        }
+    }
+
+    internal static void amr(std._Iterator_base12* c) {
+        std._Container_proxy* _Proxy = *(std._Container_proxy**)c;
+        if (_Proxy != null) {
+            std._Iterator_base12** _Pnext = (std._Iterator_base12**)((byte*)_Proxy + 4);
+            while (*_Pnext != null && *_Pnext != c) {
+                _Pnext = IteratorBaseNext(*_Pnext);
+            }
+            *_Pnext = *IteratorBaseNext(c);
+            IteratorBaseClearProxy(c);
+        }
+    }
+
+    internal static std.ff* aps(std.ff* c, std.ff* _Right) {
+        StringIteratorBaseCopy((std.fh*)c, (std.fh*)_Right);
+        *(int*)((byte*)c + 8) = *(int*)((byte*)_Right + 8);
+        return c;
+    }
+
+    internal static std.fi* aqw(std.fi* c, std.fi* _Right) {
+        WideIteratorBaseCopy((std.fj*)c, (std.fj*)_Right);
+        *(int*)((byte*)c + 8) = *(int*)((byte*)_Right + 8);
+        return c;
+    }
+
+    internal static void auh(std.fk* c, sbyte** _Ptr, sbyte** _V0) {
+        *_Ptr = *_V0;
+    }
+
+    internal static void auj(std.fs* c, char** _Ptr, char** _V0) {
+        *_Ptr = *_V0;
+    }
+
+    internal static void axj(std.ju* c) {
+        ThrowOutOfRange(invalidVectorSubscript);
+    }
+
+    internal static uint azy(std.ju* c) {
+        std.jx _Al;
+        return StringVectorMaxSize(GetStringAllocator((std.jv*)c, &_Al));
+    }
+
+    internal static void bab(std.ju* c) {
+        ThrowLengthError(vectorTooLong);
+    }
+
+    internal static void baa(std.ju* c, uint _Count) {
+        std.jx _Al;
+        std.dd* _Ptr = StringVectorAllocate(GetStringAllocator((std.jv*)c, &_Al), _Count);
+        std.dd* _First = *(std.dd**)((byte*)c + 4);
+        std.dd* _Last = *(std.dd**)((byte*)c + 8);
+        std.dd* _Newlast = UninitializedCopyStrings(_First, _Last, _Ptr, &_Al);
+        if (_First != null) {
+            DestroyStringRange(_First, _Last, &_Al);
+            StringVectorDeallocate(&_Al, _First, StringVectorCapacity(c));
+        }
+        // orphans the iterators, as _Orphan_all (ContainerBaseOrphanAll has no stand-in)
+        ContainerBaseRelease((std._Container_base12*)c);
+        *(byte**)((byte*)c + 12) = (byte*)_Ptr + _Count * 28U;
+        *(std.dd**)((byte*)c + 8) = _Newlast;
+        *(std.dd**)((byte*)c + 4) = _Ptr;
+    }
+
+    internal static void bbj(std.ka* c, std.dd* _Ptr, std.dd* _V0) {
+        apn(_Ptr, _V0);
+    }
+
+    internal static void bbi(std.ka* c, std.dd* _Ptr, std.dd* _V0) {
+        ContainerProxyAlloc(_Ptr);
+        memcpy((byte*)_Ptr + 4, (byte*)_V0 + 4, 24U);
+        aqc(_V0, false, 0U);
+    }
+
+    internal static void bbs(std.ka* c, std.dd* _Ptr, std.dd* _V0) {
+        apn(_Ptr, _V0);
+    }
+
+    internal static std.dd* bbl(std.dd* _First, std.dd* _Last, std.dd* _Dest, std.jx* _Al, std.dd* A_4, std._Nonscalar_ptr_iterator_tag A_5) {
+        for (; _First != _Last; _First = (std.dd*)((byte*)_First + 28)) {
+            StringAllocConstruct(_Al, _Dest, _First);
+            _Dest = (std.dd*)((byte*)_Dest + 28);
+        }
+        return _Dest;
+    }
+
+    internal static std.ju* StringVectorInit(std.ju* c) {
+        ContainerProxyAlloc(c);
+        memset((byte*)c + 4, 0, 12U);
+        return c;
+    }
+
+    internal static void StringVectorPushBack(std.ju* c, std.dd* _Val) {
+        bool _Inside = StringVectorInside(c, _Val);
+        int _Idx = (int)((byte*)_Val - *(byte**)((byte*)c + 4));
+        StringVectorReserveExtra(c, 1U);
+        if (_Inside) {
+            _Val = (std.dd*)(*(byte**)((byte*)c + 4) + _Idx);
+        }
+        std.jx _Al;
+        StringAllocConstruct(GetStringAllocator((std.jv*)c, &_Al), *(std.dd**)((byte*)c + 8), _Val);
+        *(byte**)((byte*)c + 8) = *(byte**)((byte*)c + 8) + 28;
+    }
+
+    internal static void StringVectorDestroy(std.ju* c) {
+        std.dd* _First = *(std.dd**)((byte*)c + 4);
+        if (_First != null) {
+            std.jx _Al;
+            DestroyStringRange(_First, *(std.dd**)((byte*)c + 8), GetStringAllocator((std.jv*)c, &_Al));
+            StringVectorDeallocate(&_Al, _First, StringVectorCapacity(c));
+            memset((byte*)c + 4, 0, 12U);
+        }
+        StringVectorValDestroy((std.jw*)c);
+        ContainerProxyFree(c);
+    }
+
+    internal static void anb(std.error_category* c) {
+    }
+
+    internal static std.error_category* aof() {
+        fixed (std._Generic_error_category* _Obj = &_Generic_object) {
+            return (std.error_category*)_Obj;
+        }
+    }
+
+    internal static std.error_category* aog() {
+        fixed (std._System_error_category* _Obj = &_System_object) {
+            return (std.error_category*)_Obj;
+        }
+    }
+
+    // The categories have no v-table here: constructing one is registering its destructor.
+    internal static void GenericObjectInit() {
+        _atexit_m(&GenericObjectDestroy);
+    }
+
+    internal static void SystemObjectInit() {
+        _atexit_m(&SystemObjectDestroy);
+    }
+
+    internal static void GenericObjectDestroy() {
+        GenericCategoryDestroy((std._Generic_error_category*)aof());
+    }
+
+    internal static void SystemObjectDestroy() {
+        SystemCategoryDestroy((std._System_error_category*)aog());
+    }
+
+    internal static int _atexit_m(delegate*<void> func) {
+        fixed (uint* _Size = &alv) {
+            fixed (void*** _End = &alx, _Begin = &alw) {
+                return _atexit_helper(func, _Size, _End, _Begin);
+            }
+        }
+    }
+
+    internal static void _initterm_m(void*[] _Table) {
+        for (int i = 0; i < _Table.Length; i = i + 1) {
+            ((delegate*<void>)_Table[i])();
+        }
+    }
+
+    internal static void blb(b.LanguageSupport* c) {
+        GcHandleSetTarget((mv*)c, "The C++ module failed to load during vtable initialization.\n");
+        vtablesInitState = b.Progress.State.Started;
+        // no v-tables to fix up in this module
+        vtablesInitState = b.Progress.State.Completed;
+        if (AppDomain.CurrentDomain.IsDefaultAppDomain() && IsReadyToInitialize()) {
+            InitializeDefaultDomain(c);
+        }
+        GcHandleSetTarget((mv*)c, "The C++ module failed to load during appdomain initialization.\n");
+        domainInitState = b.Progress.State.Started;
+        _initatexit_app_domain();
+        alh = true;
+        domainInitState = b.Progress.State.Completed;
+        domainInitialized = 1;
+        InitializeUninitializer(c);
+    }
+
+    internal static void bkn() {
+        _initatexit_m();
+        if (bkk() && __native_startup_state == __enative_startup_state.__uninitialized) {
+            nativeInitState = b.Progress.State.Started;
+            __native_startup_state = __enative_startup_state.__initializing;
+            _initterm_m(__xi);
+            __native_startup_state = __enative_startup_state.__initialized;
+            alr = true;
+            ali = true;
+            nativeInitState = b.Progress.State.Completed;
+        }
+        if (bkj() && !alg) {
+            processInitState = b.Progress.State.Started;
+            _initterm_m(__xc_mp);
+            alg = true;
+            processInitState = b.Progress.State.Completed;
+            processInitialized = true;
+        }
+    }
+
+    internal static bool bkj() {
+        return __xc_mp.Length != 0;
+    }
+
+    internal static bool bkk() {
+        return __xi.Length != 0;
+    }
+
+    internal static void ble() {
+        UninitializeDefaultDomain(null);
+    }
+
+    internal static object bls() {
+        object _Handle = GetLockHandle();
+        return _Handle != null ? ((GCHandle)_Handle).Target : null;
+    }
+
+    internal static void blr(object value) {
+        object _Handle = GetLockHandle();
+        if (_Handle != null) {
+            GCHandle _Existing = (GCHandle)_Handle;
+            _Existing.Target = value;
+        } else {
+            lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
+        }
+    }
+
+    internal static void blt() {
+        object _Handle = GetLockHandle();
+        if (_Handle != null) {
+            ((GCHandle)_Handle).Free();
+            lockHandle = null;
+        }
+    }
+
+    internal static void _exit_list(void** _Begin, void** _End) {
+        _Begin = (void**)DecodePointer(_Begin);
+        _End = (void**)DecodePointer(_End);
+        while (--_End >= _Begin) {
+            delegate*<void> _Func = (delegate*<void>)*_End;
+            *_End = null;
+            if (_Func != null) {
+                _Func();
+            }
+        }
+        Marshal.FreeHGlobal((IntPtr)_Begin);
+    }
+
+    internal static void _exit_callback() {
+        if (alv != 0U) {
+            _exit_list(alw, alx);
+            alv = 0U;
+            alw = null;
+            alx = null;
+            ReleaseLock();
+        }
+    }
+
+    internal static void _app_exit_callback() {
+        if (__exit_list_size_app_domain != 0U) {
+            _exit_list(__onexitbegin_app_domain, __onexitend_app_domain);
+            __exit_list_size_app_domain = 0U;
+            __onexitbegin_app_domain = null;
+            __onexitend_app_domain = null;
+            ReleaseLock();
+        }
+    }
 }
 
 namespace b {
     internal class ModuleUninitializer {
         internal static ModuleUninitializer _ModuleUninitializer = new ModuleUninitializer();
-        internal void AddHandler(EventHandler handler) { throw new NotImplementedException(); }
+        private Stack<EventHandler> handlers = new Stack<EventHandler>();
+
+        private ModuleUninitializer() {
+            AppDomain.CurrentDomain.ProcessExit += SingletonDomainUnload;
+        }
+
+        internal void AddHandler(EventHandler handler) {
+            lock (handlers) {
+                handlers.Push(handler);
+            }
+        }
+
+        private void SingletonDomainUnload(object source, EventArgs arguments) {
+            lock (handlers) {
+                foreach (EventHandler handler in handlers) {
+                    handler(source, arguments);
+                }
+            }
+        }
     }
 }

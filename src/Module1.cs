@@ -28,9 +28,9 @@ unsafe internal partial class Module1
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
     [FixedAddressValueType]
-    internal static delegate*<void>* __onexitbegin_app_domain;
+    internal static void** __onexitbegin_app_domain;
     [FixedAddressValueType]
-    internal static delegate*<void>* __onexitend_app_domain;
+    internal static void** __onexitend_app_domain;
     [FixedAddressValueType]
     internal static void* lockHandle;
     [FixedAddressValueType]
@@ -2965,7 +2965,7 @@ unsafe internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e) {
+    internal static int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, void*** __ponexitend_e, void*** __ponexitbegin_e) {
         bool ownsLock = true;
         int result;
         delegate*<void> registered = null;
@@ -2975,8 +2975,8 @@ unsafe internal partial class Module1
             if (TryEnterLock() == ownsLock) {
                 try {
                     try {
-                        delegate*<void>* __onexitbase = (delegate*<void>*)DecodePointer((void*)*__ponexitbegin_e);
-                        delegate*<void>* __onexittop = (delegate*<void>*)DecodePointer((void*)*__ponexitend_e);
+                        void** __onexitbase = (void**)DecodePointer((void*)*__ponexitbegin_e);
+                        void** __onexittop = (void**)DecodePointer((void*)*__ponexitend_e);
                         if (*__pexit_list_size - 1U < (uint)((byte*)__onexittop - (byte*)__onexitbase) / 4U) {
                             try {
                                 uint a_ulSize;
@@ -2988,8 +2988,8 @@ unsafe internal partial class Module1
                                 IntPtr ptrReallocSize = new IntPtr((int)(*__pexit_list_size * 4U + a_ulSize));
                                 IntPtr ptrFromFixedPtr = new IntPtr((void*)__onexitbase);
                                 IntPtr ptrTemp2 = Marshal.ReAllocHGlobal(ptrFromFixedPtr, ptrReallocSize);
-                                __onexittop = (delegate*<void>*)((byte*)ptrTemp2.ToPointer() + ((byte*)__onexittop - (byte*)__onexitbase));
-                                __onexitbase = (delegate*<void>*)ptrTemp2.ToPointer();
+                                __onexittop = (void**)((byte*)ptrTemp2.ToPointer() + ((byte*)__onexittop - (byte*)__onexitbase));
+                                __onexitbase = (void**)ptrTemp2.ToPointer();
                                 uint size_inc;
                                 if (512U < *__pexit_list_size) {
                                     size_inc = 512U;
@@ -3002,16 +3002,16 @@ unsafe internal partial class Module1
                                 IntPtr ptrReallocSize = new IntPtr((int)(*__pexit_list_size * 4U + 8U));
                                 IntPtr ptrFromFixedPtr = new IntPtr((void*)__onexitbase);
                                 IntPtr ptrTemp2 = Marshal.ReAllocHGlobal(ptrFromFixedPtr, ptrReallocSize);
-                                __onexittop = (delegate*<void>*)((byte*)ptrTemp2.ToPointer() + ((byte*)__onexittop - (byte*)__onexitbase));
-                                __onexitbase = (delegate*<void>*)ptrTemp2.ToPointer();
+                                __onexittop = (void**)((byte*)ptrTemp2.ToPointer() + ((byte*)__onexittop - (byte*)__onexitbase));
+                                __onexitbase = (void**)ptrTemp2.ToPointer();
                                 *__pexit_list_size = *__pexit_list_size + 4U;
                             }
                         }
                         *__onexittop = func;
                         __onexittop = __onexittop + 1;
                         registered = func;
-                        *__ponexitbegin_e = (delegate*<void>*)EncodePointer((void*)__onexitbase);
-                        *__ponexitend_e = (delegate*<void>*)EncodePointer((void*)__onexittop);
+                        *__ponexitbegin_e = (void**)EncodePointer((void*)__onexitbase);
+                        *__ponexitend_e = (void**)EncodePointer((void*)__onexittop);
                     }
                     catch (OutOfMemoryException) {
                     }
@@ -3037,7 +3037,7 @@ unsafe internal partial class Module1
         int retVal = 0;
         if (InitializeLock() == ownsLock) {
             IntPtr ptrFromFixedPtr = Marshal.AllocHGlobal(128);
-            alw = (delegate*<void>*)EncodePointer(ptrFromFixedPtr.ToPointer());
+            alw = (void**)EncodePointer(ptrFromFixedPtr.ToPointer());
             alx = alw;
             alv = 32U;
             retVal = 1;
@@ -3051,7 +3051,7 @@ unsafe internal partial class Module1
         bool ownsLock = true;
         if (InitializeLock() == ownsLock) {
             IntPtr ptrFromFixedPtr = Marshal.AllocHGlobal(128);
-            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(ptrFromFixedPtr.ToPointer());
+            __onexitbegin_app_domain = (void**)EncodePointer(ptrFromFixedPtr.ToPointer());
             __onexitend_app_domain = __onexitbegin_app_domain;
             __exit_list_size_app_domain = 32U;
         }
