@@ -218,11 +218,12 @@ unsafe internal partial class Module1
         int x2 = site2 % width;
         int y1 = site1 / width % height;
         int y2 = site2 / width % height;
+        int t1 = site1 / (width * height);
         int t2 = site2 / (width * height);
         if (shift1 == shift2) {
             return 0.0;
         }
-        if (y1 == y2 && site2 / (width * height) == site1 / (width * height) && shift2 < shift1) {
+        if (y1 == y2 && t1 == t2 && shift2 < shift1) {
             return INFINITE_COST;
         }
         if (Math.Min(shift1, shift2) < 0 || x2 + Math.Max(shift1, shift2) >= *(int*)((byte*)c + 12)) {

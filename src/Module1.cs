@@ -235,7 +235,6 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern double ceil(double p0);
 
-    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern sbyte* strcat(sbyte* p0, sbyte* p1);
 
@@ -267,7 +266,6 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void* FindFirstFileA(sbyte* p0, _WIN32_FIND_DATAA* p1);
 
-    [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern int strcmp(sbyte* p0, sbyte* p1);
 
