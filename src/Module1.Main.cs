@@ -110,7 +110,7 @@ unsafe internal partial class Module1
     // The cost of removing pixel (x, y) of frame t: its gradient (backward energy) or what its removal joins (forward energy).
     internal static double SeamRemovalCost(RetargetCosts* c, int x, int y, int t) {
         if (*(int*)((byte*)c + 36) == 1) {
-            return x == 0 ? 0.0 : PixelDifference(c, x - 1, y, t, x + 1, y, t);
+            return PixelDifference(c, Math.Max(x - 1, 0), y, t, x + 1, y, t);
         }
         if (*(int*)((byte*)c + 40) != 0) {
             return GradientContrast(*(gradient3D**)((byte*)c + 8), *(int*)((byte*)c + 20), x + 1, y + 1, t);

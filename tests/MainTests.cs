@@ -65,6 +65,7 @@ public class MainTests {
         for (int y = 1; y < removed.Length; y++) {
             Assert.InRange(removed[y] - removed[y - 1], -1, 1);
         }
+        Assert.Contains(removed, x => x != 0);
         Assert.Equal(0, Run("image", Path.Combine(folder, "in.ppm"), Path.Combine(folder, "out.ppm"), method.ToString(), "6"));
         int[][] output = ReadPpm(Path.Combine(folder, "out.ppm"));
         Assert.Equal(12, output.Length);
