@@ -256,6 +256,15 @@ unsafe internal partial class Module1
         *(void**)((byte*)c + 44) = (void*)(delegate*<void*, void>)&DeleteDataCostArray;
     }
 
+    internal static void SetDataCostFunction(GCoptimization* c, delegate*<int, int, double> fn) {
+        void** functor = (void**)@new(4U);
+        functor[0] = (void*)fn;
+        *(void**)((byte*)c + 36) = (void*)functor;
+        *(void**)((byte*)c + 20) = (void*)(delegate*<GCoptimization.DataCostFnFromFunction*, int, int, double>)&bdf;
+        *(void**)((byte*)c + 40) = (void*)(delegate*<GCoptimization*, int, int, int, Energy*, void**, int*, void>)&SetupDataCostsFromFunction;
+        *(void**)((byte*)c + 44) = (void*)(delegate*<void*, void>)&DeleteDataCostFunction;
+    }
+
     internal static void SetDataCostFunctionExtra(GCoptimization* c, delegate*<int, int, void*, double> fn, void* extraData) {
         void** functor = (void**)@new(8U);
         functor[0] = (void*)fn;
@@ -270,6 +279,14 @@ unsafe internal partial class Module1
         *(void**)((byte*)c + 32) = (void*)SmoothCostFnFromArrayInit((GCoptimization.SmoothCostFnFromArray*)@new(8U), smoothArray, *(int*)((byte*)c + 4));
         *(void**)((byte*)c + 28) = (void*)(delegate*<GCoptimization.SmoothCostFnFromArray*, int, int, int, int, double>)&SmoothCostFnFromArrayCompute;
         *(void**)((byte*)c + 48) = (void*)(delegate*<void*, void>)&DeleteSmoothCostArray;
+    }
+
+    internal static void SetSmoothCostFunction(GCoptimization* c, delegate*<int, int, int, int, double> fn) {
+        void** functor = (void**)@new(4U);
+        functor[0] = (void*)fn;
+        *(void**)((byte*)c + 32) = (void*)functor;
+        *(void**)((byte*)c + 28) = (void*)(delegate*<GCoptimization.SmoothCostFnFromFunction*, int, int, int, int, double>)&SmoothCostFnFromFunctionCompute;
+        *(void**)((byte*)c + 48) = (void*)(delegate*<void*, void>)&DeleteSmoothCostFunction;
     }
 
     internal static void SetSmoothCostFunctionExtra(GCoptimization* c, delegate*<int, int, int, int, void*, double> fn, void* extraData) {
@@ -295,6 +312,10 @@ unsafe internal partial class Module1
 
     internal static double SmoothCostFnFromArrayCompute(GCoptimization.SmoothCostFnFromArray* c, int s1, int s2, int l1, int l2) {
         return (*(double**)c)[l1 * *(int*)((byte*)c + 4) + l2];
+    }
+
+    internal static double SmoothCostFnFromFunctionCompute(GCoptimization.SmoothCostFnFromFunction* c, int s1, int s2, int l1, int l2) {
+        return (*(delegate*<int, int, int, int, double>*)c)(s1, s2, l1, l2);
     }
 
     internal static double SmoothCostFnFromFunctionExtraCompute(GCoptimization.SmoothCostFnFromFunctionExtra* c, int s1, int s2, int l1, int l2) {

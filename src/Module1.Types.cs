@@ -105,6 +105,7 @@ internal struct GCoptimization {
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct DataCostFnFromFunction { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct DataCostFnFromFunctionExtra { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct SmoothCostFnFromArray { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct SmoothCostFnFromFunction { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct SmoothCostFnFromFunctionExtra { }
 }
 

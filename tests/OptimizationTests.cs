@@ -8,6 +8,14 @@ public unsafe class OptimizationTests {
     static readonly double[] chainData = { 0, 4, 4, 1, 0, 4, 4, 0, 4, 4, 1, 0 };
     static readonly double[] potts3 = { 0, 3, 3, 3, 0, 3, 3, 3, 0 };
 
+    static double ChainData(int site, int label) {
+        return chainData[site * 3 + label];
+    }
+
+    static double Potts3(int site1, int site2, int label1, int label2) {
+        return potts3[label1 * 3 + label2];
+    }
+
     static double* Native(double[] values) {
         double* result = (double*)Marshal.AllocHGlobal(values.Length * 8);
         Marshal.Copy(values, 0, (IntPtr)result, values.Length);
@@ -27,6 +35,8 @@ public unsafe class OptimizationTests {
     [InlineData("grid swap")]
     [InlineData("general expansion")]
     [InlineData("random order expansion")]
+    [InlineData("function swap")]
+    [InlineData("function expansion")]
     public void MovesReachTheChainOptimum(string mode) {
         GCoptimization* c;
         if (mode.StartsWith("general")) {
@@ -38,8 +48,13 @@ public unsafe class OptimizationTests {
         } else {
             c = (GCoptimization*)Module1.GridGraphInit((GCoptimizationGridGraph*)Module1.@new(148), 4, 1, 3);
         }
-        Module1.SetDataCostArray(c, Native(chainData));
-        Module1.bdy(c, Native(potts3));
+        if (mode.StartsWith("function")) {
+            Module1.SetDataCostFunction(c, &ChainData);
+            Module1.SetSmoothCostFunction(c, &Potts3);
+        } else {
+            Module1.SetDataCostArray(c, Native(chainData));
+            Module1.bdy(c, Native(potts3));
+        }
         Module1.SetLabelOrder(c, mode.StartsWith("random"));
         double energy = mode.EndsWith("swap") ? Module1.RunSwap(c, 5) : Module1.RunExpansion(c, 5);
         Assert.Equal(4.0, energy);
