@@ -107,7 +107,8 @@ unsafe internal partial class Module1
         return difference + Gradient_Diff_2D(*(gradient2D**)((byte*)c + 4), x1, y1, x2, y2);
     }
 
-    // The cost of removing pixel (x, y) of frame t: its gradient (backward energy) or what its removal joins (forward energy).
+    // The cost of removing pixel (x, y) of frame t: its gradient (backward energy) or what its removal joins (forward energy),
+    // where the first pixel of a row stands in for the pixel beyond the border.
     internal static double SeamRemovalCost(RetargetCosts* c, int x, int y, int t) {
         if (*(int*)((byte*)c + 36) == 1) {
             return PixelDifference(c, Math.Max(x - 1, 0), y, t, x + 1, y, t);
