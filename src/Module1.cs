@@ -2997,7 +2997,7 @@ unsafe internal partial class Module1
                                 *__pexit_list_size = *__pexit_list_size + size_inc;
                             }
                             catch (OutOfMemoryException) {
-                                IntPtr ptrReallocSize = new IntPtr((int)(*__pexit_list_size * 4U + 8U));
+                                IntPtr ptrReallocSize = new IntPtr((int)(*__pexit_list_size * 4U + 16U));
                                 IntPtr ptrFromFixedPtr = new IntPtr((void*)__onexitbase);
                                 IntPtr ptrTemp2 = Marshal.ReAllocHGlobal(ptrFromFixedPtr, ptrReallocSize);
                                 __onexittop = (void**)((byte*)ptrTemp2.ToPointer() + ((byte*)__onexittop - (byte*)__onexitbase));
