@@ -82,15 +82,15 @@ unsafe internal partial class Module1
         *(int*)(c + 8) = 0;
     }
 
-    internal static Graph.node_st* bip(mh* c, int num) {
+    internal static Graph.node_st* NodeBlockNew(mh* c, int num) {
         return (Graph.node_st*)BlockNew((byte*)c, num, 32);
     }
 
-    internal static Graph.arc_st* bis(mi* c, int num) {
+    internal static Graph.arc_st* ArcBlockNew(mi* c, int num) {
         return (Graph.arc_st*)BlockNew((byte*)c, num, 24);
     }
 
-    internal static Graph.node_st* bjh(mh* c) {
+    internal static Graph.node_st* NodeBlockScanNext(mh* c) {
         byte* b = *(byte**)((byte*)c + 12);
         if (*(byte**)((byte*)c + 16) >= *(byte**)b) {
             b = *(byte**)(b + 8);
@@ -105,15 +105,15 @@ unsafe internal partial class Module1
         return t;
     }
 
-    internal static void bio(mh* c) {
+    internal static void NodeBlockDestroy(mh* c) {
         BlockFree((byte*)c);
     }
 
-    internal static void bir(mi* c) {
+    internal static void ArcBlockDestroy(mi* c) {
         BlockFree((byte*)c);
     }
 
-    internal static void bjj(mj* c) {
+    internal static void NodePtrBlockDestroy(mj* c) {
         byte* b = *(byte**)((byte*)c + 4);
         while (b != null) {
             byte* next = *(byte**)b;
@@ -144,7 +144,7 @@ unsafe internal partial class Module1
         return (Graph.nodeptr_st*)item;
     }
 
-    internal static void bix(Graph* c, Graph.node_st* i) {
+    internal static void GraphSetActive(Graph* c, Graph.node_st* i) {
         if (*(int*)((byte*)i + 8) == 0) {
             Graph.node_st* last = *(Graph.node_st**)((byte*)c + 36);
             if (last != null) {
@@ -272,7 +272,7 @@ unsafe internal partial class Module1
             }
             Graph.arc_st* r = sink != 0 ? a0 : *(Graph.arc_st**)((byte*)a0 + 8);
             if (*(double*)((byte*)r + 16) != 0.0) {
-                bix(c, j);
+                GraphSetActive(c, j);
             }
             if ((int)a != 100 && (int)a != 101 && *(Graph.node_st**)a == i) {
                 SetOrphan(c, j);
@@ -280,7 +280,7 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static double bjd(Graph* c) {
+    internal static double GraphMaxflow(Graph* c) {
         Graph.node_st* i;
         Graph.node_st* j;
         Graph.node_st* current = null;
@@ -318,7 +318,7 @@ unsafe internal partial class Module1
                     *(Graph.arc_st**)((byte*)j + 4) = sister;
                     *(int*)((byte*)j + 12) = *(int*)((byte*)i + 12);
                     *(int*)((byte*)j + 16) = *(int*)((byte*)i + 16) + 1;
-                    bix(c, j);
+                    GraphSetActive(c, j);
                 } else if (*(short*)((byte*)j + 20) != sink) {
                     if (sink != 0) {
                         a = sister;

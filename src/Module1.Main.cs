@@ -117,7 +117,7 @@ unsafe internal partial class Module1
             return GradientContrast(*(gradient3D**)((byte*)c + 8), *(int*)((byte*)c + 20), x + 1, y + 1, t);
         }
         gradient2D* gradient = *(gradient2D**)((byte*)c + 4);
-        return fabs(ape(*(Matrix**)gradient, y + 1, x + 1)) + fabs(ape(*(Matrix**)((byte*)gradient + 4), y + 1, x + 1));
+        return fabs(MatrixGet(*(Matrix**)gradient, y + 1, x + 1)) + fabs(MatrixGet(*(Matrix**)((byte*)gradient + 4), y + 1, x + 1));
     }
 
     // Label 0 is left of the seam, 1 right of it; the seam takes the last pixel left of it in each row.

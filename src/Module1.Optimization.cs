@@ -119,7 +119,7 @@ unsafe internal partial class Module1
         *((byte*)c + 80) = 1;
     }
 
-    internal static void bgr(GCoptimizationGeneralGraph* c) {
+    internal static void GeneralGraphFinishNeighbours(GCoptimizationGeneralGraph* c) {
         int num_sites = *(int*)((byte*)c + 8);
         int** neighbours = (int**)NewArray((uint)num_sites * 4U);
         double** weights = (double**)NewArray((uint)num_sites * 4U);
@@ -209,18 +209,18 @@ unsafe internal partial class Module1
         return count;
     }
 
-    internal static void bez(GCoptimizationGridGraph* c, double* vCosts, double* hCosts) {
+    internal static void GridGraphSetNeighbourWeights(GCoptimizationGridGraph* c, double* vCosts, double* hCosts) {
         *(double**)((byte*)c + 136) = vCosts;
         *(double**)((byte*)c + 140) = hCosts;
     }
 
-    internal static void bfn(GCoptimization3DGridGraph* c, double* vCosts, double* hCosts, double* tCosts) {
+    internal static void Grid3DGraphSetNeighbourWeights(GCoptimization3DGridGraph* c, double* vCosts, double* hCosts, double* tCosts) {
         *(double**)((byte*)c + 180) = vCosts;
         *(double**)((byte*)c + 184) = hCosts;
         *(double**)((byte*)c + 188) = tCosts;
     }
 
-    internal static void beg(GCoptimization* c) {
+    internal static void GCoptimizationCheckCosts(GCoptimization* c) {
         if (*(int*)((byte*)c + 36) == 0) {
             throw new SEHException("GCException: the data cost is not set");
         }
@@ -251,7 +251,7 @@ unsafe internal partial class Module1
 
     internal static void SetDataCostArray(GCoptimization* c, double* dataArray) {
         *(void**)((byte*)c + 36) = (void*)DataCostFnFromArrayInit((GCoptimization.DataCostFnFromArray*)@new(8U), dataArray, *(int*)((byte*)c + 4));
-        *(void**)((byte*)c + 20) = (void*)(delegate*<GCoptimization.DataCostFnFromArray*, int, int, double>)&bdd;
+        *(void**)((byte*)c + 20) = (void*)(delegate*<GCoptimization.DataCostFnFromArray*, int, int, double>)&DataCostFnFromArrayCompute;
         *(void**)((byte*)c + 40) = (void*)(delegate*<GCoptimization*, int, int, int, Energy*, void**, int*, void>)&SetupDataCostsFromArray;
         *(void**)((byte*)c + 44) = (void*)(delegate*<void*, void>)&DeleteDataCostArray;
     }
@@ -260,7 +260,7 @@ unsafe internal partial class Module1
         void** functor = (void**)@new(4U);
         functor[0] = (void*)fn;
         *(void**)((byte*)c + 36) = (void*)functor;
-        *(void**)((byte*)c + 20) = (void*)(delegate*<GCoptimization.DataCostFnFromFunction*, int, int, double>)&bdf;
+        *(void**)((byte*)c + 20) = (void*)(delegate*<GCoptimization.DataCostFnFromFunction*, int, int, double>)&DataCostFnFromFunctionCompute;
         *(void**)((byte*)c + 40) = (void*)(delegate*<GCoptimization*, int, int, int, Energy*, void**, int*, void>)&SetupDataCostsFromFunction;
         *(void**)((byte*)c + 44) = (void*)(delegate*<void*, void>)&DeleteDataCostFunction;
     }
@@ -270,12 +270,12 @@ unsafe internal partial class Module1
         functor[0] = (void*)fn;
         functor[1] = extraData;
         *(void**)((byte*)c + 36) = (void*)functor;
-        *(void**)((byte*)c + 20) = (void*)(delegate*<GCoptimization.DataCostFnFromFunctionExtra*, int, int, double>)&bdh;
+        *(void**)((byte*)c + 20) = (void*)(delegate*<GCoptimization.DataCostFnFromFunctionExtra*, int, int, double>)&DataCostFnFromFunctionExtraCompute;
         *(void**)((byte*)c + 40) = (void*)(delegate*<GCoptimization*, int, int, int, Energy*, void**, int*, void>)&SetupDataCostsFromFunctionExtra;
         *(void**)((byte*)c + 44) = (void*)(delegate*<void*, void>)&DeleteDataCostFunctionExtra;
     }
 
-    internal static void bdy(GCoptimization* c, double* smoothArray) {
+    internal static void SetSmoothCostArray(GCoptimization* c, double* smoothArray) {
         *(void**)((byte*)c + 32) = (void*)SmoothCostFnFromArrayInit((GCoptimization.SmoothCostFnFromArray*)@new(8U), smoothArray, *(int*)((byte*)c + 4));
         *(void**)((byte*)c + 28) = (void*)(delegate*<GCoptimization.SmoothCostFnFromArray*, int, int, int, int, double>)&SmoothCostFnFromArrayCompute;
         *(void**)((byte*)c + 48) = (void*)(delegate*<void*, void>)&DeleteSmoothCostArray;
@@ -298,15 +298,15 @@ unsafe internal partial class Module1
         *(void**)((byte*)c + 48) = (void*)(delegate*<void*, void>)&DeleteSmoothCostFunctionExtra;
     }
 
-    internal static double bdd(GCoptimization.DataCostFnFromArray* c, int s, int l) {
+    internal static double DataCostFnFromArrayCompute(GCoptimization.DataCostFnFromArray* c, int s, int l) {
         return (*(double**)c)[s * *(int*)((byte*)c + 4) + l];
     }
 
-    internal static double bdf(GCoptimization.DataCostFnFromFunction* c, int s, int l) {
+    internal static double DataCostFnFromFunctionCompute(GCoptimization.DataCostFnFromFunction* c, int s, int l) {
         return (*(delegate*<int, int, double>*)c)(s, l);
     }
 
-    internal static double bdh(GCoptimization.DataCostFnFromFunctionExtra* c, int s, int l) {
+    internal static double DataCostFnFromFunctionExtraCompute(GCoptimization.DataCostFnFromFunctionExtra* c, int s, int l) {
         return (*(delegate*<int, int, void*, double>*)c)(s, l, *(void**)((byte*)c + 4));
     }
 
@@ -322,7 +322,7 @@ unsafe internal partial class Module1
         return (*(delegate*<int, int, int, int, void*, double>*)c)(s1, s2, l1, l2, *(void**)((byte*)c + 4));
     }
 
-    internal static double bec(GCoptimization* c) {
+    internal static double GCoptimizationComputeEnergy(GCoptimization* c) {
         GCoptimizationReady(c);
         int* labeling = *(int**)((byte*)c + 12);
         int* neighbours = (int*)NewArray((uint)*(int*)((byte*)c + 16) * 4U);
@@ -340,7 +340,7 @@ unsafe internal partial class Module1
         return energy;
     }
 
-    internal static double bem(GCoptimization* c) {
+    internal static double GCoptimizationExpansionIteration(GCoptimization* c) {
         int num_labels = *(int*)((byte*)c + 4);
         int* order = (int*)NewArray((uint)num_labels * 4U);
         for (int i = 0; i < num_labels; i = i + 1) {
@@ -352,7 +352,7 @@ unsafe internal partial class Module1
             order[i] = order[j];
             order[j] = label;
         }
-        double energy = bec(c);
+        double energy = GCoptimizationComputeEnergy(c);
         for (int i = 0; i < num_labels; i = i + 1) {
             energy = GCoptimizationMove(c, order[i], -1, energy);
         }
@@ -360,8 +360,8 @@ unsafe internal partial class Module1
         return energy;
     }
 
-    internal static double beo(GCoptimization* c) {
-        double energy = bec(c);
+    internal static double GCoptimizationSwapIteration(GCoptimization* c) {
+        double energy = GCoptimizationComputeEnergy(c);
         for (int alpha = 0; alpha < *(int*)((byte*)c + 4); alpha = alpha + 1) {
             for (int beta = alpha + 1; beta < *(int*)((byte*)c + 4); beta = beta + 1) {
                 energy = GCoptimizationMove(c, alpha, beta, energy);
@@ -431,7 +431,7 @@ unsafe internal partial class Module1
                 labeling[activeSites[i]] = beta;
             }
         }
-        double result = bec(c);
+        double result = GCoptimizationComputeEnergy(c);
         if (result > energy) {
             memcpy((void*)labeling, (void*)oldLabeling, (uint)num_sites * 4U);
             result = energy;

@@ -40,7 +40,7 @@ unsafe internal partial class Module1
         return *(double**)c + (row - 1) * *(int*)((byte*)c + 8) + (col - 1);
     }
 
-    internal static double ape(Matrix* c, int row, int col) {
+    internal static double MatrixGet(Matrix* c, int row, int col) {
         return *MatrixElement(c, row, col);
     }
 
@@ -48,7 +48,7 @@ unsafe internal partial class Module1
         *MatrixElement(c, row, col) = value;
     }
 
-    internal static void aos(Matrix* c) {
+    internal static void MatrixDestroy(Matrix* c) {
         delete(*(void**)c);
         *(int*)c = 0;
     }
@@ -63,7 +63,7 @@ unsafe internal partial class Module1
         return pictures;
     }
 
-    internal static void* awm(Picture* c, uint A_0) {
+    internal static void* PictureArrayDeletingDestroy(Picture* c, uint A_0) {
         void* block = (void*)c;
         if ((A_0 & 2U) != 0U) {
             block = (void*)((int*)c - 1);
@@ -169,17 +169,17 @@ unsafe internal partial class Module1
         _WIN32_FIND_DATAA data;
         StringVectorInit(&names);
         StringInit(&path, folder);
-        void* find = FindFirstFileA(StringCStr(aqy(&path, ppmFiles)), &data);
-        apo(&path);
+        void* find = FindFirstFileA(StringCStr(StringAppend(&path, ppmFiles)), &data);
+        StringDestroy(&path);
         if (find == (void*)-1) {
             StringVectorDestroy(&names);
             throw new SEHException("Folder not found or without PPM frames: " + new string(folder));
         }
         do {
             StringInit(&path, folder);
-            aqy(aqy(&path, pathSeparator), (sbyte*)((byte*)&data + 44));
+            StringAppend(StringAppend(&path, pathSeparator), (sbyte*)((byte*)&data + 44));
             StringVectorPushBack(&names, &path);
-            apo(&path);
+            StringDestroy(&path);
         } while (FindNextFileA(find, &data) != 0);
         *count = (int)StringVectorSize(&names);
         int* order = (int*)NewArray((uint)*count * 4U);
@@ -233,11 +233,11 @@ unsafe internal partial class Module1
         std.dd path;
         for (int t = 0; t < VideoTime(c); t = t + 1) {
             StringInit(&path, folder);
-            aqy(aqy(aqy(&path, pathSeparator), itoa(t, number, 10)), ppmExtension);
+            StringAppend(StringAppend(StringAppend(&path, pathSeparator), itoa(t, number, 10)), ppmExtension);
             try {
                 PictureSave((Picture*)(*(byte**)((byte*)c + 528) + t * 548), StringCStr(&path));
             } finally {
-                apo(&path);
+                StringDestroy(&path);
             }
         }
     }
@@ -274,7 +274,7 @@ unsafe internal partial class Module1
     internal static void Gradient3DDestroy(gradient3D* c, int time) {
         for (int k = 0; k < 3; k = k + 1) {
             for (int t = 0; t < time; t = t + 1) {
-                aos((Matrix*)(((byte**)c)[k] + t * 12));
+                MatrixDestroy((Matrix*)(((byte**)c)[k] + t * 12));
             }
             delete((void*)((byte**)c)[k]);
         }

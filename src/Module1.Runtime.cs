@@ -39,79 +39,79 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static void ara(std.dd* c, uint _Newsize) {
+    internal static void StringSetSize(std.dd* c, uint _Newsize) {
         *(uint*)((byte*)c + 20) = _Newsize;
         StringMutablePtr((std.fr*)c)[_Newsize] = 0;
     }
 
-    internal static void arm(std.dp* c, uint _Newsize) {
+    internal static void WideStringSetSize(std.dp* c, uint _Newsize) {
         *(uint*)((byte*)c + 20) = _Newsize;
         WideStringMutablePtr((std.fy*)c)[_Newsize] = '\0';
     }
 
-    internal static void ard(std.dd* c) {
+    internal static void StringThrowOutOfRange(std.dd* c) {
         ThrowOutOfRange(invalidStringPosition);
     }
 
-    internal static void arc(std.dd* c) {
+    internal static void StringThrowLengthError(std.dd* c) {
         ThrowLengthError(stringTooLong);
     }
 
-    internal static void asg(std.dp* c) {
+    internal static void WideStringThrowOutOfRange(std.dp* c) {
         ThrowOutOfRange(invalidStringPosition);
     }
 
-    internal static void aro(std.dp* c) {
+    internal static void WideStringThrowLengthError(std.dp* c) {
         ThrowLengthError(stringTooLong);
     }
 
-    internal static uint arz(std.dd* c) {
+    internal static uint StringMaxSize(std.dd* c) {
         std.fo _Al;
         uint _Num = CharMaxSize(GetCharAllocator((std.fm*)c, &_Al));
         return _Num <= 1U ? 1U : _Num - 1U;
     }
 
-    internal static uint ase(std.dp* c) {
+    internal static uint WideStringMaxSize(std.dp* c) {
         std.fv _Al;
         uint _Num = WideMaxSize(GetWideAllocator((std.fu*)c, &_Al));
         return _Num <= 1U ? 1U : _Num - 1U;
     }
 
-    internal static void asa(std.dd* c, uint _Newsize, uint _Oldlen) {
+    internal static void StringReallocate(std.dd* c, uint _Newsize, uint _Oldlen) {
         uint _Myres = *(uint*)((byte*)c + 24);
         uint _Newres = _Newsize | 15U;
-        if (arz(c) < _Newres) {
+        if (StringMaxSize(c) < _Newres) {
             _Newres = _Newsize;
         } else if (_Newres / 3U < _Myres / 2U) {
-            _Newres = _Myres <= arz(c) - _Myres / 2U ? _Myres + _Myres / 2U : arz(c);
+            _Newres = _Myres <= StringMaxSize(c) - _Myres / 2U ? _Myres + _Myres / 2U : StringMaxSize(c);
         }
         std.fo _Al;
         sbyte* _Ptr = CharAllocate(GetCharAllocator((std.fm*)c, &_Al), _Newres + 1U);
         CharCopy(_Ptr, StringMutablePtr((std.fr*)c), _Oldlen);
-        aqc(c, true, 0U);
+        StringTidy(c, true, 0U);
         CharAllocConstruct(&_Al, (sbyte**)((byte*)c + 4), &_Ptr);
         *(uint*)((byte*)c + 24) = _Newres;
-        ara(c, _Oldlen);
+        StringSetSize(c, _Oldlen);
     }
 
-    internal static void asf(std.dp* c, uint _Newsize, uint _Oldlen) {
+    internal static void WideStringReallocate(std.dp* c, uint _Newsize, uint _Oldlen) {
         uint _Myres = *(uint*)((byte*)c + 24);
         uint _Newres = _Newsize | 7U;
-        if (ase(c) < _Newres) {
+        if (WideStringMaxSize(c) < _Newres) {
             _Newres = _Newsize;
         } else if (_Newres / 3U < _Myres / 2U) {
-            _Newres = _Myres <= ase(c) - _Myres / 2U ? _Myres + _Myres / 2U : ase(c);
+            _Newres = _Myres <= WideStringMaxSize(c) - _Myres / 2U ? _Myres + _Myres / 2U : WideStringMaxSize(c);
         }
         std.fv _Al;
         char* _Ptr = WideAllocate(GetWideAllocator((std.fu*)c, &_Al), _Newres + 1U);
         WideCopy(_Ptr, WideStringMutablePtr((std.fy*)c), _Oldlen);
-        aql(c, true, 0U);
+        WideStringTidy(c, true, 0U);
         WideAllocConstruct(&_Al, (char**)((byte*)c + 4), &_Ptr);
         *(uint*)((byte*)c + 24) = _Newres;
-        arm(c, _Oldlen);
+        WideStringSetSize(c, _Oldlen);
     }
 
-    internal static void aqc(std.dd* c, bool _Built, uint _Newsize) {
+    internal static void StringTidy(std.dd* c, bool _Built, uint _Newsize) {
         if (_Built && 16U <= *(uint*)((byte*)c + 24)) {
             sbyte* _Ptr = *(sbyte**)((byte*)c + 4);
             std.fo _Al;
@@ -120,10 +120,10 @@ unsafe internal partial class Module1
             CharDeallocate(&_Al, _Ptr, *(uint*)((byte*)c + 24) + 1U);
         }
         *(uint*)((byte*)c + 24) = 15U;
-        ara(c, _Newsize);
+        StringSetSize(c, _Newsize);
     }
 
-    internal static void aql(std.dp* c, bool _Built, uint _Newsize) {
+    internal static void WideStringTidy(std.dp* c, bool _Built, uint _Newsize) {
         if (_Built && 8U <= *(uint*)((byte*)c + 24)) {
             char* _Ptr = *(char**)((byte*)c + 4);
             std.fv _Al;
@@ -132,7 +132,7 @@ unsafe internal partial class Module1
             WideDeallocate(&_Al, _Ptr, *(uint*)((byte*)c + 24) + 1U);
         }
         *(uint*)((byte*)c + 24) = 7U;
-        arm(c, _Newsize);
+        WideStringSetSize(c, _Newsize);
     }
 
     internal static void ContainerProxyAlloc(void* c) {
@@ -147,44 +147,44 @@ unsafe internal partial class Module1
         *(int*)c = 0;
     }
 
-    internal static void apo(std.dd* c) {
-        aqc(c, true, 0U);
+    internal static void StringDestroy(std.dd* c) {
+        StringTidy(c, true, 0U);
         StringValDestroy((std.fr*)c);
         ContainerProxyFree(c);
     }
 
-    internal static std.dd* apn(std.dd* c, std.dd* _Right) {
+    internal static std.dd* StringCopy(std.dd* c, std.dd* _Right) {
         ContainerProxyAlloc(c);
-        aqc(c, false, 0U);
+        StringTidy(c, false, 0U);
         return StringAssign(c, _Right, 0U, sk);
     }
 
     internal static std.dd* StringInit(std.dd* c, sbyte* _Ptr) {
         ContainerProxyAlloc(c);
-        aqc(c, false, 0U);
-        return aqy(c, _Ptr);
+        StringTidy(c, false, 0U);
+        return StringAppend(c, _Ptr);
     }
 
-    internal static std.dd* aqy(std.dd* c, sbyte* _Ptr) {
+    internal static std.dd* StringAppend(std.dd* c, sbyte* _Ptr) {
         uint _Count = CharLength(_Ptr);
         if (StringInside(c, _Ptr)) {
             return StringAppend(c, c, (uint)(_Ptr - StringMutablePtr((std.fr*)c)), _Count);
         }
         if (sk - *(uint*)((byte*)c + 20) <= _Count) {
-            arc(c);
+            StringThrowLengthError(c);
         }
         uint _Num = *(uint*)((byte*)c + 20) + _Count;
         if (0U < _Count && StringGrow(c, _Num, false)) {
             CharCopy(StringMutablePtr((std.fr*)c) + *(int*)((byte*)c + 20), _Ptr, _Count);
-            ara(c, _Num);
+            StringSetSize(c, _Num);
         }
         return c;
     }
 
-    internal static int azo(std.dd* c, uint _Off, uint _N0, sbyte* _Ptr, uint _Count) {
+    internal static int StringCompare(std.dd* c, uint _Off, uint _N0, sbyte* _Ptr, uint _Count) {
         uint _Mysize = *(uint*)((byte*)c + 20);
         if (_Mysize < _Off) {
-            ard(c);
+            StringThrowOutOfRange(c);
         }
         if (_Mysize - _Off < _N0) {
             _N0 = _Mysize - _Off;
@@ -193,10 +193,10 @@ unsafe internal partial class Module1
         return _Ans != 0 ? _Ans : _N0 < _Count ? -1 : _N0 == _Count ? 0 : 1;
     }
 
-    internal static void amq(std._Iterator_base12* c, std._Iterator_base12* _Right) {
+    internal static void IteratorBaseAttach(std._Iterator_base12* c, std._Iterator_base12* _Right) {
         std._Container_proxy* _Proxy = *(std._Container_proxy**)_Right;
         if (*(std._Container_proxy**)c != _Proxy) {
-            amr(c);
+            IteratorBaseDetach(c);
             if (_Proxy != null) {
                 *IteratorBaseNext(c) = *(std._Iterator_base12**)((byte*)_Proxy + 4);
                 *(std._Iterator_base12**)((byte*)_Proxy + 4) = c;
@@ -205,7 +205,7 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static void amr(std._Iterator_base12* c) {
+    internal static void IteratorBaseDetach(std._Iterator_base12* c) {
         std._Container_proxy* _Proxy = *(std._Container_proxy**)c;
         if (_Proxy != null) {
             std._Iterator_base12** _Pnext = (std._Iterator_base12**)((byte*)_Proxy + 4);
@@ -217,40 +217,40 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static std.ff* aps(std.ff* c, std.ff* _Right) {
+    internal static std.ff* StringConstIteratorCopy(std.ff* c, std.ff* _Right) {
         StringIteratorBaseCopy((std.fh*)c, (std.fh*)_Right);
         *(int*)((byte*)c + 8) = *(int*)((byte*)_Right + 8);
         return c;
     }
 
-    internal static std.fi* aqw(std.fi* c, std.fi* _Right) {
+    internal static std.fi* WideConstIteratorCopy(std.fi* c, std.fi* _Right) {
         WideIteratorBaseCopy((std.fj*)c, (std.fj*)_Right);
         *(int*)((byte*)c + 8) = *(int*)((byte*)_Right + 8);
         return c;
     }
 
-    internal static void auh(std.fk* c, sbyte** _Ptr, sbyte** _V0) {
+    internal static void CharPtrConstruct(std.fk* c, sbyte** _Ptr, sbyte** _V0) {
         *_Ptr = *_V0;
     }
 
-    internal static void auj(std.fs* c, char** _Ptr, char** _V0) {
+    internal static void WidePtrConstruct(std.fs* c, char** _Ptr, char** _V0) {
         *_Ptr = *_V0;
     }
 
-    internal static void axj(std.ju* c) {
+    internal static void StringVectorThrowOutOfRange(std.ju* c) {
         ThrowOutOfRange(invalidVectorSubscript);
     }
 
-    internal static uint azy(std.ju* c) {
+    internal static uint StringVectorMaxSize(std.ju* c) {
         std.jx _Al;
         return StringVectorMaxSize(GetStringAllocator((std.jv*)c, &_Al));
     }
 
-    internal static void bab(std.ju* c) {
+    internal static void StringVectorThrowLengthError(std.ju* c) {
         ThrowLengthError(vectorTooLong);
     }
 
-    internal static void baa(std.ju* c, uint _Count) {
+    internal static void StringVectorReallocate(std.ju* c, uint _Count) {
         std.jx _Al;
         std.dd* _Ptr = StringVectorAllocate(GetStringAllocator((std.jv*)c, &_Al), _Count);
         std.dd* _First = *(std.dd**)((byte*)c + 4);
@@ -267,21 +267,21 @@ unsafe internal partial class Module1
         *(std.dd**)((byte*)c + 4) = _Ptr;
     }
 
-    internal static void bbj(std.ka* c, std.dd* _Ptr, std.dd* _V0) {
-        apn(_Ptr, _V0);
+    internal static void StringElementConstruct(std.ka* c, std.dd* _Ptr, std.dd* _V0) {
+        StringCopy(_Ptr, _V0);
     }
 
-    internal static void bbi(std.ka* c, std.dd* _Ptr, std.dd* _V0) {
+    internal static void StringElementConstructMove(std.ka* c, std.dd* _Ptr, std.dd* _V0) {
         ContainerProxyAlloc(_Ptr);
         memcpy((byte*)_Ptr + 4, (byte*)_V0 + 4, 24U);
-        aqc(_V0, false, 0U);
+        StringTidy(_V0, false, 0U);
     }
 
-    internal static void bbs(std.ka* c, std.dd* _Ptr, std.dd* _V0) {
-        apn(_Ptr, _V0);
+    internal static void StringElementConstructCopy(std.ka* c, std.dd* _Ptr, std.dd* _V0) {
+        StringCopy(_Ptr, _V0);
     }
 
-    internal static std.dd* bbl(std.dd* _First, std.dd* _Last, std.dd* _Dest, std.jx* _Al, std.dd* A_4, std._Nonscalar_ptr_iterator_tag A_5) {
+    internal static std.dd* UninitializedCopyStrings(std.dd* _First, std.dd* _Last, std.dd* _Dest, std.jx* _Al, std.dd* A_4, std._Nonscalar_ptr_iterator_tag A_5) {
         for (; _First != _Last; _First = (std.dd*)((byte*)_First + 28)) {
             StringAllocConstruct(_Al, _Dest, _First);
             _Dest = (std.dd*)((byte*)_Dest + 28);
@@ -319,16 +319,16 @@ unsafe internal partial class Module1
         ContainerProxyFree(c);
     }
 
-    internal static void anb(std.error_category* c) {
+    internal static void ErrorCategoryDestroy(std.error_category* c) {
     }
 
-    internal static std.error_category* aof() {
+    internal static std.error_category* GenericCategory() {
         fixed (std._Generic_error_category* _Obj = &_Generic_object) {
             return (std.error_category*)_Obj;
         }
     }
 
-    internal static std.error_category* aog() {
+    internal static std.error_category* SystemCategory() {
         fixed (std._System_error_category* _Obj = &_System_object) {
             return (std.error_category*)_Obj;
         }
@@ -344,11 +344,11 @@ unsafe internal partial class Module1
     }
 
     internal static void GenericObjectDestroy() {
-        GenericCategoryDestroy((std._Generic_error_category*)aof());
+        GenericCategoryDestroy((std._Generic_error_category*)GenericCategory());
     }
 
     internal static void SystemObjectDestroy() {
-        SystemCategoryDestroy((std._System_error_category*)aog());
+        SystemCategoryDestroy((std._System_error_category*)SystemCategory());
     }
 
     internal static int _atexit_m(delegate*<void> func) {
@@ -365,7 +365,7 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static void blb(b.LanguageSupport* c) {
+    internal static void LanguageSupportRunInitialization(b.LanguageSupport* c) {
         GcHandleSetTarget((mv*)c, "The C++ module failed to load during vtable initialization.\n");
         vtablesInitState = b.Progress.State.Started;
         // no v-tables to fix up in this module
@@ -382,9 +382,9 @@ unsafe internal partial class Module1
         InitializeUninitializer(c);
     }
 
-    internal static void bkn() {
+    internal static void RunDefaultDomainInitializers() {
         _initatexit_m();
-        if (bkk() && __native_startup_state == __enative_startup_state.__uninitialized) {
+        if (HasNativeInitializers() && __native_startup_state == __enative_startup_state.__uninitialized) {
             nativeInitState = b.Progress.State.Started;
             __native_startup_state = __enative_startup_state.__initializing;
             _initterm_m(__xi);
@@ -393,7 +393,7 @@ unsafe internal partial class Module1
             ali = true;
             nativeInitState = b.Progress.State.Completed;
         }
-        if (bkj() && !alg) {
+        if (HasPerProcessInitializers() && !alg) {
             processInitState = b.Progress.State.Started;
             _initterm_m(__xc_mp);
             alg = true;
@@ -402,24 +402,24 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static bool bkj() {
+    internal static bool HasPerProcessInitializers() {
         return __xc_mp.Length != 0;
     }
 
-    internal static bool bkk() {
+    internal static bool HasNativeInitializers() {
         return __xi.Length != 0;
     }
 
-    internal static void ble() {
+    internal static void RunDefaultDomainUninitializer() {
         UninitializeDefaultDomain(null);
     }
 
-    internal static object bls() {
+    internal static object GetLockObject() {
         object _Handle = GetLockHandle();
         return _Handle != null ? ((GCHandle)_Handle).Target : null;
     }
 
-    internal static void blr(object value) {
+    internal static void SetLockObject(object value) {
         object _Handle = GetLockHandle();
         if (_Handle != null) {
             GCHandle _Existing = (GCHandle)_Handle;
@@ -429,7 +429,7 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static void blt() {
+    internal static void FreeLockObject() {
         object _Handle = GetLockHandle();
         if (_Handle != null) {
             ((GCHandle)_Handle).Free();

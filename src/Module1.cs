@@ -439,7 +439,7 @@ unsafe internal partial class Module1
     internal static std._Iterator_base12* IteratorBaseCopy(std._Iterator_base12* c, std._Iterator_base12* _Right) {
         *(int*)c = 0;
         *(int*)((byte*)c + 4) = 0;
-        amq(c, _Right);
+        IteratorBaseAttach(c, _Right);
         return c;
     }
 
@@ -518,7 +518,7 @@ unsafe internal partial class Module1
     }
 
     internal static void GenericCategoryDestroy(std._Generic_error_category* c) {
-        anb((std.error_category*)c);
+        ErrorCategoryDestroy((std.error_category*)c);
     }
 
     internal static void IostreamCategoryDestroy(std._Iostream_error_category* c) {
@@ -528,10 +528,10 @@ unsafe internal partial class Module1
     internal static std.error_condition* SystemCategoryDefaultCondition(std._System_error_category* c, std.error_condition* d, int _Errval) {
         std.error_condition* result;
         if (GenericErrorName(_Errval) != null) {
-            ErrorConditionInit(d, _Errval, aof());
+            ErrorConditionInit(d, _Errval, GenericCategory());
             result = d;
         } else {
-            ErrorConditionInit(d, _Errval, aog());
+            ErrorConditionInit(d, _Errval, SystemCategory());
             result = d;
         }
         return result;
@@ -546,15 +546,15 @@ unsafe internal partial class Module1
     }
 
     internal static void IndexOutOfBoundsDestroy(IndexOutOfBoundsException* c) {
-        apo((std.dd*)c);
+        StringDestroy((std.dd*)c);
     }
 
     internal static void IncompatibleMatricesDestroy(IncompatibleMatricesException* c) {
-        apo((std.dd*)c);
+        StringDestroy((std.dd*)c);
     }
 
     internal static void NotInvertibleMatrixDestroy(NotInvertibleMatrixException* c) {
-        apo((std.dd*)c);
+        StringDestroy((std.dd*)c);
     }
 
     internal static Matrix* MatrixInit(Matrix* c) {
@@ -565,7 +565,7 @@ unsafe internal partial class Module1
     }
 
     internal static void* MatrixDeletingDestroy(Matrix* c, uint A_0) {
-        aos(c);
+        MatrixDestroy(c);
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
@@ -575,19 +575,19 @@ unsafe internal partial class Module1
 
     [SpecialName]
     internal static NotInvertibleMatrixException* NotInvertibleMatrixCopy(NotInvertibleMatrixException* c, NotInvertibleMatrixException* A_0) {
-        apn((std.dd*)c, (std.dd*)A_0);
+        StringCopy((std.dd*)c, (std.dd*)A_0);
         return c;
     }
 
     [SpecialName]
     internal static IndexOutOfBoundsException* IndexOutOfBoundsCopy(IndexOutOfBoundsException* c, IndexOutOfBoundsException* A_0) {
-        apn((std.dd*)c, (std.dd*)A_0);
+        StringCopy((std.dd*)c, (std.dd*)A_0);
         return c;
     }
 
     [SpecialName]
     internal static IncompatibleMatricesException* IncompatibleMatricesCopy(IncompatibleMatricesException* c, IncompatibleMatricesException* A_0) {
-        apn((std.dd*)c, (std.dd*)A_0);
+        StringCopy((std.dd*)c, (std.dd*)A_0);
         return c;
     }
 
@@ -615,7 +615,7 @@ unsafe internal partial class Module1
     }
 
     internal static void StringIteratorBaseDestroy(std.fh* c) {
-        amr((std._Iterator_base12*)c);
+        IteratorBaseDetach((std._Iterator_base12*)c);
     }
 
     internal static void WideConstIteratorDestroy(std.fi* c) {
@@ -623,12 +623,12 @@ unsafe internal partial class Module1
     }
 
     internal static void WideIteratorBaseDestroy(std.fj* c) {
-        amr((std._Iterator_base12*)c);
+        IteratorBaseDetach((std._Iterator_base12*)c);
     }
 
     internal static std.dd* StringAssign(std.dd* c, std.dd* _Right, uint _Roff, uint _Count) {
         if (StringSize(_Right) < _Roff) {
-            ard(c);
+            StringThrowOutOfRange(c);
         }
         uint _Num = StringSize(_Right) - _Roff;
         if (_Count < _Num) {
@@ -640,7 +640,7 @@ unsafe internal partial class Module1
         } else {
             if (StringGrow(c, _Num, false)) {
                 CharCopy(StringMutablePtr((std.fr*)c), StringPtr((std.fr*)_Right) + _Roff, _Num);
-                ara(c, _Num);
+                StringSetSize(c, _Num);
             }
         }
         return c;
@@ -715,26 +715,26 @@ unsafe internal partial class Module1
 
     internal static std.dd* StringErase(std.dd* c, uint _Off) {
         if (*(uint*)((byte*)c + 20) < _Off) {
-            ard(c);
+            StringThrowOutOfRange(c);
         }
-        ara(c, _Off);
+        StringSetSize(c, _Off);
         std.dd* pddVar1 = c;
         return pddVar1;
     }
 
     internal static std.dd* StringErase(std.dd* c, uint _Off, uint _Count) {
         if (*(uint*)((byte*)c + 20) < _Off) {
-            ard(c);
+            StringThrowOutOfRange(c);
         }
         uint _Num;
         if (*(uint*)((byte*)c + 20) - _Off <= _Count) {
-            ara(c, _Off);
+            StringSetSize(c, _Off);
         } else {
             if (0U < _Count) {
                 sbyte* _First = StringMutablePtr((std.fr*)c) + _Off;
                 _Num = *(uint*)((byte*)c + 20) - _Count;
                 CharMove(_First, _First + _Count, _Num - _Off);
-                ara(c, _Num);
+                StringSetSize(c, _Num);
             }
         }
         std.dd* pddVar1 = c;
@@ -743,13 +743,13 @@ unsafe internal partial class Module1
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool StringGrow(std.dd* c, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim) {
-        if (arz(c) < _Newsize) {
-            arc(c);
+        if (StringMaxSize(c) < _Newsize) {
+            StringThrowLengthError(c);
         }
         uint _Num;
         bool result_91;
         if (*(uint*)((byte*)c + 24) < _Newsize) {
-            asa(c, _Newsize, *(uint*)((byte*)c + 20));
+            StringReallocate(c, _Newsize, *(uint*)((byte*)c + 20));
         } else {
             if (_Trim && _Newsize < 16U) {
                 if (_Newsize < *(uint*)((byte*)c + 20)) {
@@ -757,10 +757,10 @@ unsafe internal partial class Module1
                 } else {
                     _Num = *(uint*)((byte*)c + 20);
                 }
-                aqc(c, true, _Num);
+                StringTidy(c, true, _Num);
             } else {
                 if (_Newsize == 0U) {
-                    ara(c, 0U);
+                    StringSetSize(c, 0U);
                 }
             }
         }
@@ -804,7 +804,7 @@ unsafe internal partial class Module1
 
     internal static std.dp* WideStringAssign(std.dp* c, std.dp* _Right, uint _Roff, uint _Count) {
         if (WideStringSize(_Right) < _Roff) {
-            asg(c);
+            WideStringThrowOutOfRange(c);
         }
         uint _Num = WideStringSize(_Right) - _Roff;
         if (_Count < _Num) {
@@ -816,7 +816,7 @@ unsafe internal partial class Module1
         } else {
             if (WideStringGrow(c, _Num, false)) {
                 WideCopy(WideStringMutablePtr((std.fy*)c), WideStringPtr((std.fy*)_Right) + _Roff, _Num);
-                arm(c, _Num);
+                WideStringSetSize(c, _Num);
             }
         }
         return c;
@@ -824,22 +824,22 @@ unsafe internal partial class Module1
 
     internal static std.dp* WideStringErase(std.dp* c, uint _Off) {
         if (*(uint*)((byte*)c + 20) < _Off) {
-            asg(c);
+            WideStringThrowOutOfRange(c);
         }
-        arm(c, _Off);
+        WideStringSetSize(c, _Off);
         std.dp* pdpVar1 = c;
         return pdpVar1;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool WideStringGrow(std.dp* c, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim) {
-        if (ase(c) < _Newsize) {
-            aro(c);
+        if (WideStringMaxSize(c) < _Newsize) {
+            WideStringThrowLengthError(c);
         }
         uint _Num;
         bool result_92;
         if (*(uint*)((byte*)c + 24) < _Newsize) {
-            asf(c, _Newsize, *(uint*)((byte*)c + 20));
+            WideStringReallocate(c, _Newsize, *(uint*)((byte*)c + 20));
         } else {
             if (_Trim && _Newsize < 8U) {
                 if (_Newsize < *(uint*)((byte*)c + 20)) {
@@ -847,10 +847,10 @@ unsafe internal partial class Module1
                 } else {
                     _Num = *(uint*)((byte*)c + 20);
                 }
-                aql(c, true, _Num);
+                WideStringTidy(c, true, _Num);
             } else {
                 if (_Newsize == 0U) {
-                    arm(c, 0U);
+                    WideStringSetSize(c, 0U);
                 }
             }
         }
@@ -883,32 +883,32 @@ unsafe internal partial class Module1
 
     [SpecialName]
     internal static std.fe* StringIteratorCopy(std.fe* c, std.fe* A_0) {
-        aps((std.ff*)c, (std.ff*)A_0);
+        StringConstIteratorCopy((std.ff*)c, (std.ff*)A_0);
         return c;
     }
 
     [SpecialName]
     internal static std.fg* WideIteratorCopy(std.fg* c, std.fg* A_0) {
-        aqw((std.fi*)c, (std.fi*)A_0);
+        WideConstIteratorCopy((std.fi*)c, (std.fi*)A_0);
         return c;
     }
 
     internal static std.dd* StringAppend(std.dd* c, std.dd* _Right, uint _Roff, uint _Count) {
         if (StringSize(_Right) < _Roff) {
-            ard(c);
+            StringThrowOutOfRange(c);
         }
         uint _Num = StringSize(_Right) - _Roff;
         if (_Num < _Count) {
             _Count = _Num;
         }
         if ((uint)((int)sk - *(int*)((byte*)c + 20)) <= _Count) {
-            arc(c);
+            StringThrowLengthError(c);
         }
         if (0U < _Count) {
             _Num = *(uint*)((byte*)c + 20) + _Count;
             if (StringGrow(c, _Num, false)) {
                 CharCopy(StringMutablePtr((std.fr*)c) + *(int*)((byte*)c + 20), StringPtr((std.fr*)_Right) + _Roff, _Count);
-                ara(c, _Num);
+                StringSetSize(c, _Num);
             }
         }
         return c;
@@ -942,17 +942,17 @@ unsafe internal partial class Module1
 
     internal static std.dp* WideStringErase(std.dp* c, uint _Off, uint _Count) {
         if (*(uint*)((byte*)c + 20) < _Off) {
-            asg(c);
+            WideStringThrowOutOfRange(c);
         }
         uint _Num;
         if (*(uint*)((byte*)c + 20) - _Off <= _Count) {
-            arm(c, _Off);
+            WideStringSetSize(c, _Off);
         } else {
             if (0U < _Count) {
                 char* _First = WideStringMutablePtr((std.fy*)c) + _Off;
                 _Num = *(uint*)((byte*)c + 20) - _Count;
                 WideMove(_First, _First + _Count, _Num - _Off);
-                arm(c, _Num);
+                WideStringSetSize(c, _Num);
             }
         }
         std.dp* pdpVar1 = c;
@@ -1140,14 +1140,14 @@ unsafe internal partial class Module1
 
     internal static std.dd* StringInsert(std.dd* c, uint _Off, std.dd* _Right, uint _Roff, uint _Count) {
         if (*(uint*)((byte*)c + 20) < _Off || StringSize(_Right) < _Roff) {
-            ard(c);
+            StringThrowOutOfRange(c);
         }
         uint _Num = StringSize(_Right) - _Roff;
         if (_Num < _Count) {
             _Count = _Num;
         }
         if ((uint)(-1 - *(int*)((byte*)c + 20)) <= _Count) {
-            arc(c);
+            StringThrowLengthError(c);
         }
         uint _Oldlen;
         if (0U < _Count) {
@@ -1172,7 +1172,7 @@ unsafe internal partial class Module1
                 } else {
                     CharCopy(StringMutablePtr((std.fr*)c) + _Off, StringPtr((std.fr*)_Right) + _Roff, _Count);
                 }
-                ara(c, _Num);
+                StringSetSize(c, _Num);
             }
         }
         return c;
@@ -1190,7 +1190,7 @@ unsafe internal partial class Module1
 
     internal static void CharTraitsConstruct(std.fk* _Al, sbyte** _Ptr, sbyte** _V0) {
         sbyte** pbVar1 = ForwardCharPtr(_V0);
-        auh(_Al, _Ptr, pbVar1);
+        CharPtrConstruct(_Al, _Ptr, pbVar1);
     }
 
     internal static void CharTraitsDestroy(std.fk* _Al, sbyte** _Ptr) {
@@ -1204,7 +1204,7 @@ unsafe internal partial class Module1
 
     internal static void WideTraitsConstruct(std.fs* _Al, char** _Ptr, char** _V0) {
         char** pCVar1 = ForwardWidePtr(_V0);
-        auj(_Al, _Ptr, pCVar1);
+        WidePtrConstruct(_Al, _Ptr, pCVar1);
     }
 
     internal static void WideTraitsDestroy(std.fs* _Al, char** _Ptr) {
@@ -1223,11 +1223,11 @@ unsafe internal partial class Module1
     }
 
     internal static void FileNotFoundDestroy(FileNotFoundException* c) {
-        apo((std.dd*)c);
+        StringDestroy((std.dd*)c);
     }
 
     internal static void IncompatibleDimensionsDestroy(IncompatibleDimensionsException* c) {
-        apo((std.dd*)c);
+        StringDestroy((std.dd*)c);
     }
 
     internal static void PictureSetName(Picture* c, sbyte* newName) {
@@ -1270,7 +1270,7 @@ unsafe internal partial class Module1
 
     [SpecialName]
     internal static FileNotFoundException* FileNotFoundCopy(FileNotFoundException* c, FileNotFoundException* A_0) {
-        apn((std.dd*)c, (std.dd*)A_0);
+        StringCopy((std.dd*)c, (std.dd*)A_0);
         return c;
     }
 
@@ -1372,7 +1372,7 @@ unsafe internal partial class Module1
 
     [SpecialName]
     internal static IncompatibleDimensionsException* IncompatibleDimensionsCopy(IncompatibleDimensionsException* c, IncompatibleDimensionsException* A_0) {
-        apn((std.dd*)c, (std.dd*)A_0);
+        StringCopy((std.dd*)c, (std.dd*)A_0);
         return c;
     }
 
@@ -1381,7 +1381,7 @@ unsafe internal partial class Module1
     }
 
     internal static void FolderNotFoundDestroy(FolderNotFoundException* c) {
-        apo((std.dd*)c);
+        StringDestroy((std.dd*)c);
     }
 
     internal static sbyte* PictureName(Picture* c) {
@@ -1443,7 +1443,7 @@ unsafe internal partial class Module1
 
     [SpecialName]
     internal static FolderNotFoundException* FolderNotFoundCopy(FolderNotFoundException* c, FolderNotFoundException* A_0) {
-        apn((std.dd*)c, (std.dd*)A_0);
+        StringCopy((std.dd*)c, (std.dd*)A_0);
         return c;
     }
 
@@ -1451,7 +1451,7 @@ unsafe internal partial class Module1
         Picture* mylist = *(Picture**)((byte*)c + 536);
         void* anyvar;
         if (mylist != null) {
-            anyvar = awm(mylist, 3U);
+            anyvar = PictureArrayDeletingDestroy(mylist, 3U);
         } else {
             anyvar = null;
         }
@@ -1498,7 +1498,7 @@ unsafe internal partial class Module1
             Picture* mylist = *(Picture**)((byte*)c + 536);
             void* anyvar;
             if (mylist != null) {
-                anyvar = awm(mylist, 3U);
+                anyvar = PictureArrayDeletingDestroy(mylist, 3U);
             } else {
                 anyvar = null;
             }
@@ -1524,7 +1524,7 @@ unsafe internal partial class Module1
 
     internal static std.dd* StringVectorAt(std.ju* c, uint _Pos) {
         if (StringVectorSize(c) <= _Pos) {
-            axj(c);
+            StringVectorThrowOutOfRange(c);
         }
         std.dd* pddVar1 = (std.dd*)(*(byte**)((byte*)c + 4) + _Pos * 28U);
         return pddVar1;
@@ -1568,7 +1568,7 @@ unsafe internal partial class Module1
     }
 
     internal static std.dd* StringAppendOp(std.dd* c, sbyte* _Ptr) {
-        std.dd* pddVar1 = aqy(c, _Ptr);
+        std.dd* pddVar1 = StringAppend(c, _Ptr);
         return pddVar1;
     }
 
@@ -1576,7 +1576,7 @@ unsafe internal partial class Module1
         if (*(uint*)((byte*)c + 20) <= _Newcap && *(int*)((byte*)c + 24) != (int)_Newcap) {
             uint _Len = *(uint*)((byte*)c + 20);
             if (StringGrow(c, _Newcap, true)) {
-                ara(c, _Len);
+                StringSetSize(c, _Len);
             }
         }
     }
@@ -1606,7 +1606,7 @@ unsafe internal partial class Module1
     }
 
     internal static void* StringDeletingDestroy(std.dd* c, uint A_0) {
-        apo(c);
+        StringDestroy(c);
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
@@ -1723,8 +1723,8 @@ unsafe internal partial class Module1
         Matrix* gradX = *(Matrix**)gradient;
         Matrix* gradY = *(Matrix**)((byte*)gradient + 4);
         double result_98 = 0.0;
-        result_98 = result_98 + pow(ape(gradX, y1 + 1, x1 + 1) - ape(gradX, y2 + 1, x2 + 1), 2.0);
-        result_98 = result_98 + pow(ape(gradY, y1 + 1, x1 + 1) - ape(gradY, y2 + 1, x2 + 1), 2.0);
+        result_98 = result_98 + pow(MatrixGet(gradX, y1 + 1, x1 + 1) - MatrixGet(gradX, y2 + 1, x2 + 1), 2.0);
+        result_98 = result_98 + pow(MatrixGet(gradY, y1 + 1, x1 + 1) - MatrixGet(gradY, y2 + 1, x2 + 1), 2.0);
         return result_98;
     }
 
@@ -1733,9 +1733,9 @@ unsafe internal partial class Module1
         byte* gradY = *(byte**)((byte*)gradient + 4);
         byte* gradT = *(byte**)((byte*)gradient + 8);
         double result_99 = 0.0;
-        result_99 = result_99 + pow(ape((Matrix*)(gradX + t1 * 12), y1 + 1, x1 + 1) - ape((Matrix*)(gradX + t2 * 12), y2 + 1, x2 + 1), 2.0);
-        result_99 = result_99 + pow(ape((Matrix*)(gradY + t1 * 12), y1 + 1, x1 + 1) - ape((Matrix*)(gradY + t2 * 12), y2 + 1, x2 + 1), 2.0);
-        result_99 = result_99 + pow(ape((Matrix*)(gradT + t1 * 12), y1 + 1, x1 + 1) - ape((Matrix*)(gradT + t2 * 12), y2 + 1, x2 + 1), 2.0);
+        result_99 = result_99 + pow(MatrixGet((Matrix*)(gradX + t1 * 12), y1 + 1, x1 + 1) - MatrixGet((Matrix*)(gradX + t2 * 12), y2 + 1, x2 + 1), 2.0);
+        result_99 = result_99 + pow(MatrixGet((Matrix*)(gradY + t1 * 12), y1 + 1, x1 + 1) - MatrixGet((Matrix*)(gradY + t2 * 12), y2 + 1, x2 + 1), 2.0);
+        result_99 = result_99 + pow(MatrixGet((Matrix*)(gradT + t1 * 12), y1 + 1, x1 + 1) - MatrixGet((Matrix*)(gradT + t2 * 12), y2 + 1, x2 + 1), 2.0);
         return result_99;
     }
 
@@ -1750,9 +1750,9 @@ unsafe internal partial class Module1
             for (int p = -1; p <= 1; p = p + 1) {
                 for (int r = -1; r <= 1; r = r + 1) {
                     if (t + q >= 0 && t + q < time && y + p > 0 && y + p <= rows && x + r > 0 && x + r <= cols) {
-                        GradValSum = GradValSum + pow(ape((Matrix*)(gradX + t * 12), y, x) - ape((Matrix*)(gradX + (t + q) * 12), y + p, x + r), 2);
-                        GradValSum = GradValSum + pow(ape((Matrix*)(gradY + t * 12), y, x) - ape((Matrix*)(gradY + (t + q) * 12), y + p, x + r), 2);
-                        GradValSum = GradValSum + pow(ape((Matrix*)(gradT + t * 12), y, x) - ape((Matrix*)(gradT + (t + q) * 12), y + p, x + r), 2);
+                        GradValSum = GradValSum + pow(MatrixGet((Matrix*)(gradX + t * 12), y, x) - MatrixGet((Matrix*)(gradX + (t + q) * 12), y + p, x + r), 2);
+                        GradValSum = GradValSum + pow(MatrixGet((Matrix*)(gradY + t * 12), y, x) - MatrixGet((Matrix*)(gradY + (t + q) * 12), y + p, x + r), 2);
+                        GradValSum = GradValSum + pow(MatrixGet((Matrix*)(gradT + t * 12), y, x) - MatrixGet((Matrix*)(gradT + (t + q) * 12), y + p, x + r), 2);
                     }
                 }
             }
@@ -1822,7 +1822,7 @@ unsafe internal partial class Module1
     }
 
     internal static int StringCompare(std.dd* c, std.dd* _Right) {
-        int dVar1 = azo(c, 0U, *(uint*)((byte*)c + 20), StringPtr((std.fr*)_Right), StringSize(_Right));
+        int dVar1 = StringCompare(c, 0U, *(uint*)((byte*)c + 20), StringPtr((std.fr*)_Right), StringSize(_Right));
         return dVar1;
     }
 
@@ -1849,10 +1849,10 @@ unsafe internal partial class Module1
 
     internal static void StringVectorReserveExtra(std.ju* c, uint _Count) {
         if (StringVectorUnused(c) < _Count) {
-            if (azy(c) - StringVectorSize(c) < _Count) {
-                bab(c);
+            if (StringVectorMaxSize(c) - StringVectorSize(c) < _Count) {
+                StringVectorThrowLengthError(c);
             }
-            baa(c, StringVectorGrowTo(c, StringVectorSize(c) + _Count));
+            StringVectorReallocate(c, StringVectorGrowTo(c, StringVectorSize(c) + _Count));
         }
     }
 
@@ -1863,7 +1863,7 @@ unsafe internal partial class Module1
     internal static uint StringVectorGrowTo(std.ju* c, uint _Count) {
         uint _Grow = StringVectorCapacity(c);
         int eINLINE26_tmp;
-        if (azy(c) - _Grow / 2U < _Grow) {
+        if (StringVectorMaxSize(c) - _Grow / 2U < _Grow) {
             eINLINE26_tmp = 0;
         } else {
             eINLINE26_tmp = (int)(_Grow + _Grow / 2U);
@@ -2026,7 +2026,7 @@ unsafe internal partial class Module1
 
     internal static void StringTraitsConstruct(std.ka* _Al, std.dd* _Ptr, std.dd* _V0) {
         std.dd* pddVar1 = ForwardStringConst(_V0);
-        bbj(_Al, _Ptr, pddVar1);
+        StringElementConstruct(_Al, _Ptr, pddVar1);
     }
 
     internal static std.dd* ForwardStringMove(std.dd* _Arg) {
@@ -2036,13 +2036,13 @@ unsafe internal partial class Module1
 
     internal static void StringTraitsConstructMove(std.ka* _Al, std.dd* _Ptr, std.dd* _V0) {
         std.dd* pddVar1 = ForwardStringMove(_V0);
-        bbi(_Al, _Ptr, pddVar1);
+        StringElementConstructMove(_Al, _Ptr, pddVar1);
     }
 
     internal static std.dd* UninitializedCopyStrings(std.dd* _First, std.dd* _Last, std.dd* _Dest, std.jx* _Al) {
         std.dd* result;
         std._Nonscalar_ptr_iterator_tag _Result = IteratorTag(_First, _Dest);
-        result = bbl(_First, _Last, _Dest, _Al, NullStringPtr(_First), _Result);
+        result = UninitializedCopyStrings(_First, _Last, _Dest, _Al, NullStringPtr(_First), _Result);
         return result;
     }
 
@@ -2059,7 +2059,7 @@ unsafe internal partial class Module1
 
     internal static void StringTraitsConstructCopy(std.ka* _Al, std.dd* _Ptr, std.dd* _V0) {
         std.dd* pddVar1 = ForwardString(_V0);
-        bbs(_Al, _Ptr, pddVar1);
+        StringElementConstructCopy(_Al, _Ptr, pddVar1);
     }
 
     internal static void VideoSetName(Video* c, sbyte* newName) {
@@ -2081,7 +2081,7 @@ unsafe internal partial class Module1
         Picture* mylist = *(Picture**)((byte*)c + 528);
         void* anyvar;
         if (mylist != null) {
-            anyvar = awm(mylist, 3U);
+            anyvar = PictureArrayDeletingDestroy(mylist, 3U);
         } else {
             anyvar = null;
         }
@@ -2117,7 +2117,7 @@ unsafe internal partial class Module1
             Picture* mylist = *(Picture**)((byte*)c + 528);
             void* anyvar;
             if (mylist != null) {
-                anyvar = awm(mylist, 3U);
+                anyvar = PictureArrayDeletingDestroy(mylist, 3U);
             } else {
                 anyvar = null;
             }
@@ -2159,7 +2159,7 @@ unsafe internal partial class Module1
     }
 
     internal static double EnergyValue(Energy* c) {
-        double retval = *(double*)((byte*)c + 56) + bjd((Graph*)c);
+        double retval = *(double*)((byte*)c + 56) + GraphMaxflow((Graph*)c);
         return retval;
     }
 
@@ -2215,11 +2215,11 @@ unsafe internal partial class Module1
     internal static double RunExpansion(GCoptimization* c, int max_num_iterations) {
         double tmp;
         int i = 1;
-        tmp = bec(c);
+        tmp = GCoptimizationComputeEnergy(c);
         double thisRoundResult = tmp + 1.0;
         while (thisRoundResult > tmp && i <= max_num_iterations) {
             thisRoundResult = tmp;
-            tmp = bem(c);
+            tmp = GCoptimizationExpansionIteration(c);
             i = i + 1;
         }
         return tmp;
@@ -2241,11 +2241,11 @@ unsafe internal partial class Module1
     internal static double RunSwap(GCoptimization* c, int max_num_iterations) {
         double tmp;
         int i = 1;
-        tmp = bec(c);
+        tmp = GCoptimizationComputeEnergy(c);
         double thisRoundResult = tmp + 1.0;
         while (thisRoundResult > tmp && i <= max_num_iterations) {
             thisRoundResult = tmp;
-            tmp = beo(c);
+            tmp = GCoptimizationSwapIteration(c);
             i = i + 1;
         }
         return tmp;
@@ -2253,70 +2253,70 @@ unsafe internal partial class Module1
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool GridGraphReady(GCoptimizationGridGraph* c) {
-        beg((GCoptimization*)c);
+        GCoptimizationCheckCosts((GCoptimization*)c);
         bool result_97 = true;
         return result_97;
     }
 
     internal static void GridGraphSetSmoothCostVH(GCoptimizationGridGraph* c, double* smoothArray, double* vCosts, double* hCosts) {
-        bdy((GCoptimization*)c, smoothArray);
+        SetSmoothCostArray((GCoptimization*)c, smoothArray);
         *(int*)((byte*)c + 144) = 1;
-        bez(c, vCosts, hCosts);
+        GridGraphSetNeighbourWeights(c, vCosts, hCosts);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool MultiGridGraphReady(GCoptimizationMultiGridGraph* c) {
-        beg((GCoptimization*)c);
+        GCoptimizationCheckCosts((GCoptimization*)c);
         bool result_97 = true;
         return result_97;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool Grid3DGraphReady(GCoptimization3DGridGraph* c) {
-        beg((GCoptimization*)c);
+        GCoptimizationCheckCosts((GCoptimization*)c);
         bool result_97 = true;
         return result_97;
     }
 
     internal static void Grid3DGraphSetSmoothCostVHT(GCoptimization3DGridGraph* c, double* smoothArray, double* vCosts, double* hCosts, double* tCosts) {
-        bdy((GCoptimization*)c, smoothArray);
+        SetSmoothCostArray((GCoptimization*)c, smoothArray);
         *(int*)((byte*)c + 192) = 1;
-        bfn(c, vCosts, hCosts, tCosts);
+        Grid3DGraphSetNeighbourWeights(c, vCosts, hCosts, tCosts);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool Seam2DGraphReady(GCoptimization2DSeamGraph* c) {
-        beg((GCoptimization*)c);
+        GCoptimizationCheckCosts((GCoptimization*)c);
         bool result_97 = true;
         return result_97;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool FwdEnSeam2DGraphReady(GCoptimizationFwdEn2DSeamGraph* c) {
-        beg((GCoptimization*)c);
+        GCoptimizationCheckCosts((GCoptimization*)c);
         bool result_97 = true;
         return result_97;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool Seam3DGraphReady(GCoptimization3DSeamGraph* c) {
-        beg((GCoptimization*)c);
+        GCoptimizationCheckCosts((GCoptimization*)c);
         bool result_97 = true;
         return result_97;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool FwdEnSeam3DGraphReady(GCoptimizationFwdEn3DSeamGraph* c) {
-        beg((GCoptimization*)c);
+        GCoptimizationCheckCosts((GCoptimization*)c);
         bool result_97 = true;
         return result_97;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool GeneralGraphReady(GCoptimizationGeneralGraph* c) {
-        beg((GCoptimization*)c);
+        GCoptimizationCheckCosts((GCoptimization*)c);
         if (*((byte*)c + 80) != 0) {
-            bgr(c);
+            GeneralGraphFinishNeighbours(c);
         }
         bool result_97 = true;
         return result_97;
@@ -2329,7 +2329,7 @@ unsafe internal partial class Module1
     internal static void SetupDataCostsFromFunction(GCoptimization* c, int size, int alpha_label, int beta_label, Energy* e, void** variables, int* activeSites) {
         GCoptimization.DataCostFnFromFunction* xDataCost = *(GCoptimization.DataCostFnFromFunction**)((byte*)c + 36);
         for (int i = 0; i < size; i = i + 1) {
-            EnergyAddTerm1(e, variables[i], bdf(xDataCost, activeSites[i], alpha_label), bdf(xDataCost, activeSites[i], beta_label));
+            EnergyAddTerm1(e, variables[i], DataCostFnFromFunctionCompute(xDataCost, activeSites[i], alpha_label), DataCostFnFromFunctionCompute(xDataCost, activeSites[i], beta_label));
         }
     }
 
@@ -2340,7 +2340,7 @@ unsafe internal partial class Module1
     internal static void SetupDataCostsFromFunctionExtra(GCoptimization* c, int size, int alpha_label, int beta_label, Energy* e, void** variables, int* activeSites) {
         GCoptimization.DataCostFnFromFunctionExtra* xDataCost = *(GCoptimization.DataCostFnFromFunctionExtra**)((byte*)c + 36);
         for (int i = 0; i < size; i = i + 1) {
-            EnergyAddTerm1(e, variables[i], bdh(xDataCost, activeSites[i], alpha_label), bdh(xDataCost, activeSites[i], beta_label));
+            EnergyAddTerm1(e, variables[i], DataCostFnFromFunctionExtraCompute(xDataCost, activeSites[i], alpha_label), DataCostFnFromFunctionExtraCompute(xDataCost, activeSites[i], beta_label));
         }
     }
 
@@ -2351,7 +2351,7 @@ unsafe internal partial class Module1
     internal static void SetupDataCostsFromArray(GCoptimization* c, int size, int alpha_label, int beta_label, Energy* e, void** variables, int* activeSites) {
         GCoptimization.DataCostFnFromArray* xDataCost = *(GCoptimization.DataCostFnFromArray**)((byte*)c + 36);
         for (int i = 0; i < size; i = i + 1) {
-            EnergyAddTerm1(e, variables[i], bdd(xDataCost, activeSites[i], alpha_label), bdd(xDataCost, activeSites[i], beta_label));
+            EnergyAddTerm1(e, variables[i], DataCostFnFromArrayCompute(xDataCost, activeSites[i], alpha_label), DataCostFnFromArrayCompute(xDataCost, activeSites[i], beta_label));
         }
     }
 
@@ -2384,7 +2384,7 @@ unsafe internal partial class Module1
     }
 
     internal static void* NodeBlockDeletingDestroy(mh* c, uint A_0) {
-        bio(c);
+        NodeBlockDestroy(c);
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
@@ -2393,7 +2393,7 @@ unsafe internal partial class Module1
     }
 
     internal static void* ArcBlockDeletingDestroy(mi* c, uint A_0) {
-        bir(c);
+        ArcBlockDestroy(c);
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
@@ -2402,7 +2402,7 @@ unsafe internal partial class Module1
     }
 
     internal static void* GraphAddNode(Graph* c) {
-        Graph.node_st* node_pointer = bip(*(mh**)c, 1);
+        Graph.node_st* node_pointer = NodeBlockNew(*(mh**)c, 1);
         *(int*)node_pointer = 0;
         *(double*)((byte*)node_pointer + 24) = 0.0;
         void* pvVar1 = (void*)node_pointer;
@@ -2410,7 +2410,7 @@ unsafe internal partial class Module1
     }
 
     internal static void GraphAddEdge(Graph* c, void* from, void* to, double cap, double rev_cap) {
-        Graph.arc_st* a = bis(*(mi**)((byte*)c + 4), 2);
+        Graph.arc_st* a = ArcBlockNew(*(mi**)((byte*)c + 4), 2);
         Graph.arc_st* a_rev = (Graph.arc_st*)((byte*)a + 24);
         *(Graph.arc_st**)((byte*)a + 8) = a_rev;
         *(Graph.arc_st**)((byte*)a_rev + 8) = a;
@@ -2500,20 +2500,20 @@ unsafe internal partial class Module1
         *(int*)((byte*)c + 36) = 0;
         *(int*)((byte*)c + 28) = 0;
         *(int*)((byte*)c + 40) = 0;
-        for (Graph.node_st* i = NodeBlockScanFirst(*(mh**)c); i != null; i = bjh(*(mh**)c)) {
+        for (Graph.node_st* i = NodeBlockScanFirst(*(mh**)c); i != null; i = NodeBlockScanNext(*(mh**)c)) {
             *(int*)((byte*)i + 8) = 0;
             *(int*)((byte*)i + 12) = 0;
             if (*(double*)((byte*)i + 24) > 0.0) {
                 *(short*)((byte*)i + 20) = 0;
                 *(int*)((byte*)i + 4) = 100;
-                bix(c, i);
+                GraphSetActive(c, i);
                 *(int*)((byte*)i + 12) = 0;
                 *(int*)((byte*)i + 16) = 1;
             } else {
                 if (*(double*)((byte*)i + 24) < 0.0) {
                     *(short*)((byte*)i + 20) = 1;
                     *(int*)((byte*)i + 4) = 100;
-                    bix(c, i);
+                    GraphSetActive(c, i);
                     *(int*)((byte*)i + 12) = 0;
                     *(int*)((byte*)i + 16) = 1;
                 } else {
@@ -2525,7 +2525,7 @@ unsafe internal partial class Module1
     }
 
     internal static void* NodePtrBlockDeletingDestroy(mj* c, uint A_0) {
-        bjj(c);
+        NodePtrBlockDestroy(c);
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
@@ -2575,7 +2575,7 @@ unsafe internal partial class Module1
         int xdiff_1 = x2 - x1;
         int ydiff_1 = y2 - y1;
         if (x2 + l2 > 0 && x2 + l2 <= cols && x1 + l1 + xdiff_1 > 0 && x1 + l1 + xdiff_1 <= cols) {
-            result_98 = result_98 + (pow(ape(gradX, y2, x2 + l2) - ape(gradX, y1 + ydiff_1, x1 + l1 + xdiff_1), 2) + pow(ape(gradY, y2, x2 + l2) - ape(gradY, y1 + ydiff_1, x1 + l1 + xdiff_1), 2));
+            result_98 = result_98 + (pow(MatrixGet(gradX, y2, x2 + l2) - MatrixGet(gradX, y1 + ydiff_1, x1 + l1 + xdiff_1), 2) + pow(MatrixGet(gradY, y2, x2 + l2) - MatrixGet(gradY, y1 + ydiff_1, x1 + l1 + xdiff_1), 2));
         } else {
             result_98 = result_98 + 10000.0;
         }
@@ -2659,7 +2659,7 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsReadyToInitialize() {
         bool result_100;
-        if ((!bkj() || alg) && (!bkk() || ali || __native_startup_state != __enative_startup_state.__uninitialized)) {
+        if ((!HasPerProcessInitializers() || alg) && (!HasNativeInitializers() || ali || __native_startup_state != __enative_startup_state.__uninitialized)) {
             result_100 = false;
         } else {
             result_100 = true;
@@ -2704,7 +2704,7 @@ unsafe internal partial class Module1
     [SecurityCritical]
     internal static void InitializeDefaultDomain(b.LanguageSupport* c) {
         GcHandleSetTarget((mv*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        bkn();
+        RunDefaultDomainInitializers();
     }
 
     [SecurityCritical]
@@ -2743,7 +2743,7 @@ unsafe internal partial class Module1
             bool finalThreadDomainContext = Interlocked.Decrement(ref alj) == 0;
             RunAppExitCallbacks();
             if (finalThreadDomainContext) {
-                ble();
+                RunDefaultDomainUninitializer();
             }
         }
     }
@@ -2757,7 +2757,7 @@ unsafe internal partial class Module1
             bool finalThreadDomainContext = Interlocked.Decrement(ref alj) == 0;
             RunAppExitCallbacks();
             if (finalThreadDomainContext) {
-                ble();
+                RunDefaultDomainUninitializer();
             }
         }
         catch (Exception exception) {
@@ -2795,7 +2795,7 @@ unsafe internal partial class Module1
                 Interlocked.Increment(ref alj);
                 exceptionHandlerComplete = true;
             }
-            blb(c);
+            LanguageSupportRunInitialization(c);
         }
         catch (Exception exception) {
             if (exceptionHandlerComplete) {
@@ -2874,7 +2874,7 @@ unsafe internal partial class Module1
     [DebuggerStepThrough]
     internal static void SetLock(object value) {
         lockHandle = null;
-        blr(value);
+        SetLockObject(value);
     }
 
     [SecuritySafeCritical]
@@ -2882,7 +2882,7 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsLockInitialized() {
         bool result;
-        if (bls() != null) {
+        if (GetLockObject() != null) {
             result = true;
         } else {
             result = false;
@@ -2907,20 +2907,20 @@ unsafe internal partial class Module1
         lockRefCount = lockRefCount - 1;
         if (lockRefCount == 0) {
             Debug.Assert(IsLockInitialized(), "Lock must be initialized");
-            blt();
+            FreeLockObject();
         }
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
     internal static void EnterLock() {
-        Monitor.Enter(bls());
+        Monitor.Enter(GetLockObject());
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static void ExitLock() {
-        Monitor.Exit(bls());
+        Monitor.Exit(GetLockObject());
     }
 
     [SecurityCritical]

@@ -30,7 +30,7 @@ public unsafe class GraphTests {
         Module1.GraphAddEdge(g, n[2], n[3], 2.0, 4.0);
         Module1.GraphAddEdge(g, n[2], n[4], 1.0, 0.0);
 
-        Assert.Equal(5.0, Module1.bjd(g));
+        Assert.Equal(5.0, Module1.GraphMaxflow(g));
         Graph.termtype[] expected = { Graph.termtype.SOURCE, Graph.termtype.SOURCE, Graph.termtype.SOURCE, Graph.termtype.SINK, Graph.termtype.SINK };
         for (int k = 0; k < 5; k++) {
             Assert.Equal(expected[k], Module1.GraphWhatSegment(g, n[k], 1 - expected[k]));
@@ -76,7 +76,7 @@ public unsafe class GraphTests {
         Module1.GraphAddTweights(g, first, 10.0, 0.0);
         Module1.GraphAddTweights(g, prev, 0.0, 10.0);
 
-        Assert.Equal(7.0, Module1.bjd(g));
+        Assert.Equal(7.0, Module1.GraphMaxflow(g));
         Assert.Equal(Graph.termtype.SOURCE, Module1.GraphWhatSegment(g, first, Graph.termtype.SINK));
         Assert.Equal(Graph.termtype.SINK, Module1.GraphWhatSegment(g, prev, Graph.termtype.SOURCE));
         FreeGraph(g);

@@ -53,13 +53,13 @@ public unsafe class OptimizationTests {
             Module1.SetSmoothCostFunction(c, &Potts3);
         } else {
             Module1.SetDataCostArray(c, Native(chainData));
-            Module1.bdy(c, Native(potts3));
+            Module1.SetSmoothCostArray(c, Native(potts3));
         }
         Module1.SetLabelOrder(c, mode.StartsWith("random"));
         double energy = mode.EndsWith("swap") ? Module1.RunSwap(c, 5) : Module1.RunExpansion(c, 5);
         Assert.Equal(4.0, energy);
         Assert.Equal(new[] { 0, 1, 1, 1 }, Labels(c, 4));
-        Assert.Equal(4.0, Module1.bec(c));
+        Assert.Equal(4.0, Module1.GCoptimizationComputeEnergy(c));
     }
 
     static string Pairs(GCoptimization* c) {
@@ -99,7 +99,7 @@ public unsafe class OptimizationTests {
         Module1.GeneralGraphSetNeighbors(general, 4, 2, 1.0);
         Module1.GeneralGraphSetNeighbors(general, 0, 4, 1.0);
         Module1.SetDataCostArray((GCoptimization*)general, Native(new double[18]));
-        Module1.bdy((GCoptimization*)general, Native(new double[4]));
+        Module1.SetSmoothCostArray((GCoptimization*)general, Native(new double[4]));
         Module1.GeneralGraphReady(general);
         Assert.Equal("0-8 0-4 2-4", Pairs((GCoptimization*)general));
     }

@@ -54,9 +54,9 @@ public unsafe class PictureTests {
     public void MatrixIndicesAreOneBasedAndChecked() {
         Matrix* m = Module1.MatrixInit((Matrix*)Module1.@new(12), 2, 3);
         Module1.MatrixSet(m, 2, 3, 7.5);
-        Assert.Equal(7.5, Module1.ape(m, 2, 3));
-        Assert.Throws<SEHException>(() => Module1.ape(m, 3, 1));
-        Assert.Throws<SEHException>(() => Module1.ape(m, 1, 0));
+        Assert.Equal(7.5, Module1.MatrixGet(m, 2, 3));
+        Assert.Throws<SEHException>(() => Module1.MatrixGet(m, 3, 1));
+        Assert.Throws<SEHException>(() => Module1.MatrixGet(m, 1, 0));
     }
 
     [Fact]

@@ -27,17 +27,17 @@ public unsafe class RuntimeTests {
         Module1.StringAppend(&s, &tail);
         Assert.Equal("short and then much longer", Text(&s));
         Assert.True(Module1.StringCapacity(&s) >= 26U);
-        Module1.apo(&s);
-        Module1.apo(&tail);
+        Module1.StringDestroy(&s);
+        Module1.StringDestroy(&tail);
     }
 
     [Fact]
     public void AppendOfOwnTextSurvivesGrowth() {
         std.dd s;
         Make(&s, "0123456789");
-        Module1.aqy(&s, Module1.StringCStr(&s) + 4);
+        Module1.StringAppend(&s, Module1.StringCStr(&s) + 4);
         Assert.Equal("0123456789456789", Text(&s));
-        Module1.apo(&s);
+        Module1.StringDestroy(&s);
     }
 
     [Fact]
@@ -49,8 +49,8 @@ public unsafe class RuntimeTests {
         Assert.Equal("head long middle part tail", Text(&s));
         Module1.StringErase(&s, 5U, 17U);
         Assert.Equal("head tail", Text(&s));
-        Module1.apo(&s);
-        Module1.apo(&middle);
+        Module1.StringDestroy(&s);
+        Module1.StringDestroy(&middle);
     }
 
     [Fact]
@@ -65,8 +65,8 @@ public unsafe class RuntimeTests {
         Module1.StringErase(&a, 5U);
         Assert.True(Module1.StringCompare(&a, &b) < 0);
         Assert.True(Module1.StringCompare(&b, &a) > 0);
-        Module1.apo(&a);
-        Module1.apo(&b);
+        Module1.StringDestroy(&a);
+        Module1.StringDestroy(&b);
     }
 
     [Fact]
@@ -76,19 +76,19 @@ public unsafe class RuntimeTests {
         Make(p, "abc");
         var e = Assert.Throws<SEHException>(() => { Module1.StringErase(p, 4U); });
         Assert.Equal("invalid string position", e.Message);
-        Module1.apo(p);
+        Module1.StringDestroy(p);
     }
 
     [Fact]
     public void WideStringGrowsToHeapAndBack() {
         std.dp w;
-        Module1.aql(&w, false, 0U);
+        Module1.WideStringTidy(&w, false, 0U);
         Module1.WideStringGrow(&w, 20U, false);
         char* p = Module1.WideStringMutablePtr((std.fy*)&w);
         for (int i = 0; i < 20; i = i + 1) {
             p[i] = (char)('a' + i);
         }
-        Module1.arm(&w, 20U);
+        Module1.WideStringSetSize(&w, 20U);
         Module1.WideStringErase(&w, 3U);
         Module1.WideStringGrow(&w, 3U, true);
         Assert.Equal(7U, *(uint*)((byte*)&w + 24));
@@ -103,7 +103,7 @@ public unsafe class RuntimeTests {
         for (int i = 0; i < 19; i = i + 1) {
             Make(&s, "frame " + i + new string('x', i));
             Module1.StringVectorPushBack(&v, &s);
-            Module1.apo(&s);
+            Module1.StringDestroy(&s);
         }
         Module1.StringVectorPushBack(&v, Module1.StringVectorAt(&v, 0U));
         Assert.Equal(20U, Module1.StringVectorSize(&v));
