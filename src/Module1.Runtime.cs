@@ -5,15 +5,15 @@ using System.Runtime.InteropServices;
 
 unsafe internal partial class Module1
 {
-    internal static uint sk = uint.MaxValue;
-    internal static bool alg;
-    internal static bool alh;
-    internal static bool ali;
-    internal static int alj;
-    internal static bool alr;
-    internal static uint alv;
-    internal static void** alw;
-    internal static void** alx;
+    internal static uint npos = uint.MaxValue;
+    internal static bool initializedPerProcess;
+    internal static bool initializedPerAppDomain;
+    internal static bool initializedNative;
+    internal static int initializedDomainCount;
+    internal static bool nativeStartedHere;
+    internal static uint __exit_list_size;
+    internal static void** __onexitbegin_m;
+    internal static void** __onexitend_m;
     internal static __enative_startup_state __native_startup_state;
     internal static uint __native_dllmain_reason = uint.MaxValue;
     [FixedAddressValueType]
@@ -156,7 +156,7 @@ unsafe internal partial class Module1
     internal static std.dd* StringCopy(std.dd* c, std.dd* _Right) {
         ContainerProxyAlloc(c);
         StringTidy(c, false, 0U);
-        return StringAssign(c, _Right, 0U, sk);
+        return StringAssign(c, _Right, 0U, npos);
     }
 
     internal static std.dd* StringInit(std.dd* c, sbyte* _Ptr) {
@@ -170,7 +170,7 @@ unsafe internal partial class Module1
         if (StringInside(c, _Ptr)) {
             return StringAppend(c, c, (uint)(_Ptr - StringMutablePtr((std.fr*)c)), _Count);
         }
-        if (sk - *(uint*)((byte*)c + 20) <= _Count) {
+        if (npos - *(uint*)((byte*)c + 20) <= _Count) {
             StringThrowLengthError(c);
         }
         uint _Num = *(uint*)((byte*)c + 20) + _Count;
@@ -352,8 +352,8 @@ unsafe internal partial class Module1
     }
 
     internal static int _atexit_m(delegate*<void> func) {
-        fixed (uint* _Size = &alv) {
-            fixed (void*** _End = &alx, _Begin = &alw) {
+        fixed (uint* _Size = &__exit_list_size) {
+            fixed (void*** _End = &__onexitend_m, _Begin = &__onexitbegin_m) {
                 return _atexit_helper(func, _Size, _End, _Begin);
             }
         }
@@ -376,7 +376,7 @@ unsafe internal partial class Module1
         GcHandleSetTarget((mv*)c, "The C++ module failed to load during appdomain initialization.\n");
         domainInitState = b.Progress.State.Started;
         _initatexit_app_domain();
-        alh = true;
+        initializedPerAppDomain = true;
         domainInitState = b.Progress.State.Completed;
         domainInitialized = 1;
         InitializeUninitializer(c);
@@ -389,14 +389,14 @@ unsafe internal partial class Module1
             __native_startup_state = __enative_startup_state.__initializing;
             _initterm_m(__xi);
             __native_startup_state = __enative_startup_state.__initialized;
-            alr = true;
-            ali = true;
+            nativeStartedHere = true;
+            initializedNative = true;
             nativeInitState = b.Progress.State.Completed;
         }
-        if (HasPerProcessInitializers() && !alg) {
+        if (HasPerProcessInitializers() && !initializedPerProcess) {
             processInitState = b.Progress.State.Started;
             _initterm_m(__xc_mp);
-            alg = true;
+            initializedPerProcess = true;
             processInitState = b.Progress.State.Completed;
             processInitialized = true;
         }
@@ -451,11 +451,11 @@ unsafe internal partial class Module1
     }
 
     internal static void _exit_callback() {
-        if (alv != 0U) {
-            _exit_list(alw, alx);
-            alv = 0U;
-            alw = null;
-            alx = null;
+        if (__exit_list_size != 0U) {
+            _exit_list(__onexitbegin_m, __onexitend_m);
+            __exit_list_size = 0U;
+            __onexitbegin_m = null;
+            __onexitend_m = null;
             ReleaseLock();
         }
     }

@@ -709,7 +709,7 @@ unsafe internal partial class Module1
     }
 
     internal static std.dd* StringAppend(std.dd* c, std.dd* _Right) {
-        std.dd* pddVar1 = StringAppend(c, _Right, 0U, sk);
+        std.dd* pddVar1 = StringAppend(c, _Right, 0U, npos);
         return pddVar1;
     }
 
@@ -901,7 +901,7 @@ unsafe internal partial class Module1
         if (_Num < _Count) {
             _Count = _Num;
         }
-        if ((uint)((int)sk - *(int*)((byte*)c + 20)) <= _Count) {
+        if ((uint)((int)npos - *(int*)((byte*)c + 20)) <= _Count) {
             StringThrowLengthError(c);
         }
         if (0U < _Count) {
@@ -2659,7 +2659,7 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsReadyToInitialize() {
         bool result_100;
-        if ((!HasPerProcessInitializers() || alg) && (!HasNativeInitializers() || ali || __native_startup_state != __enative_startup_state.__uninitialized)) {
+        if ((!HasPerProcessInitializers() || initializedPerProcess) && (!HasNativeInitializers() || initializedNative || __native_startup_state != __enative_startup_state.__uninitialized)) {
             result_100 = false;
         } else {
             result_100 = true;
@@ -2669,7 +2669,7 @@ unsafe internal partial class Module1
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsAppDomainInitialized() {
-        bool result = alh;
+        bool result = initializedPerAppDomain;
         return result;
     }
 
@@ -2725,13 +2725,13 @@ unsafe internal partial class Module1
     internal static int UninitializeDefaultDomain(void* cookie) {
         Debug.Assert(AppDomain.CurrentDomain.IsDefaultAppDomain(), "This function must be called in the default domain");
         _exit_callback();
-        alg = false;
-        if (alr) {
+        initializedPerProcess = false;
+        if (nativeStartedHere) {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            alr = false;
+            nativeStartedHere = false;
         }
-        ali = false;
+        initializedNative = false;
         return 0;
     }
 
@@ -2740,7 +2740,7 @@ unsafe internal partial class Module1
     [SecurityCritical]
     internal static void OnDomainUnload(object source, EventArgs arguments) {
         if (domainInitialized != 0 && Interlocked.Exchange(ref uninitStarted, 1) == 0) {
-            bool finalThreadDomainContext = Interlocked.Decrement(ref alj) == 0;
+            bool finalThreadDomainContext = Interlocked.Decrement(ref initializedDomainCount) == 0;
             RunAppExitCallbacks();
             if (finalThreadDomainContext) {
                 RunDefaultDomainUninitializer();
@@ -2754,7 +2754,7 @@ unsafe internal partial class Module1
     internal static void CleanupOnFailure(b.LanguageSupport* c, Exception innerException) {
         Exception handlerException = null;
         try {
-            bool finalThreadDomainContext = Interlocked.Decrement(ref alj) == 0;
+            bool finalThreadDomainContext = Interlocked.Decrement(ref initializedDomainCount) == 0;
             RunAppExitCallbacks();
             if (finalThreadDomainContext) {
                 RunDefaultDomainUninitializer();
@@ -2792,7 +2792,7 @@ unsafe internal partial class Module1
             try {
             }
             finally {
-                Interlocked.Increment(ref alj);
+                Interlocked.Increment(ref initializedDomainCount);
                 exceptionHandlerComplete = true;
             }
             LanguageSupportRunInitialization(c);
@@ -3035,9 +3035,9 @@ unsafe internal partial class Module1
         int retVal = 0;
         if (InitializeLock() == ownsLock) {
             IntPtr ptrFromFixedPtr = Marshal.AllocHGlobal(128);
-            alw = (void**)EncodePointer(ptrFromFixedPtr.ToPointer());
-            alx = alw;
-            alv = 32U;
+            __onexitbegin_m = (void**)EncodePointer(ptrFromFixedPtr.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32U;
             retVal = 1;
         }
         return retVal;

@@ -60,7 +60,7 @@ public unsafe class RuntimeTests {
         Make(&b, "a much longer text than fifteen");
         Module1.StringAssign(&a, &b, 2U, 4U);
         Assert.Equal("much", Text(&a));
-        Module1.StringAssign(&a, &b, 0U, Module1.sk);
+        Module1.StringAssign(&a, &b, 0U, Module1.npos);
         Assert.Equal(0, Module1.StringCompare(&a, &b));
         Module1.StringErase(&a, 5U);
         Assert.True(Module1.StringCompare(&a, &b) < 0);
