@@ -2,7 +2,7 @@ using System;
 
 unsafe internal partial class Module1
 {
-    internal static mh* NodeBlockInit(mh* c, int size) {
+    internal static NodeBlock* NodeBlockInit(NodeBlock* c, int size) {
         *(int*)c = size;
         *(int*)((byte*)c + 4) = 0;
         *(int*)((byte*)c + 8) = 0;
@@ -10,12 +10,12 @@ unsafe internal partial class Module1
         return c;
     }
 
-    internal static mi* ArcBlockInit(mi* c, int size) {
-        NodeBlockInit((mh*)c, size);
+    internal static ArcBlock* ArcBlockInit(ArcBlock* c, int size) {
+        NodeBlockInit((NodeBlock*)c, size);
         return c;
     }
 
-    internal static mj* NodePtrBlockInit(mj* c, int size) {
+    internal static NodePtrBlock* NodePtrBlockInit(NodePtrBlock* c, int size) {
         *(int*)c = size;
         *(int*)((byte*)c + 4) = 0;
         *(int*)((byte*)c + 8) = 0;
@@ -24,13 +24,13 @@ unsafe internal partial class Module1
     }
 
     internal static Graph* GraphInit(Graph* c) {
-        mh* nodes = (mh*)@new(24U);
-        mi* arcs = (mi*)@new(24U);
+        NodeBlock* nodes = (NodeBlock*)@new(24U);
+        ArcBlock* arcs = (ArcBlock*)@new(24U);
         if (nodes == null || arcs == null) {
             ThrowBadAlloc();
         }
-        *(mh**)c = NodeBlockInit(nodes, 512);
-        *(mi**)((byte*)c + 4) = ArcBlockInit(arcs, 1024);
+        *(NodeBlock**)c = NodeBlockInit(nodes, 512);
+        *(ArcBlock**)((byte*)c + 4) = ArcBlockInit(arcs, 1024);
         *(int*)((byte*)c + 8) = 0;
         *(int*)((byte*)c + 12) = 0;
         *(double*)((byte*)c + 16) = 0.0;
@@ -82,15 +82,15 @@ unsafe internal partial class Module1
         *(int*)(c + 8) = 0;
     }
 
-    internal static Graph.node_st* NodeBlockNew(mh* c, int num) {
+    internal static Graph.node_st* NodeBlockNew(NodeBlock* c, int num) {
         return (Graph.node_st*)BlockNew((byte*)c, num, 32);
     }
 
-    internal static Graph.arc_st* ArcBlockNew(mi* c, int num) {
+    internal static Graph.arc_st* ArcBlockNew(ArcBlock* c, int num) {
         return (Graph.arc_st*)BlockNew((byte*)c, num, 24);
     }
 
-    internal static Graph.node_st* NodeBlockScanNext(mh* c) {
+    internal static Graph.node_st* NodeBlockScanNext(NodeBlock* c) {
         byte* b = *(byte**)((byte*)c + 12);
         if (*(byte**)((byte*)c + 16) >= *(byte**)b) {
             b = *(byte**)(b + 8);
@@ -105,15 +105,15 @@ unsafe internal partial class Module1
         return t;
     }
 
-    internal static void NodeBlockDestroy(mh* c) {
+    internal static void NodeBlockDestroy(NodeBlock* c) {
         BlockFree((byte*)c);
     }
 
-    internal static void ArcBlockDestroy(mi* c) {
+    internal static void ArcBlockDestroy(ArcBlock* c) {
         BlockFree((byte*)c);
     }
 
-    internal static void NodePtrBlockDestroy(mj* c) {
+    internal static void NodePtrBlockDestroy(NodePtrBlock* c) {
         byte* b = *(byte**)((byte*)c + 4);
         while (b != null) {
             byte* next = *(byte**)b;
@@ -124,7 +124,7 @@ unsafe internal partial class Module1
         *(int*)((byte*)c + 8) = 0;
     }
 
-    internal static Graph.nodeptr_st* NodePtrBlockNew(mj* c) {
+    internal static Graph.nodeptr_st* NodePtrBlockNew(NodePtrBlock* c) {
         byte* item = *(byte**)((byte*)c + 8);
         if (item == null) {
             int size = *(int*)c;
@@ -159,7 +159,7 @@ unsafe internal partial class Module1
 
     internal static void SetOrphan(Graph* c, Graph.node_st* i) {
         *(int*)((byte*)i + 4) = 101;
-        Graph.nodeptr_st* np = NodePtrBlockNew(*(mj**)((byte*)c + 8));
+        Graph.nodeptr_st* np = NodePtrBlockNew(*(NodePtrBlock**)((byte*)c + 8));
         *(Graph.node_st**)np = i;
         *(int*)((byte*)np + 4) = 0;
         Graph.nodeptr_st* last = *(Graph.nodeptr_st**)((byte*)c + 44);
@@ -285,11 +285,11 @@ unsafe internal partial class Module1
         Graph.node_st* j;
         Graph.node_st* current = null;
         Graph.arc_st* a;
-        mj* nodeptrs = (mj*)@new(16U);
+        NodePtrBlock* nodeptrs = (NodePtrBlock*)@new(16U);
         if (nodeptrs == null) {
             ThrowBadAlloc();
         }
-        *(mj**)((byte*)c + 8) = NodePtrBlockInit(nodeptrs, 128);
+        *(NodePtrBlock**)((byte*)c + 8) = NodePtrBlockInit(nodeptrs, 128);
         GraphMaxflowInit(c);
         *(int*)((byte*)c + 44) = 0;
         while (true) {
@@ -347,11 +347,11 @@ unsafe internal partial class Module1
                     *(int*)((byte*)c + 44) = 0;
                 }
                 j = *(Graph.node_st**)np;
-                NodePtrBlockDelete(*(mj**)((byte*)c + 8), np);
+                NodePtrBlockDelete(*(NodePtrBlock**)((byte*)c + 8), np);
                 ProcessOrphan(c, j);
             }
         }
-        NodePtrBlockDeletingDestroy(*(mj**)((byte*)c + 8), 1U);
+        NodePtrBlockDeletingDestroy(*(NodePtrBlock**)((byte*)c + 8), 1U);
         *(int*)((byte*)c + 8) = 0;
         return *(double*)((byte*)c + 16);
     }

@@ -164,8 +164,8 @@ unsafe internal partial class Module1
 
     // The PPM files of a folder, in name order, loaded into a new array of pictures.
     internal static Picture* LoadFrames(sbyte* folder, int* count) {
-        std.ju names;
-        std.dd path;
+        std.vector_string names;
+        std.basic_string_char path;
         _WIN32_FIND_DATAA data;
         StringVectorInit(&names);
         StringInit(&path, folder);
@@ -230,7 +230,7 @@ unsafe internal partial class Module1
 
     internal static void VideoSave(Video* c, sbyte* folder) {
         sbyte* number = stackalloc sbyte[12];
-        std.dd path;
+        std.basic_string_char path;
         for (int t = 0; t < VideoTime(c); t = t + 1) {
             StringInit(&path, folder);
             StringAppend(StringAppend(StringAppend(&path, pathSeparator), itoa(t, number, 10)), ppmExtension);

@@ -29,7 +29,7 @@ unsafe internal partial class Module1
     internal static sbyte* vectorTooLong = CString("vector<T> too long");
 
     static Module1() {
-        b.LanguageSupport languageSupport;
+        CrtImplementationDetails.LanguageSupport languageSupport;
         LanguageSupportInit(&languageSupport);
         try {
             LanguageSupportInitialize(&languageSupport);
@@ -39,45 +39,45 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static void StringSetSize(std.dd* c, uint _Newsize) {
+    internal static void StringSetSize(std.basic_string_char* c, uint _Newsize) {
         *(uint*)((byte*)c + 20) = _Newsize;
-        StringMutablePtr((std.fr*)c)[_Newsize] = 0;
+        StringMutablePtr((std._String_val_char*)c)[_Newsize] = 0;
     }
 
-    internal static void WideStringSetSize(std.dp* c, uint _Newsize) {
+    internal static void WideStringSetSize(std.basic_string_wchar* c, uint _Newsize) {
         *(uint*)((byte*)c + 20) = _Newsize;
-        WideStringMutablePtr((std.fy*)c)[_Newsize] = '\0';
+        WideStringMutablePtr((std._String_val_wchar*)c)[_Newsize] = '\0';
     }
 
-    internal static void StringThrowOutOfRange(std.dd* c) {
+    internal static void StringThrowOutOfRange(std.basic_string_char* c) {
         ThrowOutOfRange(invalidStringPosition);
     }
 
-    internal static void StringThrowLengthError(std.dd* c) {
+    internal static void StringThrowLengthError(std.basic_string_char* c) {
         ThrowLengthError(stringTooLong);
     }
 
-    internal static void WideStringThrowOutOfRange(std.dp* c) {
+    internal static void WideStringThrowOutOfRange(std.basic_string_wchar* c) {
         ThrowOutOfRange(invalidStringPosition);
     }
 
-    internal static void WideStringThrowLengthError(std.dp* c) {
+    internal static void WideStringThrowLengthError(std.basic_string_wchar* c) {
         ThrowLengthError(stringTooLong);
     }
 
-    internal static uint StringMaxSize(std.dd* c) {
-        std.fo _Al;
-        uint _Num = CharMaxSize(GetCharAllocator((std.fm*)c, &_Al));
+    internal static uint StringMaxSize(std.basic_string_char* c) {
+        std._Wrap_alloc_char _Al;
+        uint _Num = CharMaxSize(GetCharAllocator((std._String_alloc_char*)c, &_Al));
         return _Num <= 1U ? 1U : _Num - 1U;
     }
 
-    internal static uint WideStringMaxSize(std.dp* c) {
-        std.fv _Al;
-        uint _Num = WideMaxSize(GetWideAllocator((std.fu*)c, &_Al));
+    internal static uint WideStringMaxSize(std.basic_string_wchar* c) {
+        std._Wrap_alloc_wchar _Al;
+        uint _Num = WideMaxSize(GetWideAllocator((std._String_alloc_wchar*)c, &_Al));
         return _Num <= 1U ? 1U : _Num - 1U;
     }
 
-    internal static void StringReallocate(std.dd* c, uint _Newsize, uint _Oldlen) {
+    internal static void StringReallocate(std.basic_string_char* c, uint _Newsize, uint _Oldlen) {
         uint _Myres = *(uint*)((byte*)c + 24);
         uint _Newres = _Newsize | 15U;
         if (StringMaxSize(c) < _Newres) {
@@ -85,16 +85,16 @@ unsafe internal partial class Module1
         } else if (_Newres / 3U < _Myres / 2U) {
             _Newres = _Myres <= StringMaxSize(c) - _Myres / 2U ? _Myres + _Myres / 2U : StringMaxSize(c);
         }
-        std.fo _Al;
-        sbyte* _Ptr = CharAllocate(GetCharAllocator((std.fm*)c, &_Al), _Newres + 1U);
-        CharCopy(_Ptr, StringMutablePtr((std.fr*)c), _Oldlen);
+        std._Wrap_alloc_char _Al;
+        sbyte* _Ptr = CharAllocate(GetCharAllocator((std._String_alloc_char*)c, &_Al), _Newres + 1U);
+        CharCopy(_Ptr, StringMutablePtr((std._String_val_char*)c), _Oldlen);
         StringTidy(c, true, 0U);
         CharAllocConstruct(&_Al, (sbyte**)((byte*)c + 4), &_Ptr);
         *(uint*)((byte*)c + 24) = _Newres;
         StringSetSize(c, _Oldlen);
     }
 
-    internal static void WideStringReallocate(std.dp* c, uint _Newsize, uint _Oldlen) {
+    internal static void WideStringReallocate(std.basic_string_wchar* c, uint _Newsize, uint _Oldlen) {
         uint _Myres = *(uint*)((byte*)c + 24);
         uint _Newres = _Newsize | 7U;
         if (WideStringMaxSize(c) < _Newres) {
@@ -102,20 +102,20 @@ unsafe internal partial class Module1
         } else if (_Newres / 3U < _Myres / 2U) {
             _Newres = _Myres <= WideStringMaxSize(c) - _Myres / 2U ? _Myres + _Myres / 2U : WideStringMaxSize(c);
         }
-        std.fv _Al;
-        char* _Ptr = WideAllocate(GetWideAllocator((std.fu*)c, &_Al), _Newres + 1U);
-        WideCopy(_Ptr, WideStringMutablePtr((std.fy*)c), _Oldlen);
+        std._Wrap_alloc_wchar _Al;
+        char* _Ptr = WideAllocate(GetWideAllocator((std._String_alloc_wchar*)c, &_Al), _Newres + 1U);
+        WideCopy(_Ptr, WideStringMutablePtr((std._String_val_wchar*)c), _Oldlen);
         WideStringTidy(c, true, 0U);
         WideAllocConstruct(&_Al, (char**)((byte*)c + 4), &_Ptr);
         *(uint*)((byte*)c + 24) = _Newres;
         WideStringSetSize(c, _Oldlen);
     }
 
-    internal static void StringTidy(std.dd* c, bool _Built, uint _Newsize) {
+    internal static void StringTidy(std.basic_string_char* c, bool _Built, uint _Newsize) {
         if (_Built && 16U <= *(uint*)((byte*)c + 24)) {
             sbyte* _Ptr = *(sbyte**)((byte*)c + 4);
-            std.fo _Al;
-            CharAllocDestroy(GetCharAllocator((std.fm*)c, &_Al), (sbyte**)((byte*)c + 4));
+            std._Wrap_alloc_char _Al;
+            CharAllocDestroy(GetCharAllocator((std._String_alloc_char*)c, &_Al), (sbyte**)((byte*)c + 4));
             CharCopy((sbyte*)((byte*)c + 4), _Ptr, _Newsize);
             CharDeallocate(&_Al, _Ptr, *(uint*)((byte*)c + 24) + 1U);
         }
@@ -123,11 +123,11 @@ unsafe internal partial class Module1
         StringSetSize(c, _Newsize);
     }
 
-    internal static void WideStringTidy(std.dp* c, bool _Built, uint _Newsize) {
+    internal static void WideStringTidy(std.basic_string_wchar* c, bool _Built, uint _Newsize) {
         if (_Built && 8U <= *(uint*)((byte*)c + 24)) {
             char* _Ptr = *(char**)((byte*)c + 4);
-            std.fv _Al;
-            WideAllocDestroy(GetWideAllocator((std.fu*)c, &_Al), (char**)((byte*)c + 4));
+            std._Wrap_alloc_wchar _Al;
+            WideAllocDestroy(GetWideAllocator((std._String_alloc_wchar*)c, &_Al), (char**)((byte*)c + 4));
             WideCopy((char*)((byte*)c + 4), _Ptr, _Newsize);
             WideDeallocate(&_Al, _Ptr, *(uint*)((byte*)c + 24) + 1U);
         }
@@ -142,46 +142,46 @@ unsafe internal partial class Module1
     }
 
     internal static void ContainerProxyFree(void* c) {
-        std.gf _Alproxy;
+        std.allocator_proxy _Alproxy;
         ProxyAllocatorDeallocate(ProxyAllocatorInit(&_Alproxy), *(std._Container_proxy**)c, 1U);
         *(int*)c = 0;
     }
 
-    internal static void StringDestroy(std.dd* c) {
+    internal static void StringDestroy(std.basic_string_char* c) {
         StringTidy(c, true, 0U);
-        StringValDestroy((std.fr*)c);
+        StringValDestroy((std._String_val_char*)c);
         ContainerProxyFree(c);
     }
 
-    internal static std.dd* StringCopy(std.dd* c, std.dd* _Right) {
+    internal static std.basic_string_char* StringCopy(std.basic_string_char* c, std.basic_string_char* _Right) {
         ContainerProxyAlloc(c);
         StringTidy(c, false, 0U);
         return StringAssign(c, _Right, 0U, npos);
     }
 
-    internal static std.dd* StringInit(std.dd* c, sbyte* _Ptr) {
+    internal static std.basic_string_char* StringInit(std.basic_string_char* c, sbyte* _Ptr) {
         ContainerProxyAlloc(c);
         StringTidy(c, false, 0U);
         return StringAppend(c, _Ptr);
     }
 
-    internal static std.dd* StringAppend(std.dd* c, sbyte* _Ptr) {
+    internal static std.basic_string_char* StringAppend(std.basic_string_char* c, sbyte* _Ptr) {
         uint _Count = CharLength(_Ptr);
         if (StringInside(c, _Ptr)) {
-            return StringAppend(c, c, (uint)(_Ptr - StringMutablePtr((std.fr*)c)), _Count);
+            return StringAppend(c, c, (uint)(_Ptr - StringMutablePtr((std._String_val_char*)c)), _Count);
         }
         if (npos - *(uint*)((byte*)c + 20) <= _Count) {
             StringThrowLengthError(c);
         }
         uint _Num = *(uint*)((byte*)c + 20) + _Count;
         if (0U < _Count && StringGrow(c, _Num, false)) {
-            CharCopy(StringMutablePtr((std.fr*)c) + *(int*)((byte*)c + 20), _Ptr, _Count);
+            CharCopy(StringMutablePtr((std._String_val_char*)c) + *(int*)((byte*)c + 20), _Ptr, _Count);
             StringSetSize(c, _Num);
         }
         return c;
     }
 
-    internal static int StringCompare(std.dd* c, uint _Off, uint _N0, sbyte* _Ptr, uint _Count) {
+    internal static int StringCompare(std.basic_string_char* c, uint _Off, uint _N0, sbyte* _Ptr, uint _Count) {
         uint _Mysize = *(uint*)((byte*)c + 20);
         if (_Mysize < _Off) {
             StringThrowOutOfRange(c);
@@ -189,7 +189,7 @@ unsafe internal partial class Module1
         if (_Mysize - _Off < _N0) {
             _N0 = _Mysize - _Off;
         }
-        int _Ans = CharCompare(StringPtr((std.fr*)c) + _Off, _Ptr, _N0 < _Count ? _N0 : _Count);
+        int _Ans = CharCompare(StringPtr((std._String_val_char*)c) + _Off, _Ptr, _N0 < _Count ? _N0 : _Count);
         return _Ans != 0 ? _Ans : _N0 < _Count ? -1 : _N0 == _Count ? 0 : 1;
     }
 
@@ -217,45 +217,45 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static std.ff* StringConstIteratorCopy(std.ff* c, std.ff* _Right) {
-        StringIteratorBaseCopy((std.fh*)c, (std.fh*)_Right);
+    internal static std._String_const_iterator_char* StringConstIteratorCopy(std._String_const_iterator_char* c, std._String_const_iterator_char* _Right) {
+        StringIteratorBaseCopy((std._Iterator012_char*)c, (std._Iterator012_char*)_Right);
         *(int*)((byte*)c + 8) = *(int*)((byte*)_Right + 8);
         return c;
     }
 
-    internal static std.fi* WideConstIteratorCopy(std.fi* c, std.fi* _Right) {
-        WideIteratorBaseCopy((std.fj*)c, (std.fj*)_Right);
+    internal static std._String_const_iterator_wchar* WideConstIteratorCopy(std._String_const_iterator_wchar* c, std._String_const_iterator_wchar* _Right) {
+        WideIteratorBaseCopy((std._Iterator012_wchar*)c, (std._Iterator012_wchar*)_Right);
         *(int*)((byte*)c + 8) = *(int*)((byte*)_Right + 8);
         return c;
     }
 
-    internal static void CharPtrConstruct(std.fk* c, sbyte** _Ptr, sbyte** _V0) {
+    internal static void CharPtrConstruct(std.allocator_char* c, sbyte** _Ptr, sbyte** _V0) {
         *_Ptr = *_V0;
     }
 
-    internal static void WidePtrConstruct(std.fs* c, char** _Ptr, char** _V0) {
+    internal static void WidePtrConstruct(std.allocator_wchar* c, char** _Ptr, char** _V0) {
         *_Ptr = *_V0;
     }
 
-    internal static void StringVectorThrowOutOfRange(std.ju* c) {
+    internal static void StringVectorThrowOutOfRange(std.vector_string* c) {
         ThrowOutOfRange(invalidVectorSubscript);
     }
 
-    internal static uint StringVectorMaxSize(std.ju* c) {
-        std.jx _Al;
-        return StringVectorMaxSize(GetStringAllocator((std.jv*)c, &_Al));
+    internal static uint StringVectorMaxSize(std.vector_string* c) {
+        std._Wrap_alloc_string _Al;
+        return StringVectorMaxSize(GetStringAllocator((std._Vector_alloc_string*)c, &_Al));
     }
 
-    internal static void StringVectorThrowLengthError(std.ju* c) {
+    internal static void StringVectorThrowLengthError(std.vector_string* c) {
         ThrowLengthError(vectorTooLong);
     }
 
-    internal static void StringVectorReallocate(std.ju* c, uint _Count) {
-        std.jx _Al;
-        std.dd* _Ptr = StringVectorAllocate(GetStringAllocator((std.jv*)c, &_Al), _Count);
-        std.dd* _First = *(std.dd**)((byte*)c + 4);
-        std.dd* _Last = *(std.dd**)((byte*)c + 8);
-        std.dd* _Newlast = UninitializedCopyStrings(_First, _Last, _Ptr, &_Al);
+    internal static void StringVectorReallocate(std.vector_string* c, uint _Count) {
+        std._Wrap_alloc_string _Al;
+        std.basic_string_char* _Ptr = StringVectorAllocate(GetStringAllocator((std._Vector_alloc_string*)c, &_Al), _Count);
+        std.basic_string_char* _First = *(std.basic_string_char**)((byte*)c + 4);
+        std.basic_string_char* _Last = *(std.basic_string_char**)((byte*)c + 8);
+        std.basic_string_char* _Newlast = UninitializedCopyStrings(_First, _Last, _Ptr, &_Al);
         if (_First != null) {
             DestroyStringRange(_First, _Last, &_Al);
             StringVectorDeallocate(&_Al, _First, StringVectorCapacity(c));
@@ -263,59 +263,59 @@ unsafe internal partial class Module1
         // orphans the iterators, as _Orphan_all (ContainerBaseOrphanAll has no stand-in)
         ContainerBaseRelease((std._Container_base12*)c);
         *(byte**)((byte*)c + 12) = (byte*)_Ptr + _Count * 28U;
-        *(std.dd**)((byte*)c + 8) = _Newlast;
-        *(std.dd**)((byte*)c + 4) = _Ptr;
+        *(std.basic_string_char**)((byte*)c + 8) = _Newlast;
+        *(std.basic_string_char**)((byte*)c + 4) = _Ptr;
     }
 
-    internal static void StringElementConstruct(std.ka* c, std.dd* _Ptr, std.dd* _V0) {
+    internal static void StringElementConstruct(std.allocator_string* c, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
         StringCopy(_Ptr, _V0);
     }
 
-    internal static void StringElementConstructMove(std.ka* c, std.dd* _Ptr, std.dd* _V0) {
+    internal static void StringElementConstructMove(std.allocator_string* c, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
         ContainerProxyAlloc(_Ptr);
         memcpy((byte*)_Ptr + 4, (byte*)_V0 + 4, 24U);
         StringTidy(_V0, false, 0U);
     }
 
-    internal static void StringElementConstructCopy(std.ka* c, std.dd* _Ptr, std.dd* _V0) {
+    internal static void StringElementConstructCopy(std.allocator_string* c, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
         StringCopy(_Ptr, _V0);
     }
 
-    internal static std.dd* UninitializedCopyStrings(std.dd* _First, std.dd* _Last, std.dd* _Dest, std.jx* _Al, std.dd* A_4, std._Nonscalar_ptr_iterator_tag A_5) {
-        for (; _First != _Last; _First = (std.dd*)((byte*)_First + 28)) {
+    internal static std.basic_string_char* UninitializedCopyStrings(std.basic_string_char* _First, std.basic_string_char* _Last, std.basic_string_char* _Dest, std._Wrap_alloc_string* _Al, std.basic_string_char* A_4, std._Nonscalar_ptr_iterator_tag A_5) {
+        for (; _First != _Last; _First = (std.basic_string_char*)((byte*)_First + 28)) {
             StringAllocConstruct(_Al, _Dest, _First);
-            _Dest = (std.dd*)((byte*)_Dest + 28);
+            _Dest = (std.basic_string_char*)((byte*)_Dest + 28);
         }
         return _Dest;
     }
 
-    internal static std.ju* StringVectorInit(std.ju* c) {
+    internal static std.vector_string* StringVectorInit(std.vector_string* c) {
         ContainerProxyAlloc(c);
         memset((byte*)c + 4, 0, 12U);
         return c;
     }
 
-    internal static void StringVectorPushBack(std.ju* c, std.dd* _Val) {
+    internal static void StringVectorPushBack(std.vector_string* c, std.basic_string_char* _Val) {
         bool _Inside = StringVectorInside(c, _Val);
         int _Idx = (int)((byte*)_Val - *(byte**)((byte*)c + 4));
         StringVectorReserveExtra(c, 1U);
         if (_Inside) {
-            _Val = (std.dd*)(*(byte**)((byte*)c + 4) + _Idx);
+            _Val = (std.basic_string_char*)(*(byte**)((byte*)c + 4) + _Idx);
         }
-        std.jx _Al;
-        StringAllocConstruct(GetStringAllocator((std.jv*)c, &_Al), *(std.dd**)((byte*)c + 8), _Val);
+        std._Wrap_alloc_string _Al;
+        StringAllocConstruct(GetStringAllocator((std._Vector_alloc_string*)c, &_Al), *(std.basic_string_char**)((byte*)c + 8), _Val);
         *(byte**)((byte*)c + 8) = *(byte**)((byte*)c + 8) + 28;
     }
 
-    internal static void StringVectorDestroy(std.ju* c) {
-        std.dd* _First = *(std.dd**)((byte*)c + 4);
+    internal static void StringVectorDestroy(std.vector_string* c) {
+        std.basic_string_char* _First = *(std.basic_string_char**)((byte*)c + 4);
         if (_First != null) {
-            std.jx _Al;
-            DestroyStringRange(_First, *(std.dd**)((byte*)c + 8), GetStringAllocator((std.jv*)c, &_Al));
+            std._Wrap_alloc_string _Al;
+            DestroyStringRange(_First, *(std.basic_string_char**)((byte*)c + 8), GetStringAllocator((std._Vector_alloc_string*)c, &_Al));
             StringVectorDeallocate(&_Al, _First, StringVectorCapacity(c));
             memset((byte*)c + 4, 0, 12U);
         }
-        StringVectorValDestroy((std.jw*)c);
+        StringVectorValDestroy((std._Vector_val_string*)c);
         ContainerProxyFree(c);
     }
 
@@ -365,19 +365,19 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static void LanguageSupportRunInitialization(b.LanguageSupport* c) {
-        GcHandleSetTarget((mv*)c, "The C++ module failed to load during vtable initialization.\n");
-        vtablesInitState = b.Progress.State.Started;
+    internal static void LanguageSupportRunInitialization(CrtImplementationDetails.LanguageSupport* c) {
+        GcHandleSetTarget((gcroot_string*)c, "The C++ module failed to load during vtable initialization.\n");
+        vtablesInitState = CrtImplementationDetails.Progress.State.Started;
         // no v-tables to fix up in this module
-        vtablesInitState = b.Progress.State.Completed;
+        vtablesInitState = CrtImplementationDetails.Progress.State.Completed;
         if (AppDomain.CurrentDomain.IsDefaultAppDomain() && IsReadyToInitialize()) {
             InitializeDefaultDomain(c);
         }
-        GcHandleSetTarget((mv*)c, "The C++ module failed to load during appdomain initialization.\n");
-        domainInitState = b.Progress.State.Started;
+        GcHandleSetTarget((gcroot_string*)c, "The C++ module failed to load during appdomain initialization.\n");
+        domainInitState = CrtImplementationDetails.Progress.State.Started;
         _initatexit_app_domain();
         initializedPerAppDomain = true;
-        domainInitState = b.Progress.State.Completed;
+        domainInitState = CrtImplementationDetails.Progress.State.Completed;
         domainInitialized = 1;
         InitializeUninitializer(c);
     }
@@ -385,19 +385,19 @@ unsafe internal partial class Module1
     internal static void RunDefaultDomainInitializers() {
         _initatexit_m();
         if (HasNativeInitializers() && __native_startup_state == __enative_startup_state.__uninitialized) {
-            nativeInitState = b.Progress.State.Started;
+            nativeInitState = CrtImplementationDetails.Progress.State.Started;
             __native_startup_state = __enative_startup_state.__initializing;
             _initterm_m(__xi);
             __native_startup_state = __enative_startup_state.__initialized;
             nativeStartedHere = true;
             initializedNative = true;
-            nativeInitState = b.Progress.State.Completed;
+            nativeInitState = CrtImplementationDetails.Progress.State.Completed;
         }
         if (HasPerProcessInitializers() && !initializedPerProcess) {
-            processInitState = b.Progress.State.Started;
+            processInitState = CrtImplementationDetails.Progress.State.Started;
             _initterm_m(__xc_mp);
             initializedPerProcess = true;
-            processInitState = b.Progress.State.Completed;
+            processInitState = CrtImplementationDetails.Progress.State.Completed;
             processInitialized = true;
         }
     }
@@ -471,7 +471,7 @@ unsafe internal partial class Module1
     }
 }
 
-namespace b {
+namespace CrtImplementationDetails {
     internal class ModuleUninitializer {
         internal static ModuleUninitializer _ModuleUninitializer = new ModuleUninitializer();
         private Stack<EventHandler> handlers = new Stack<EventHandler>();

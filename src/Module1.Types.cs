@@ -4,34 +4,34 @@ using System.Runtime.InteropServices;
 // The program's native classes, as opaque value types sized to their 32-bit layout; Module1 reads their fields at byte offsets.
 
 namespace std {
-    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct dd { }
-    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct dp { }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct ju { }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct jv { }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct jw { }
-    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct fr { }
-    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct fy { }
-    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct fm { }
-    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct fu { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct fe { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct ff { }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct fh { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct fg { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct fi { }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct fj { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct fk { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct fo { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct fs { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct fv { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct gf { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct jx { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct ka { }
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct basic_string_char { }
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct basic_string_wchar { }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct vector_string { }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct _Vector_alloc_string { }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct _Vector_val_string { }
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct _String_val_char { }
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct _String_val_wchar { }
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct _String_alloc_char { }
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct _String_alloc_wchar { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _String_iterator_char { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _String_const_iterator_char { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct _Iterator012_char { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _String_iterator_wchar { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct _String_const_iterator_wchar { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct _Iterator012_wchar { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct allocator_char { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Wrap_alloc_char { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct allocator_wchar { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Wrap_alloc_wchar { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct allocator_proxy { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Wrap_alloc_string { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct allocator_string { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct jj { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct dc { }
-    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct gg { }
-    [StructLayout(LayoutKind.Sequential, Size = 88)] internal struct dk { }
-    [StructLayout(LayoutKind.Sequential, Size = 60)] internal struct dx { }
-    [StructLayout(LayoutKind.Sequential, Size = 72)] internal struct ef { }
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct fpos_int { }
+    [StructLayout(LayoutKind.Sequential, Size = 88)] internal struct basic_ostream_char { }
+    [StructLayout(LayoutKind.Sequential, Size = 60)] internal struct basic_streambuf_char { }
+    [StructLayout(LayoutKind.Sequential, Size = 72)] internal struct basic_ios_char { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct _Container_base12 { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct _Container_proxy { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct _Iterator_base12 { }
@@ -59,7 +59,7 @@ namespace std {
     }
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct mv { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gcroot_string { }
 [StructLayout(LayoutKind.Sequential, Size = 548)] internal struct Picture { }
 [StructLayout(LayoutKind.Sequential, Size = 540)] internal struct PictureList { }
 [StructLayout(LayoutKind.Sequential, Size = 532)] internal struct Video { }
@@ -78,9 +78,9 @@ namespace std {
 [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct FolderNotFoundException { }
 [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct GCException { }
 [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct LinkedBlockList { }
-[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct mh { }
-[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct mi { }
-[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct mj { }
+[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct NodeBlock { }
+[StructLayout(LayoutKind.Sequential, Size = 24)] internal struct ArcBlock { }
+[StructLayout(LayoutKind.Sequential, Size = 16)] internal struct NodePtrBlock { }
 [StructLayout(LayoutKind.Sequential, Size = 72)] internal struct Energy { }
 [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct _iobuf { }
 [StructLayout(LayoutKind.Sequential, Size = 320)] internal struct _WIN32_FIND_DATAA { }
@@ -118,7 +118,7 @@ internal struct GCoptimization {
 [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct GCoptimizationFwdEn3DSeamGraph { }
 [StructLayout(LayoutKind.Sequential, Size = 84)] internal struct GCoptimizationGeneralGraph { }
 
-namespace b {
+namespace CrtImplementationDetails {
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct LanguageSupport { }
     internal class ThisModule { }
 

@@ -14,17 +14,17 @@ unsafe internal partial class Module1
     [FixedAddressValueType]
     internal static int uninitStarted;
     [FixedAddressValueType]
-    internal static b.Progress.State nativeInitState;
+    internal static CrtImplementationDetails.Progress.State nativeInitState;
     [FixedAddressValueType]
     internal static bool processInitialized;
     [FixedAddressValueType]
-    internal static b.Progress.State processInitState;
+    internal static CrtImplementationDetails.Progress.State processInitState;
     [FixedAddressValueType]
     internal static int domainInitialized;
     [FixedAddressValueType]
-    internal static b.Progress.State domainInitState;
+    internal static CrtImplementationDetails.Progress.State domainInitState;
     [FixedAddressValueType]
-    internal static b.Progress.State vtablesInitState;
+    internal static CrtImplementationDetails.Progress.State vtablesInitState;
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
     [FixedAddressValueType]
@@ -79,31 +79,31 @@ unsafe internal partial class Module1
     internal static extern long IosBaseWidth(std.ios_base* p0, long p1);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void IosSetState(std.ef* p0, int p1, [MarshalAs(UnmanagedType.U1)] bool p2);
+    internal static extern void IosSetState(std.basic_ios_char* p0, int p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.dx* IosRdbuf(std.ef* p0);
+    internal static extern std.basic_streambuf_char* IosRdbuf(std.basic_ios_char* p0);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.dk* OstreamInsert(std.dk* p0, double p1);
+    internal static extern std.basic_ostream_char* OstreamInsert(std.basic_ostream_char* p0, double p1);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.dk* OstreamFlush(std.dk* p0);
+    internal static extern std.basic_ostream_char* OstreamFlush(std.basic_ostream_char* p0);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern int StreamBufPutc(std.dx* p0, sbyte p1);
+    internal static extern int StreamBufPutc(std.basic_streambuf_char* p0, sbyte p1);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern sbyte IosFill(std.ef* p0);
+    internal static extern sbyte IosFill(std.basic_ios_char* p0);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.dk* IosTie(std.ef* p0);
+    internal static extern std.basic_ostream_char* IosTie(std.basic_ios_char* p0);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void OstreamOsfx(std.dk* p0);
+    internal static extern void OstreamOsfx(std.basic_ostream_char* p0);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern long StreamBufPutn(std.dx* p0, sbyte* p1, long p2);
+    internal static extern long StreamBufPutn(std.basic_streambuf_char* p0, sbyte* p1, long p2);
 
     [DllImport("msvcrt", EntryPoint = "malloc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
@@ -192,7 +192,7 @@ unsafe internal partial class Module1
     internal static extern void InvalidParameterWide(char* p0, char* p1, uint p2);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.gg* FposInit(std.gg* p0, long p1);
+    internal static extern std.fpos_int* FposInit(std.fpos_int* p0, long p1);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern sbyte* SystemErrorName(int p0);
@@ -249,7 +249,7 @@ unsafe internal partial class Module1
     internal static extern void ContainerBaseSwap(std._Container_base12* p0, std._Container_base12* p1);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.dk* OstreamInsert(std.dk* p0, int p1);
+    internal static extern std.basic_ostream_char* OstreamInsert(std.basic_ostream_char* p0, int p1);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void exit(int p0);
@@ -546,15 +546,15 @@ unsafe internal partial class Module1
     }
 
     internal static void IndexOutOfBoundsDestroy(IndexOutOfBoundsException* c) {
-        StringDestroy((std.dd*)c);
+        StringDestroy((std.basic_string_char*)c);
     }
 
     internal static void IncompatibleMatricesDestroy(IncompatibleMatricesException* c) {
-        StringDestroy((std.dd*)c);
+        StringDestroy((std.basic_string_char*)c);
     }
 
     internal static void NotInvertibleMatrixDestroy(NotInvertibleMatrixException* c) {
-        StringDestroy((std.dd*)c);
+        StringDestroy((std.basic_string_char*)c);
     }
 
     internal static Matrix* MatrixInit(Matrix* c) {
@@ -575,58 +575,58 @@ unsafe internal partial class Module1
 
     [SpecialName]
     internal static NotInvertibleMatrixException* NotInvertibleMatrixCopy(NotInvertibleMatrixException* c, NotInvertibleMatrixException* A_0) {
-        StringCopy((std.dd*)c, (std.dd*)A_0);
+        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)A_0);
         return c;
     }
 
     [SpecialName]
     internal static IndexOutOfBoundsException* IndexOutOfBoundsCopy(IndexOutOfBoundsException* c, IndexOutOfBoundsException* A_0) {
-        StringCopy((std.dd*)c, (std.dd*)A_0);
+        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)A_0);
         return c;
     }
 
     [SpecialName]
     internal static IncompatibleMatricesException* IncompatibleMatricesCopy(IncompatibleMatricesException* c, IncompatibleMatricesException* A_0) {
-        StringCopy((std.dd*)c, (std.dd*)A_0);
+        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)A_0);
         return c;
     }
 
-    internal static sbyte* StringCStr(std.dd* c) {
-        sbyte* pbVar1 = StringPtr((std.fr*)c);
+    internal static sbyte* StringCStr(std.basic_string_char* c) {
+        sbyte* pbVar1 = StringPtr((std._String_val_char*)c);
         return pbVar1;
     }
 
-    internal static void StringIteratorDestroy(std.fe* c) {
-        StringConstIteratorDestroy((std.ff*)c);
+    internal static void StringIteratorDestroy(std._String_iterator_char* c) {
+        StringConstIteratorDestroy((std._String_const_iterator_char*)c);
     }
 
-    internal static void StringConstIteratorDestroy(std.ff* c) {
-        StringIteratorBaseDestroy((std.fh*)c);
+    internal static void StringConstIteratorDestroy(std._String_const_iterator_char* c) {
+        StringIteratorBaseDestroy((std._Iterator012_char*)c);
     }
 
-    internal static void WideIteratorDestroy(std.fg* c) {
-        WideConstIteratorDestroy((std.fi*)c);
+    internal static void WideIteratorDestroy(std._String_iterator_wchar* c) {
+        WideConstIteratorDestroy((std._String_const_iterator_wchar*)c);
     }
 
     [SpecialName]
-    internal static std.fh* StringIteratorBaseCopy(std.fh* c, std.fh* A_0) {
+    internal static std._Iterator012_char* StringIteratorBaseCopy(std._Iterator012_char* c, std._Iterator012_char* A_0) {
         IteratorBaseCopy((std._Iterator_base12*)c, (std._Iterator_base12*)A_0);
         return c;
     }
 
-    internal static void StringIteratorBaseDestroy(std.fh* c) {
+    internal static void StringIteratorBaseDestroy(std._Iterator012_char* c) {
         IteratorBaseDetach((std._Iterator_base12*)c);
     }
 
-    internal static void WideConstIteratorDestroy(std.fi* c) {
-        WideIteratorBaseDestroy((std.fj*)c);
+    internal static void WideConstIteratorDestroy(std._String_const_iterator_wchar* c) {
+        WideIteratorBaseDestroy((std._Iterator012_wchar*)c);
     }
 
-    internal static void WideIteratorBaseDestroy(std.fj* c) {
+    internal static void WideIteratorBaseDestroy(std._Iterator012_wchar* c) {
         IteratorBaseDetach((std._Iterator_base12*)c);
     }
 
-    internal static std.dd* StringAssign(std.dd* c, std.dd* _Right, uint _Roff, uint _Count) {
+    internal static std.basic_string_char* StringAssign(std.basic_string_char* c, std.basic_string_char* _Right, uint _Roff, uint _Count) {
         if (StringSize(_Right) < _Roff) {
             StringThrowOutOfRange(c);
         }
@@ -639,28 +639,28 @@ unsafe internal partial class Module1
             StringErase(c, 0U, _Roff);
         } else {
             if (StringGrow(c, _Num, false)) {
-                CharCopy(StringMutablePtr((std.fr*)c), StringPtr((std.fr*)_Right) + _Roff, _Num);
+                CharCopy(StringMutablePtr((std._String_val_char*)c), StringPtr((std._String_val_char*)_Right) + _Roff, _Num);
                 StringSetSize(c, _Num);
             }
         }
         return c;
     }
 
-    internal static uint StringSize(std.dd* c) {
+    internal static uint StringSize(std.basic_string_char* c) {
         return *(uint*)((byte*)c + 20);
     }
 
-    internal static std.fk* CharAllocatorInit(std.fk* c) {
+    internal static std.allocator_char* CharAllocatorInit(std.allocator_char* c) {
         return c;
     }
 
-    internal static std.fo* GetCharAllocator(std.fm* c, std.fo* d) {
+    internal static std._Wrap_alloc_char* GetCharAllocator(std._String_alloc_char* c, std._Wrap_alloc_char* d) {
         CharAllocatorWrapInit(d);
-        std.fo* e = d;
+        std._Wrap_alloc_char* e = d;
         return e;
     }
 
-    internal static sbyte* StringPtr(std.fr* c) {
+    internal static sbyte* StringPtr(std._String_val_char* c) {
         sbyte* result;
         if (16U <= *(uint*)((byte*)c + 24)) {
             result = CharAddress(*(sbyte**)((byte*)c + 4));
@@ -670,21 +670,21 @@ unsafe internal partial class Module1
         return result;
     }
 
-    internal static uint WideStringSize(std.dp* c) {
+    internal static uint WideStringSize(std.basic_string_wchar* c) {
         return *(uint*)((byte*)c + 20);
     }
 
-    internal static std.fs* WideAllocatorInit(std.fs* c) {
+    internal static std.allocator_wchar* WideAllocatorInit(std.allocator_wchar* c) {
         return c;
     }
 
-    internal static std.fv* GetWideAllocator(std.fu* c, std.fv* d) {
+    internal static std._Wrap_alloc_wchar* GetWideAllocator(std._String_alloc_wchar* c, std._Wrap_alloc_wchar* d) {
         WideAllocatorWrapInit(d);
-        std.fv* e = d;
+        std._Wrap_alloc_wchar* e = d;
         return e;
     }
 
-    internal static char* WideStringPtr(std.fy* c) {
+    internal static char* WideStringPtr(std._String_val_wchar* c) {
         char* result;
         if (8U <= *(uint*)((byte*)c + 24)) {
             result = WideAddress(*(char**)((byte*)c + 4));
@@ -694,35 +694,35 @@ unsafe internal partial class Module1
         return result;
     }
 
-    internal static void StringValDestroy(std.fr* c) {
+    internal static void StringValDestroy(std._String_val_char* c) {
         ContainerBaseRelease((std._Container_base12*)c);
     }
 
-    internal static void WideStringValDestroy(std.fy* c) {
+    internal static void WideStringValDestroy(std._String_val_wchar* c) {
         ContainerBaseRelease((std._Container_base12*)c);
     }
 
     [SpecialName]
-    internal static std.fj* WideIteratorBaseCopy(std.fj* c, std.fj* A_0) {
+    internal static std._Iterator012_wchar* WideIteratorBaseCopy(std._Iterator012_wchar* c, std._Iterator012_wchar* A_0) {
         IteratorBaseCopy((std._Iterator_base12*)c, (std._Iterator_base12*)A_0);
         return c;
     }
 
-    internal static std.dd* StringAppend(std.dd* c, std.dd* _Right) {
-        std.dd* pddVar1 = StringAppend(c, _Right, 0U, npos);
+    internal static std.basic_string_char* StringAppend(std.basic_string_char* c, std.basic_string_char* _Right) {
+        std.basic_string_char* pddVar1 = StringAppend(c, _Right, 0U, npos);
         return pddVar1;
     }
 
-    internal static std.dd* StringErase(std.dd* c, uint _Off) {
+    internal static std.basic_string_char* StringErase(std.basic_string_char* c, uint _Off) {
         if (*(uint*)((byte*)c + 20) < _Off) {
             StringThrowOutOfRange(c);
         }
         StringSetSize(c, _Off);
-        std.dd* pddVar1 = c;
+        std.basic_string_char* pddVar1 = c;
         return pddVar1;
     }
 
-    internal static std.dd* StringErase(std.dd* c, uint _Off, uint _Count) {
+    internal static std.basic_string_char* StringErase(std.basic_string_char* c, uint _Off, uint _Count) {
         if (*(uint*)((byte*)c + 20) < _Off) {
             StringThrowOutOfRange(c);
         }
@@ -731,18 +731,18 @@ unsafe internal partial class Module1
             StringSetSize(c, _Off);
         } else {
             if (0U < _Count) {
-                sbyte* _First = StringMutablePtr((std.fr*)c) + _Off;
+                sbyte* _First = StringMutablePtr((std._String_val_char*)c) + _Off;
                 _Num = *(uint*)((byte*)c + 20) - _Count;
                 CharMove(_First, _First + _Count, _Num - _Off);
                 StringSetSize(c, _Num);
             }
         }
-        std.dd* pddVar1 = c;
+        std.basic_string_char* pddVar1 = c;
         return pddVar1;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool StringGrow(std.dd* c, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim) {
+    internal static bool StringGrow(std.basic_string_char* c, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim) {
         if (StringMaxSize(c) < _Newsize) {
             StringThrowLengthError(c);
         }
@@ -772,27 +772,27 @@ unsafe internal partial class Module1
         return result_91;
     }
 
-    internal static std.fo* CharAllocatorWrapInit(std.fo* c) {
-        CharAllocatorInit((std.fk*)c);
+    internal static std._Wrap_alloc_char* CharAllocatorWrapInit(std._Wrap_alloc_char* c) {
+        CharAllocatorInit((std.allocator_char*)c);
         return c;
     }
 
-    internal static std.fo* CharAllocatorWrapInit(std.fo* c, std.fk* _Right) {
-        CharAllocatorInit((std.fk*)c, _Right);
+    internal static std._Wrap_alloc_char* CharAllocatorWrapInit(std._Wrap_alloc_char* c, std.allocator_char* _Right) {
+        CharAllocatorInit((std.allocator_char*)c, _Right);
         return c;
     }
 
-    internal static void CharDeallocate(std.fo* c, sbyte* _Ptr, uint _Count) {
-        CharAllocatorDeallocate((std.fk*)c, _Ptr, _Count);
+    internal static void CharDeallocate(std._Wrap_alloc_char* c, sbyte* _Ptr, uint _Count) {
+        CharAllocatorDeallocate((std.allocator_char*)c, _Ptr, _Count);
     }
 
-    internal static std.fk* SelectCharAllocator(std.fk* c, std.fk* _Al) {
+    internal static std.allocator_char* SelectCharAllocator(std.allocator_char* c, std.allocator_char* _Al) {
         SelectCharAllocatorOnCopy(_Al, c);
-        std.fk* e = c;
+        std.allocator_char* e = c;
         return e;
     }
 
-    internal static sbyte* StringMutablePtr(std.fr* c) {
+    internal static sbyte* StringMutablePtr(std._String_val_char* c) {
         sbyte* result;
         if (16U <= *(uint*)((byte*)c + 24)) {
             result = CharAddress(*(sbyte**)((byte*)c + 4));
@@ -802,7 +802,7 @@ unsafe internal partial class Module1
         return result;
     }
 
-    internal static std.dp* WideStringAssign(std.dp* c, std.dp* _Right, uint _Roff, uint _Count) {
+    internal static std.basic_string_wchar* WideStringAssign(std.basic_string_wchar* c, std.basic_string_wchar* _Right, uint _Roff, uint _Count) {
         if (WideStringSize(_Right) < _Roff) {
             WideStringThrowOutOfRange(c);
         }
@@ -815,24 +815,24 @@ unsafe internal partial class Module1
             WideStringErase(c, 0U, _Roff);
         } else {
             if (WideStringGrow(c, _Num, false)) {
-                WideCopy(WideStringMutablePtr((std.fy*)c), WideStringPtr((std.fy*)_Right) + _Roff, _Num);
+                WideCopy(WideStringMutablePtr((std._String_val_wchar*)c), WideStringPtr((std._String_val_wchar*)_Right) + _Roff, _Num);
                 WideStringSetSize(c, _Num);
             }
         }
         return c;
     }
 
-    internal static std.dp* WideStringErase(std.dp* c, uint _Off) {
+    internal static std.basic_string_wchar* WideStringErase(std.basic_string_wchar* c, uint _Off) {
         if (*(uint*)((byte*)c + 20) < _Off) {
             WideStringThrowOutOfRange(c);
         }
         WideStringSetSize(c, _Off);
-        std.dp* pdpVar1 = c;
+        std.basic_string_wchar* pdpVar1 = c;
         return pdpVar1;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool WideStringGrow(std.dp* c, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim) {
+    internal static bool WideStringGrow(std.basic_string_wchar* c, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim) {
         if (WideStringMaxSize(c) < _Newsize) {
             WideStringThrowLengthError(c);
         }
@@ -862,16 +862,16 @@ unsafe internal partial class Module1
         return result_92;
     }
 
-    internal static std.fv* WideAllocatorWrapInit(std.fv* c) {
-        WideAllocatorInit((std.fs*)c);
+    internal static std._Wrap_alloc_wchar* WideAllocatorWrapInit(std._Wrap_alloc_wchar* c) {
+        WideAllocatorInit((std.allocator_wchar*)c);
         return c;
     }
 
-    internal static void WideDeallocate(std.fv* c, char* _Ptr, uint _Count) {
-        WideAllocatorDeallocate((std.fs*)c, _Ptr, _Count);
+    internal static void WideDeallocate(std._Wrap_alloc_wchar* c, char* _Ptr, uint _Count) {
+        WideAllocatorDeallocate((std.allocator_wchar*)c, _Ptr, _Count);
     }
 
-    internal static char* WideStringMutablePtr(std.fy* c) {
+    internal static char* WideStringMutablePtr(std._String_val_wchar* c) {
         char* result;
         if (8U <= *(uint*)((byte*)c + 24)) {
             result = WideAddress(*(char**)((byte*)c + 4));
@@ -882,18 +882,18 @@ unsafe internal partial class Module1
     }
 
     [SpecialName]
-    internal static std.fe* StringIteratorCopy(std.fe* c, std.fe* A_0) {
-        StringConstIteratorCopy((std.ff*)c, (std.ff*)A_0);
+    internal static std._String_iterator_char* StringIteratorCopy(std._String_iterator_char* c, std._String_iterator_char* A_0) {
+        StringConstIteratorCopy((std._String_const_iterator_char*)c, (std._String_const_iterator_char*)A_0);
         return c;
     }
 
     [SpecialName]
-    internal static std.fg* WideIteratorCopy(std.fg* c, std.fg* A_0) {
-        WideConstIteratorCopy((std.fi*)c, (std.fi*)A_0);
+    internal static std._String_iterator_wchar* WideIteratorCopy(std._String_iterator_wchar* c, std._String_iterator_wchar* A_0) {
+        WideConstIteratorCopy((std._String_const_iterator_wchar*)c, (std._String_const_iterator_wchar*)A_0);
         return c;
     }
 
-    internal static std.dd* StringAppend(std.dd* c, std.dd* _Right, uint _Roff, uint _Count) {
+    internal static std.basic_string_char* StringAppend(std.basic_string_char* c, std.basic_string_char* _Right, uint _Roff, uint _Count) {
         if (StringSize(_Right) < _Roff) {
             StringThrowOutOfRange(c);
         }
@@ -907,7 +907,7 @@ unsafe internal partial class Module1
         if (0U < _Count) {
             _Num = *(uint*)((byte*)c + 20) + _Count;
             if (StringGrow(c, _Num, false)) {
-                CharCopy(StringMutablePtr((std.fr*)c) + *(int*)((byte*)c + 20), StringPtr((std.fr*)_Right) + _Roff, _Count);
+                CharCopy(StringMutablePtr((std._String_val_char*)c) + *(int*)((byte*)c + 20), StringPtr((std._String_val_char*)_Right) + _Roff, _Count);
                 StringSetSize(c, _Num);
             }
         }
@@ -915,9 +915,9 @@ unsafe internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool StringInside(std.dd* c, sbyte* _Ptr) {
+    internal static bool StringInside(std.basic_string_char* c, sbyte* _Ptr) {
         bool result;
-        if (_Ptr == null || _Ptr < StringMutablePtr((std.fr*)c) || StringMutablePtr((std.fr*)c) + *(int*)((byte*)c + 20) <= _Ptr) {
+        if (_Ptr == null || _Ptr < StringMutablePtr((std._String_val_char*)c) || StringMutablePtr((std._String_val_char*)c) + *(int*)((byte*)c + 20) <= _Ptr) {
             result = false;
         } else {
             result = true;
@@ -925,22 +925,22 @@ unsafe internal partial class Module1
         return result;
     }
 
-    internal static std.fk* SelectCharAllocatorOnCopy(std.fk* c, std.fk* d) {
+    internal static std.allocator_char* SelectCharAllocatorOnCopy(std.allocator_char* c, std.allocator_char* d) {
         CharAllocatorInit(d, c);
-        std.fk* e = d;
+        std.allocator_char* e = d;
         return e;
     }
 
     [SpecialName]
-    internal static std.fk* CharAllocatorInit(std.fk* c, std.fk* A_0) {
+    internal static std.allocator_char* CharAllocatorInit(std.allocator_char* c, std.allocator_char* A_0) {
         return c;
     }
 
-    internal static void CharAllocatorDeallocate(std.fk* c, sbyte* _Ptr, uint __unnamed001) {
+    internal static void CharAllocatorDeallocate(std.allocator_char* c, sbyte* _Ptr, uint __unnamed001) {
         delete((void*)_Ptr);
     }
 
-    internal static std.dp* WideStringErase(std.dp* c, uint _Off, uint _Count) {
+    internal static std.basic_string_wchar* WideStringErase(std.basic_string_wchar* c, uint _Off, uint _Count) {
         if (*(uint*)((byte*)c + 20) < _Off) {
             WideStringThrowOutOfRange(c);
         }
@@ -949,117 +949,117 @@ unsafe internal partial class Module1
             WideStringSetSize(c, _Off);
         } else {
             if (0U < _Count) {
-                char* _First = WideStringMutablePtr((std.fy*)c) + _Off;
+                char* _First = WideStringMutablePtr((std._String_val_wchar*)c) + _Off;
                 _Num = *(uint*)((byte*)c + 20) - _Count;
                 WideMove(_First, _First + _Count, _Num - _Off);
                 WideStringSetSize(c, _Num);
             }
         }
-        std.dp* pdpVar1 = c;
+        std.basic_string_wchar* pdpVar1 = c;
         return pdpVar1;
     }
 
     [SpecialName]
-    internal static std.fs* WideAllocatorInit(std.fs* c, std.fs* A_0) {
+    internal static std.allocator_wchar* WideAllocatorInit(std.allocator_wchar* c, std.allocator_wchar* A_0) {
         return c;
     }
 
-    internal static void WideAllocatorDeallocate(std.fs* c, char* _Ptr, uint __unnamed001) {
+    internal static void WideAllocatorDeallocate(std.allocator_wchar* c, char* _Ptr, uint __unnamed001) {
         delete((void*)_Ptr);
     }
 
-    internal static std.fv* WideAllocatorWrapInit(std.fv* c, std.fs* _Right) {
-        WideAllocatorInit((std.fs*)c, _Right);
+    internal static std._Wrap_alloc_wchar* WideAllocatorWrapInit(std._Wrap_alloc_wchar* c, std.allocator_wchar* _Right) {
+        WideAllocatorInit((std.allocator_wchar*)c, _Right);
         return c;
     }
 
-    internal static std.fs* SelectWideAllocator(std.fs* c, std.fs* _Al) {
+    internal static std.allocator_wchar* SelectWideAllocator(std.allocator_wchar* c, std.allocator_wchar* _Al) {
         SelectWideAllocatorOnCopy(_Al, c);
-        std.fs* e = c;
+        std.allocator_wchar* e = c;
         return e;
     }
 
-    internal static std.gf* ProxyAllocatorInit(std.gf* c) {
+    internal static std.allocator_proxy* ProxyAllocatorInit(std.allocator_proxy* c) {
         return c;
     }
 
-    internal static void ProxyAllocatorDeallocate(std.gf* c, std._Container_proxy* _Ptr, uint __unnamed001) {
+    internal static void ProxyAllocatorDeallocate(std.allocator_proxy* c, std._Container_proxy* _Ptr, uint __unnamed001) {
         delete((void*)_Ptr);
     }
 
-    internal static std._Container_proxy* ProxyAllocatorAllocate(std.gf* c, uint _Count) {
+    internal static std._Container_proxy* ProxyAllocatorAllocate(std.allocator_proxy* c, uint _Count) {
         std._Container_proxy* pdVar1 = AllocateProxies(_Count, null);
         return pdVar1;
     }
 
-    internal static sbyte* CharAllocate(std.fo* c, uint _Count) {
-        sbyte* pbVar1 = CharAllocatorAllocate((std.fk*)c, _Count);
+    internal static sbyte* CharAllocate(std._Wrap_alloc_char* c, uint _Count) {
+        sbyte* pbVar1 = CharAllocatorAllocate((std.allocator_char*)c, _Count);
         return pbVar1;
     }
 
-    internal static uint CharMaxSize(std.fo* c) {
-        uint dVar1 = CharAllocatorMaxSize((std.fk*)c);
+    internal static uint CharMaxSize(std._Wrap_alloc_char* c) {
+        uint dVar1 = CharAllocatorMaxSize((std.allocator_char*)c);
         return dVar1;
     }
 
-    internal static std.fs* SelectWideAllocatorOnCopy(std.fs* c, std.fs* d) {
+    internal static std.allocator_wchar* SelectWideAllocatorOnCopy(std.allocator_wchar* c, std.allocator_wchar* d) {
         WideAllocatorInit(d, c);
-        std.fs* e = d;
+        std.allocator_wchar* e = d;
         return e;
     }
 
-    internal static char* WideAllocate(std.fv* c, uint _Count) {
-        char* pwVar1 = WideAllocatorAllocate((std.fs*)c, _Count);
+    internal static char* WideAllocate(std._Wrap_alloc_wchar* c, uint _Count) {
+        char* pwVar1 = WideAllocatorAllocate((std.allocator_wchar*)c, _Count);
         return pwVar1;
     }
 
-    internal static uint WideMaxSize(std.fv* c) {
-        uint dVar1 = WideAllocatorMaxSize((std.fs*)c);
+    internal static uint WideMaxSize(std._Wrap_alloc_wchar* c) {
+        uint dVar1 = WideAllocatorMaxSize((std.allocator_wchar*)c);
         return dVar1;
     }
 
-    internal static sbyte* CharAllocatorAllocate(std.fk* c, uint _Count) {
+    internal static sbyte* CharAllocatorAllocate(std.allocator_char* c, uint _Count) {
         sbyte* pbVar1 = AllocateChars(_Count, null);
         return pbVar1;
     }
 
-    internal static uint CharAllocatorMaxSize(std.fk* _Al) {
+    internal static uint CharAllocatorMaxSize(std.allocator_char* _Al) {
         uint dVar1 = CharMaxSizeValue(_Al);
         return dVar1;
     }
 
-    internal static char* WideAllocatorAllocate(std.fs* c, uint _Count) {
+    internal static char* WideAllocatorAllocate(std.allocator_wchar* c, uint _Count) {
         char* pwVar1 = AllocateWideChars(_Count, null);
         return pwVar1;
     }
 
-    internal static uint WideAllocatorMaxSize(std.fs* _Al) {
+    internal static uint WideAllocatorMaxSize(std.allocator_wchar* _Al) {
         uint dVar1 = WideMaxSizeValue(_Al);
         return dVar1;
     }
 
-    internal static uint CharMaxSizeValue(std.fk* c) {
+    internal static uint CharMaxSizeValue(std.allocator_char* c) {
         uint max_size = uint.MaxValue;
         return max_size;
     }
 
-    internal static uint WideMaxSizeValue(std.fs* c) {
+    internal static uint WideMaxSizeValue(std.allocator_wchar* c) {
         uint max_size = 2147483647U;
         return max_size;
     }
 
-    internal static std.dd* ForwardString(std.dd* _Arg) {
-        std.dd* d = _Arg;
+    internal static std.basic_string_char* ForwardString(std.basic_string_char* _Arg) {
+        std.basic_string_char* d = _Arg;
         return d;
     }
 
-    internal static void CharAllocConstruct(std.fo* c, sbyte** _Ptr, sbyte** _V0) {
+    internal static void CharAllocConstruct(std._Wrap_alloc_char* c, sbyte** _Ptr, sbyte** _V0) {
         sbyte** pbVar1 = ForwardCharPtr(_V0);
-        CharTraitsConstruct((std.fk*)c, _Ptr, pbVar1);
+        CharTraitsConstruct((std.allocator_char*)c, _Ptr, pbVar1);
     }
 
-    internal static void CharAllocDestroy(std.fo* c, sbyte** _Ptr) {
-        CharTraitsDestroy((std.fk*)c, _Ptr);
+    internal static void CharAllocDestroy(std._Wrap_alloc_char* c, sbyte** _Ptr) {
+        CharTraitsDestroy((std.allocator_char*)c, _Ptr);
     }
 
     internal static sbyte* CharAddress(sbyte* _Val) {
@@ -1067,13 +1067,13 @@ unsafe internal partial class Module1
         return d;
     }
 
-    internal static void WideAllocConstruct(std.fv* c, char** _Ptr, char** _V0) {
+    internal static void WideAllocConstruct(std._Wrap_alloc_wchar* c, char** _Ptr, char** _V0) {
         char** pCVar1 = ForwardWidePtr(_V0);
-        WideTraitsConstruct((std.fs*)c, _Ptr, pCVar1);
+        WideTraitsConstruct((std.allocator_wchar*)c, _Ptr, pCVar1);
     }
 
-    internal static void WideAllocDestroy(std.fv* c, char** _Ptr) {
-        WideTraitsDestroy((std.fs*)c, _Ptr);
+    internal static void WideAllocDestroy(std._Wrap_alloc_wchar* c, char** _Ptr) {
+        WideTraitsDestroy((std.allocator_wchar*)c, _Ptr);
     }
 
     internal static char* WideAddress(char* _Val) {
@@ -1084,7 +1084,7 @@ unsafe internal partial class Module1
     internal static void IgnoreValue(std.jj* A_0) {
     }
 
-    internal static void ProxyDestroy(std.gf* c, std._Container_proxy* _Ptr) {
+    internal static void ProxyDestroy(std.allocator_proxy* c, std._Container_proxy* _Ptr) {
     }
 
     internal static std._Container_proxy* AllocateProxies(uint _Count, std._Container_proxy* __unnamed001) {
@@ -1129,16 +1129,16 @@ unsafe internal partial class Module1
         return retval;
     }
 
-    internal static std.dd* StringInsert(std.dd* c, uint _Off, std.dd* _Right) {
-        std.dd* pddVar1 = StringInsert(c, _Off, _Right, 0U, uint.MaxValue);
+    internal static std.basic_string_char* StringInsert(std.basic_string_char* c, uint _Off, std.basic_string_char* _Right) {
+        std.basic_string_char* pddVar1 = StringInsert(c, _Off, _Right, 0U, uint.MaxValue);
         return pddVar1;
     }
 
-    internal static uint StringCapacity(std.dd* c) {
+    internal static uint StringCapacity(std.basic_string_char* c) {
         return *(uint*)((byte*)c + 24);
     }
 
-    internal static std.dd* StringInsert(std.dd* c, uint _Off, std.dd* _Right, uint _Roff, uint _Count) {
+    internal static std.basic_string_char* StringInsert(std.basic_string_char* c, uint _Off, std.basic_string_char* _Right, uint _Roff, uint _Count) {
         if (*(uint*)((byte*)c + 20) < _Off || StringSize(_Right) < _Roff) {
             StringThrowOutOfRange(c);
         }
@@ -1154,8 +1154,8 @@ unsafe internal partial class Module1
             _Num = *(uint*)((byte*)c + 20) + _Count;
             if (StringGrow(c, _Num, false)) {
                 CharMove(
-                    StringMutablePtr((std.fr*)c) + _Off + _Count,
-                    StringMutablePtr((std.fr*)c) + _Off,
+                    StringMutablePtr((std._String_val_char*)c) + _Off + _Count,
+                    StringMutablePtr((std._String_val_char*)c) + _Off,
                     *(uint*)((byte*)c + 20) - _Off
                 );
                 if (c == _Right) {
@@ -1165,12 +1165,12 @@ unsafe internal partial class Module1
                         _Oldlen = _Roff;
                     }
                     CharMove(
-                        StringMutablePtr((std.fr*)c) + _Off,
-                        StringMutablePtr((std.fr*)c) + _Oldlen,
+                        StringMutablePtr((std._String_val_char*)c) + _Off,
+                        StringMutablePtr((std._String_val_char*)c) + _Oldlen,
                         _Count
                     );
                 } else {
-                    CharCopy(StringMutablePtr((std.fr*)c) + _Off, StringPtr((std.fr*)_Right) + _Roff, _Count);
+                    CharCopy(StringMutablePtr((std._String_val_char*)c) + _Off, StringPtr((std._String_val_char*)_Right) + _Roff, _Count);
                 }
                 StringSetSize(c, _Num);
             }
@@ -1178,8 +1178,8 @@ unsafe internal partial class Module1
         return c;
     }
 
-    internal static std.dd* ForwardStringRef(std.dd* _Arg) {
-        std.dd* d = _Arg;
+    internal static std.basic_string_char* ForwardStringRef(std.basic_string_char* _Arg) {
+        std.basic_string_char* d = _Arg;
         return d;
     }
 
@@ -1188,12 +1188,12 @@ unsafe internal partial class Module1
         return d;
     }
 
-    internal static void CharTraitsConstruct(std.fk* _Al, sbyte** _Ptr, sbyte** _V0) {
+    internal static void CharTraitsConstruct(std.allocator_char* _Al, sbyte** _Ptr, sbyte** _V0) {
         sbyte** pbVar1 = ForwardCharPtr(_V0);
         CharPtrConstruct(_Al, _Ptr, pbVar1);
     }
 
-    internal static void CharTraitsDestroy(std.fk* _Al, sbyte** _Ptr) {
+    internal static void CharTraitsDestroy(std.allocator_char* _Al, sbyte** _Ptr) {
         CharPtrDestroy(_Al, _Ptr);
     }
 
@@ -1202,12 +1202,12 @@ unsafe internal partial class Module1
         return d;
     }
 
-    internal static void WideTraitsConstruct(std.fs* _Al, char** _Ptr, char** _V0) {
+    internal static void WideTraitsConstruct(std.allocator_wchar* _Al, char** _Ptr, char** _V0) {
         char** pCVar1 = ForwardWidePtr(_V0);
         WidePtrConstruct(_Al, _Ptr, pCVar1);
     }
 
-    internal static void WideTraitsDestroy(std.fs* _Al, char** _Ptr) {
+    internal static void WideTraitsDestroy(std.allocator_wchar* _Al, char** _Ptr) {
         WidePtrDestroy(_Al, _Ptr);
     }
 
@@ -1216,18 +1216,18 @@ unsafe internal partial class Module1
         return d;
     }
 
-    internal static void CharPtrDestroy(std.fk* c, sbyte** _Ptr) {
+    internal static void CharPtrDestroy(std.allocator_char* c, sbyte** _Ptr) {
     }
 
-    internal static void WidePtrDestroy(std.fs* c, char** _Ptr) {
+    internal static void WidePtrDestroy(std.allocator_wchar* c, char** _Ptr) {
     }
 
     internal static void FileNotFoundDestroy(FileNotFoundException* c) {
-        StringDestroy((std.dd*)c);
+        StringDestroy((std.basic_string_char*)c);
     }
 
     internal static void IncompatibleDimensionsDestroy(IncompatibleDimensionsException* c) {
-        StringDestroy((std.dd*)c);
+        StringDestroy((std.basic_string_char*)c);
     }
 
     internal static void PictureSetName(Picture* c, sbyte* newName) {
@@ -1270,7 +1270,7 @@ unsafe internal partial class Module1
 
     [SpecialName]
     internal static FileNotFoundException* FileNotFoundCopy(FileNotFoundException* c, FileNotFoundException* A_0) {
-        StringCopy((std.dd*)c, (std.dd*)A_0);
+        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)A_0);
         return c;
     }
 
@@ -1372,7 +1372,7 @@ unsafe internal partial class Module1
 
     [SpecialName]
     internal static IncompatibleDimensionsException* IncompatibleDimensionsCopy(IncompatibleDimensionsException* c, IncompatibleDimensionsException* A_0) {
-        StringCopy((std.dd*)c, (std.dd*)A_0);
+        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)A_0);
         return c;
     }
 
@@ -1381,7 +1381,7 @@ unsafe internal partial class Module1
     }
 
     internal static void FolderNotFoundDestroy(FolderNotFoundException* c) {
-        StringDestroy((std.dd*)c);
+        StringDestroy((std.basic_string_char*)c);
     }
 
     internal static sbyte* PictureName(Picture* c) {
@@ -1443,7 +1443,7 @@ unsafe internal partial class Module1
 
     [SpecialName]
     internal static FolderNotFoundException* FolderNotFoundCopy(FolderNotFoundException* c, FolderNotFoundException* A_0) {
-        StringCopy((std.dd*)c, (std.dd*)A_0);
+        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)A_0);
         return c;
     }
 
@@ -1507,12 +1507,12 @@ unsafe internal partial class Module1
         *(int*)((byte*)c + 16) = length;
     }
 
-    internal static uint StringVectorSize(std.ju* c) {
+    internal static uint StringVectorSize(std.vector_string* c) {
         return (uint)((*(int*)((byte*)c + 8) - *(int*)((byte*)c + 4)) / 28);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool StringVectorEmpty(std.ju* c) {
+    internal static bool StringVectorEmpty(std.vector_string* c) {
         bool result_96;
         if (*(int*)((byte*)c + 4) == *(int*)((byte*)c + 8)) {
             result_96 = true;
@@ -1522,57 +1522,57 @@ unsafe internal partial class Module1
         return result_96;
     }
 
-    internal static std.dd* StringVectorAt(std.ju* c, uint _Pos) {
+    internal static std.basic_string_char* StringVectorAt(std.vector_string* c, uint _Pos) {
         if (StringVectorSize(c) <= _Pos) {
             StringVectorThrowOutOfRange(c);
         }
-        std.dd* pddVar1 = (std.dd*)(*(byte**)((byte*)c + 4) + _Pos * 28U);
+        std.basic_string_char* pddVar1 = (std.basic_string_char*)(*(byte**)((byte*)c + 4) + _Pos * 28U);
         return pddVar1;
     }
 
-    internal static std.dd* StringAppendOp(std.dd* c, std.dd* _Right) {
-        std.dd* pddVar1 = StringAppend(c, _Right);
+    internal static std.basic_string_char* StringAppendOp(std.basic_string_char* c, std.basic_string_char* _Right) {
+        std.basic_string_char* pddVar1 = StringAppend(c, _Right);
         return pddVar1;
     }
 
-    internal static void StringVectorValDestroy(std.jw* c) {
+    internal static void StringVectorValDestroy(std._Vector_val_string* c) {
         ContainerBaseRelease((std._Container_base12*)c);
     }
 
-    internal static std.jx* GetStringAllocator(std.jv* c, std.jx* d) {
+    internal static std._Wrap_alloc_string* GetStringAllocator(std._Vector_alloc_string* c, std._Wrap_alloc_string* d) {
         StringAllocatorWrapInit(d);
-        std.jx* e = d;
+        std._Wrap_alloc_string* e = d;
         return e;
     }
 
-    internal static void StringVectorDeallocate(std.jx* c, std.dd* _Ptr, uint _Count) {
-        StringAllocatorDeallocate((std.ka*)c, _Ptr, _Count);
+    internal static void StringVectorDeallocate(std._Wrap_alloc_string* c, std.basic_string_char* _Ptr, uint _Count) {
+        StringAllocatorDeallocate((std.allocator_string*)c, _Ptr, _Count);
     }
 
-    internal static void StringAllocatorDeallocate(std.ka* c, std.dd* _Ptr, uint __unnamed001) {
+    internal static void StringAllocatorDeallocate(std.allocator_string* c, std.basic_string_char* _Ptr, uint __unnamed001) {
         delete((void*)_Ptr);
     }
 
-    internal static std.jx* StringAllocatorWrapInit(std.jx* c) {
-        StringAllocatorInit((std.ka*)c);
+    internal static std._Wrap_alloc_string* StringAllocatorWrapInit(std._Wrap_alloc_string* c) {
+        StringAllocatorInit((std.allocator_string*)c);
         return c;
     }
 
-    internal static std.ka* StringAllocatorInit(std.ka* c) {
+    internal static std.allocator_string* StringAllocatorInit(std.allocator_string* c) {
         return c;
     }
 
-    internal static void DestroyStringRange(std.dd* _First, std.dd* _Last, std.jx* _Al) {
+    internal static void DestroyStringRange(std.basic_string_char* _First, std.basic_string_char* _Last, std._Wrap_alloc_string* _Al) {
         std._Nonscalar_ptr_iterator_tag _Result = IteratorTag(_First, _Last);
         DestroyStringRange(_First, _Last, _Al, _Result);
     }
 
-    internal static std.dd* StringAppendOp(std.dd* c, sbyte* _Ptr) {
-        std.dd* pddVar1 = StringAppend(c, _Ptr);
+    internal static std.basic_string_char* StringAppendOp(std.basic_string_char* c, sbyte* _Ptr) {
+        std.basic_string_char* pddVar1 = StringAppend(c, _Ptr);
         return pddVar1;
     }
 
-    internal static void StringReserve(std.dd* c, uint _Newcap) {
+    internal static void StringReserve(std.basic_string_char* c, uint _Newcap) {
         if (*(uint*)((byte*)c + 20) <= _Newcap && *(int*)((byte*)c + 24) != (int)_Newcap) {
             uint _Len = *(uint*)((byte*)c + 20);
             if (StringGrow(c, _Newcap, true)) {
@@ -1581,31 +1581,31 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static std._Nonscalar_ptr_iterator_tag IteratorTag(std.dd* A_0, std.dd* A_1) {
+    internal static std._Nonscalar_ptr_iterator_tag IteratorTag(std.basic_string_char* A_0, std.basic_string_char* A_1) {
         std._Nonscalar_ptr_iterator_tag _Scalar_ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
         return _Scalar_ptr_iterator_tag;
     }
 
-    internal static void DestroyStringRange(std.dd* _First, std.dd* _Last, std.jx* _Al, std._Nonscalar_ptr_iterator_tag __unnamed003) {
+    internal static void DestroyStringRange(std.basic_string_char* _First, std.basic_string_char* _Last, std._Wrap_alloc_string* _Al, std._Nonscalar_ptr_iterator_tag __unnamed003) {
         while (_First != _Last) {
             StringAllocDestroy(_Al, _First);
-            _First = (std.dd*)((byte*)_First + 28);
+            _First = (std.basic_string_char*)((byte*)_First + 28);
         }
     }
 
-    internal static void StringAllocDestroy(std.jx* c, std.dd* _Ptr) {
-        StringTraitsDestroy((std.ka*)c, _Ptr);
+    internal static void StringAllocDestroy(std._Wrap_alloc_string* c, std.basic_string_char* _Ptr) {
+        StringTraitsDestroy((std.allocator_string*)c, _Ptr);
     }
 
-    internal static void StringTraitsDestroy(std.ka* _Al, std.dd* _Ptr) {
+    internal static void StringTraitsDestroy(std.allocator_string* _Al, std.basic_string_char* _Ptr) {
         StringElementDestroy(_Al, _Ptr);
     }
 
-    internal static void StringElementDestroy(std.ka* c, std.dd* _Ptr) {
+    internal static void StringElementDestroy(std.allocator_string* c, std.basic_string_char* _Ptr) {
         StringDeletingDestroy(_Ptr, 0U);
     }
 
-    internal static void* StringDeletingDestroy(std.dd* c, uint A_0) {
+    internal static void* StringDeletingDestroy(std.basic_string_char* c, uint A_0) {
         StringDestroy(c);
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
@@ -1817,16 +1817,16 @@ unsafe internal partial class Module1
         return index;
     }
 
-    internal static uint StringLength(std.dd* c) {
+    internal static uint StringLength(std.basic_string_char* c) {
         return *(uint*)((byte*)c + 20);
     }
 
-    internal static int StringCompare(std.dd* c, std.dd* _Right) {
-        int dVar1 = StringCompare(c, 0U, *(uint*)((byte*)c + 20), StringPtr((std.fr*)_Right), StringSize(_Right));
+    internal static int StringCompare(std.basic_string_char* c, std.basic_string_char* _Right) {
+        int dVar1 = StringCompare(c, 0U, *(uint*)((byte*)c + 20), StringPtr((std._String_val_char*)_Right), StringSize(_Right));
         return dVar1;
     }
 
-    internal static void StringVectorSwap(std.ju* c, std.ju* _Right) {
+    internal static void StringVectorSwap(std.vector_string* c, std.vector_string* _Right) {
         ContainerBaseSwap((std._Container_base12*)c, (std._Container_base12*)_Right);
         *(int*)((byte*)c + 4) = *(int*)((byte*)_Right + 4);
         *(int*)((byte*)c + 8) = *(int*)((byte*)_Right + 8);
@@ -1837,9 +1837,9 @@ unsafe internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool StringVectorInside(std.ju* c, std.dd* _Ptr) {
+    internal static bool StringVectorInside(std.vector_string* c, std.basic_string_char* _Ptr) {
         bool result;
-        if (!(_Ptr >= *(std.dd**)((byte*)c + 8)) && !(*(std.dd**)((byte*)c + 4) > _Ptr)) {
+        if (!(_Ptr >= *(std.basic_string_char**)((byte*)c + 8)) && !(*(std.basic_string_char**)((byte*)c + 4) > _Ptr)) {
             result = true;
         } else {
             result = false;
@@ -1847,7 +1847,7 @@ unsafe internal partial class Module1
         return result;
     }
 
-    internal static void StringVectorReserveExtra(std.ju* c, uint _Count) {
+    internal static void StringVectorReserveExtra(std.vector_string* c, uint _Count) {
         if (StringVectorUnused(c) < _Count) {
             if (StringVectorMaxSize(c) - StringVectorSize(c) < _Count) {
                 StringVectorThrowLengthError(c);
@@ -1856,11 +1856,11 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static uint StringVectorUnused(std.ju* c) {
+    internal static uint StringVectorUnused(std.vector_string* c) {
         return (uint)((*(int*)((byte*)c + 12) - *(int*)((byte*)c + 8)) / 28);
     }
 
-    internal static uint StringVectorGrowTo(std.ju* c, uint _Count) {
+    internal static uint StringVectorGrowTo(std.vector_string* c, uint _Count) {
         uint _Grow = StringVectorCapacity(c);
         int eINLINE26_tmp;
         if (StringVectorMaxSize(c) - _Grow / 2U < _Grow) {
@@ -1875,31 +1875,31 @@ unsafe internal partial class Module1
         return _Grow;
     }
 
-    internal static uint StringVectorCapacity(std.ju* c) {
+    internal static uint StringVectorCapacity(std.vector_string* c) {
         return (uint)((*(int*)((byte*)c + 12) - *(int*)((byte*)c + 4)) / 28);
     }
 
-    internal static std.dd* StringVectorAllocate(std.jx* c, uint _Count) {
-        std.dd* pddVar1 = StringAllocatorAllocate((std.ka*)c, _Count);
+    internal static std.basic_string_char* StringVectorAllocate(std._Wrap_alloc_string* c, uint _Count) {
+        std.basic_string_char* pddVar1 = StringAllocatorAllocate((std.allocator_string*)c, _Count);
         return pddVar1;
     }
 
-    internal static uint StringVectorMaxSize(std.jx* c) {
-        uint dVar1 = StringAllocatorMaxSize((std.ka*)c);
+    internal static uint StringVectorMaxSize(std._Wrap_alloc_string* c) {
+        uint dVar1 = StringAllocatorMaxSize((std.allocator_string*)c);
         return dVar1;
     }
 
-    internal static std.dd* StringAllocatorAllocate(std.ka* c, uint _Count) {
-        std.dd* pddVar1 = AllocateStrings(_Count, null);
+    internal static std.basic_string_char* StringAllocatorAllocate(std.allocator_string* c, uint _Count) {
+        std.basic_string_char* pddVar1 = AllocateStrings(_Count, null);
         return pddVar1;
     }
 
-    internal static uint StringAllocatorMaxSize(std.ka* _Al) {
+    internal static uint StringAllocatorMaxSize(std.allocator_string* _Al) {
         uint dVar1 = StringMaxCount(_Al);
         return dVar1;
     }
 
-    internal static uint StringMaxCount(std.ka* c) {
+    internal static uint StringMaxCount(std.allocator_string* c) {
         uint max_size = 153391689U;
         return max_size;
     }
@@ -1959,7 +1959,7 @@ unsafe internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool StringNotEquals(std.dd* _Left, std.dd* _Right) {
+    internal static bool StringNotEquals(std.basic_string_char* _Left, std.basic_string_char* _Right) {
         bool result;
         if (!StringEquals(_Left, _Right)) {
             result = true;
@@ -1974,27 +1974,27 @@ unsafe internal partial class Module1
         return aConvertTemp1;
     }
 
-    internal static std.ju* ForwardStringVector(std.ju* _Arg) {
-        std.ju* d = _Arg;
+    internal static std.vector_string* ForwardStringVector(std.vector_string* _Arg) {
+        std.vector_string* d = _Arg;
         return d;
     }
 
-    internal static std.dd* ForwardStringValue(std.dd* _Val) {
-        std.dd* d = _Val;
+    internal static std.basic_string_char* ForwardStringValue(std.basic_string_char* _Val) {
+        std.basic_string_char* d = _Val;
         return d;
     }
 
-    internal static void StringAllocConstruct(std.jx* c, std.dd* _Ptr, std.dd* _V0) {
-        std.dd* pddVar1 = ForwardStringConst(_V0);
-        StringTraitsConstruct((std.ka*)c, _Ptr, pddVar1);
+    internal static void StringAllocConstruct(std._Wrap_alloc_string* c, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
+        std.basic_string_char* pddVar1 = ForwardStringConst(_V0);
+        StringTraitsConstruct((std.allocator_string*)c, _Ptr, pddVar1);
     }
 
-    internal static void StringAllocConstructMove(std.jx* c, std.dd* _Ptr, std.dd* _V0) {
-        std.dd* pddVar1 = ForwardStringMove(_V0);
-        StringTraitsConstructMove((std.ka*)c, _Ptr, pddVar1);
+    internal static void StringAllocConstructMove(std._Wrap_alloc_string* c, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
+        std.basic_string_char* pddVar1 = ForwardStringMove(_V0);
+        StringTraitsConstructMove((std.allocator_string*)c, _Ptr, pddVar1);
     }
 
-    internal static std.dd* AllocateStrings(uint _Count, std.dd* __unnamed001) {
+    internal static std.basic_string_char* AllocateStrings(uint _Count, std.basic_string_char* __unnamed001) {
         void* anyvar = null;
         if (_Count != 0U) {
             if (153391689U >= _Count) {
@@ -2004,12 +2004,12 @@ unsafe internal partial class Module1
                 ThrowBadAlloc();
             }
         }
-        std.dd* retval = (std.dd*)anyvar;
+        std.basic_string_char* retval = (std.basic_string_char*)anyvar;
         return retval;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool StringEquals(std.dd* _Left, std.dd* _Right) {
+    internal static bool StringEquals(std.basic_string_char* _Left, std.basic_string_char* _Right) {
         bool result;
         if (StringCompare(_Left, _Right) == 0) {
             result = true;
@@ -2019,46 +2019,46 @@ unsafe internal partial class Module1
         return result;
     }
 
-    internal static std.dd* ForwardStringConst(std.dd* _Arg) {
-        std.dd* d = _Arg;
+    internal static std.basic_string_char* ForwardStringConst(std.basic_string_char* _Arg) {
+        std.basic_string_char* d = _Arg;
         return d;
     }
 
-    internal static void StringTraitsConstruct(std.ka* _Al, std.dd* _Ptr, std.dd* _V0) {
-        std.dd* pddVar1 = ForwardStringConst(_V0);
+    internal static void StringTraitsConstruct(std.allocator_string* _Al, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
+        std.basic_string_char* pddVar1 = ForwardStringConst(_V0);
         StringElementConstruct(_Al, _Ptr, pddVar1);
     }
 
-    internal static std.dd* ForwardStringMove(std.dd* _Arg) {
-        std.dd* d = _Arg;
+    internal static std.basic_string_char* ForwardStringMove(std.basic_string_char* _Arg) {
+        std.basic_string_char* d = _Arg;
         return d;
     }
 
-    internal static void StringTraitsConstructMove(std.ka* _Al, std.dd* _Ptr, std.dd* _V0) {
-        std.dd* pddVar1 = ForwardStringMove(_V0);
+    internal static void StringTraitsConstructMove(std.allocator_string* _Al, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
+        std.basic_string_char* pddVar1 = ForwardStringMove(_V0);
         StringElementConstructMove(_Al, _Ptr, pddVar1);
     }
 
-    internal static std.dd* UninitializedCopyStrings(std.dd* _First, std.dd* _Last, std.dd* _Dest, std.jx* _Al) {
-        std.dd* result;
+    internal static std.basic_string_char* UninitializedCopyStrings(std.basic_string_char* _First, std.basic_string_char* _Last, std.basic_string_char* _Dest, std._Wrap_alloc_string* _Al) {
+        std.basic_string_char* result;
         std._Nonscalar_ptr_iterator_tag _Result = IteratorTag(_First, _Dest);
         result = UninitializedCopyStrings(_First, _Last, _Dest, _Al, NullStringPtr(_First), _Result);
         return result;
     }
 
-    internal static std.dd* NullStringPtr(std.dd* A_0) {
-        std.dd* result;
+    internal static std.basic_string_char* NullStringPtr(std.basic_string_char* A_0) {
+        std.basic_string_char* result;
         result = null;
         return result;
     }
 
-    internal static void StringAllocConstructCopy(std.jx* c, std.dd* _Ptr, std.dd* _V0) {
-        std.dd* pddVar1 = ForwardString(_V0);
-        StringTraitsConstructCopy((std.ka*)c, _Ptr, pddVar1);
+    internal static void StringAllocConstructCopy(std._Wrap_alloc_string* c, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
+        std.basic_string_char* pddVar1 = ForwardString(_V0);
+        StringTraitsConstructCopy((std.allocator_string*)c, _Ptr, pddVar1);
     }
 
-    internal static void StringTraitsConstructCopy(std.ka* _Al, std.dd* _Ptr, std.dd* _V0) {
-        std.dd* pddVar1 = ForwardString(_V0);
+    internal static void StringTraitsConstructCopy(std.allocator_string* _Al, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
+        std.basic_string_char* pddVar1 = ForwardString(_V0);
         StringElementConstructCopy(_Al, _Ptr, pddVar1);
     }
 
@@ -2368,14 +2368,14 @@ unsafe internal partial class Module1
     }
 
     internal static void GraphDestroy(Graph* c) {
-        mh* nodes = *(mh**)c;
+        NodeBlock* nodes = *(NodeBlock**)c;
         void* anyvar;
         if (nodes != null) {
             anyvar = NodeBlockDeletingDestroy(nodes, 1U);
         } else {
             anyvar = null;
         }
-        mi* arcs = *(mi**)((byte*)c + 4);
+        ArcBlock* arcs = *(ArcBlock**)((byte*)c + 4);
         if (arcs != null) {
             anyvar = ArcBlockDeletingDestroy(arcs, 1U);
         } else {
@@ -2383,7 +2383,7 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static void* NodeBlockDeletingDestroy(mh* c, uint A_0) {
+    internal static void* NodeBlockDeletingDestroy(NodeBlock* c, uint A_0) {
         NodeBlockDestroy(c);
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
@@ -2392,7 +2392,7 @@ unsafe internal partial class Module1
         return pvVar1;
     }
 
-    internal static void* ArcBlockDeletingDestroy(mi* c, uint A_0) {
+    internal static void* ArcBlockDeletingDestroy(ArcBlock* c, uint A_0) {
         ArcBlockDestroy(c);
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
@@ -2402,7 +2402,7 @@ unsafe internal partial class Module1
     }
 
     internal static void* GraphAddNode(Graph* c) {
-        Graph.node_st* node_pointer = NodeBlockNew(*(mh**)c, 1);
+        Graph.node_st* node_pointer = NodeBlockNew(*(NodeBlock**)c, 1);
         *(int*)node_pointer = 0;
         *(double*)((byte*)node_pointer + 24) = 0.0;
         void* pvVar1 = (void*)node_pointer;
@@ -2410,7 +2410,7 @@ unsafe internal partial class Module1
     }
 
     internal static void GraphAddEdge(Graph* c, void* from, void* to, double cap, double rev_cap) {
-        Graph.arc_st* a = ArcBlockNew(*(mi**)((byte*)c + 4), 2);
+        Graph.arc_st* a = ArcBlockNew(*(ArcBlock**)((byte*)c + 4), 2);
         Graph.arc_st* a_rev = (Graph.arc_st*)((byte*)a + 24);
         *(Graph.arc_st**)((byte*)a + 8) = a_rev;
         *(Graph.arc_st**)((byte*)a_rev + 8) = a;
@@ -2500,7 +2500,7 @@ unsafe internal partial class Module1
         *(int*)((byte*)c + 36) = 0;
         *(int*)((byte*)c + 28) = 0;
         *(int*)((byte*)c + 40) = 0;
-        for (Graph.node_st* i = NodeBlockScanFirst(*(mh**)c); i != null; i = NodeBlockScanNext(*(mh**)c)) {
+        for (Graph.node_st* i = NodeBlockScanFirst(*(NodeBlock**)c); i != null; i = NodeBlockScanNext(*(NodeBlock**)c)) {
             *(int*)((byte*)i + 8) = 0;
             *(int*)((byte*)i + 12) = 0;
             if (*(double*)((byte*)i + 24) > 0.0) {
@@ -2524,7 +2524,7 @@ unsafe internal partial class Module1
         *(int*)((byte*)c + 48) = 0;
     }
 
-    internal static void* NodePtrBlockDeletingDestroy(mj* c, uint A_0) {
+    internal static void* NodePtrBlockDeletingDestroy(NodePtrBlock* c, uint A_0) {
         NodePtrBlockDestroy(c);
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
@@ -2547,7 +2547,7 @@ unsafe internal partial class Module1
         return result;
     }
 
-    internal static Graph.node_st* NodeBlockScanFirst(mh* c) {
+    internal static Graph.node_st* NodeBlockScanFirst(NodeBlock* c) {
         *(byte**)((byte*)c + 12) = *(byte**)((byte*)c + 4);
         Graph.node_st* result;
         if (*(int*)((byte*)c + 12) == 0) {
@@ -2561,7 +2561,7 @@ unsafe internal partial class Module1
         return result;
     }
 
-    internal static void NodePtrBlockDelete(mj* c, Graph.nodeptr_st* t) {
+    internal static void NodePtrBlockDelete(NodePtrBlock* c, Graph.nodeptr_st* t) {
         *(Graph.nodeptr_st**)t = *(Graph.nodeptr_st**)((byte*)c + 8);
         *(Graph.nodeptr_st**)((byte*)c + 8) = t;
     }
@@ -2627,19 +2627,19 @@ unsafe internal partial class Module1
     }
 
     internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException) {
-        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage) {
-        throw new b.ModuleLoadException(errorMessage);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage, Exception innerException) {
-        throw new b.ModuleLoadException(errorMessage, innerException);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
     }
 
     internal static void RegisterModuleUninitializer(EventHandler handler) {
-        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
 
     [SecuritySafeCritical]
@@ -2686,32 +2686,32 @@ unsafe internal partial class Module1
     }
 
     internal static void ResetDomainInitState() {
-        domainInitState = b.Progress.State.Uninitialized;
+        domainInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetProcessInitState() {
-        processInitState = b.Progress.State.Uninitialized;
+        processInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetVtablesInitState() {
-        vtablesInitState = b.Progress.State.Uninitialized;
+        vtablesInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetNativeInitState() {
-        nativeInitState = b.Progress.State.Uninitialized;
+        nativeInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     [SecurityCritical]
-    internal static void InitializeDefaultDomain(b.LanguageSupport* c) {
-        GcHandleSetTarget((mv*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+    internal static void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* c) {
+        GcHandleSetTarget((gcroot_string*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         RunDefaultDomainInitializers();
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void InitializeUninitializer(b.LanguageSupport* c) {
+    internal static void InitializeUninitializer(CrtImplementationDetails.LanguageSupport* c) {
         EventHandler handler = null;
-        GcHandleSetTarget((mv*)c, "The C++ module failed to load during registration for the unload events.\n");
+        GcHandleSetTarget((gcroot_string*)c, "The C++ module failed to load during registration for the unload events.\n");
         handler = new EventHandler(OnDomainUnload);
         RegisterModuleUninitializer(handler);
     }
@@ -2751,7 +2751,7 @@ unsafe internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static void CleanupOnFailure(b.LanguageSupport* c, Exception innerException) {
+    internal static void CleanupOnFailure(CrtImplementationDetails.LanguageSupport* c, Exception innerException) {
         Exception handlerException = null;
         try {
             bool finalThreadDomainContext = Interlocked.Decrement(ref initializedDomainCount) == 0;
@@ -2770,24 +2770,24 @@ unsafe internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static b.LanguageSupport* LanguageSupportInit(b.LanguageSupport* c) {
-        GcHandleInit((mv*)c);
+    internal static CrtImplementationDetails.LanguageSupport* LanguageSupportInit(CrtImplementationDetails.LanguageSupport* c) {
+        GcHandleInit((gcroot_string*)c);
         return c;
     }
 
     [SecurityCritical]
-    internal static void LanguageSupportDestroy(b.LanguageSupport* c) {
-        GcHandleFree((mv*)c);
+    internal static void LanguageSupportDestroy(CrtImplementationDetails.LanguageSupport* c) {
+        GcHandleFree((gcroot_string*)c);
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static void LanguageSupportInitialize(b.LanguageSupport* c) {
+    internal static void LanguageSupportInitialize(CrtImplementationDetails.LanguageSupport* c) {
         bool exceptionHandlerComplete = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try {
-            GcHandleSetTarget((mv*)c, "The C++ module failed to load.\n");
+            GcHandleSetTarget((gcroot_string*)c, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try {
             }
@@ -2801,19 +2801,19 @@ unsafe internal partial class Module1
             if (exceptionHandlerComplete) {
                 CleanupOnFailure(c, exception);
             }
-            ThrowModuleLoadException(GcHandleTarget((mv*)c), exception);
+            ThrowModuleLoadException(GcHandleTarget((gcroot_string*)c), exception);
         }
         catch {
             if (exceptionHandlerComplete) {
                 CleanupOnFailure(c, null);
             }
-            ThrowModuleLoadException(GcHandleTarget((mv*)c), (Exception)null);
+            ThrowModuleLoadException(GcHandleTarget((gcroot_string*)c), (Exception)null);
         }
     }
 
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static mv* GcHandleInit(mv* c) {
+    internal static gcroot_string* GcHandleInit(gcroot_string* c) {
         IntPtr gcHandlePtr = (IntPtr)GCHandle.Alloc(null);
         *(void**)c = gcHandlePtr.ToPointer();
         return c;
@@ -2821,7 +2821,7 @@ unsafe internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static void GcHandleFree(mv* c) {
+    internal static void GcHandleFree(gcroot_string* c) {
         IntPtr self = new IntPtr(*(void**)c);
         GCHandle handle = (GCHandle)self;
         handle.Free();
@@ -2830,16 +2830,16 @@ unsafe internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static mv* GcHandleSetTarget(mv* c, string t) {
+    internal static gcroot_string* GcHandleSetTarget(gcroot_string* c, string t) {
         IntPtr self = new IntPtr(*(void**)c);
         GCHandle handle = (GCHandle)self;
         handle.Target = t;
-        mv* result_101 = c;
+        gcroot_string* result_101 = c;
         return result_101;
     }
 
     [SecuritySafeCritical]
-    internal static string GcHandleTarget(mv* c) {
+    internal static string GcHandleTarget(gcroot_string* c) {
         IntPtr self = new IntPtr(*(void**)c);
         GCHandle handle = (GCHandle)self;
         string result_101 = (string)handle.Target;
@@ -3058,7 +3058,7 @@ unsafe internal partial class Module1
 
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle() {
-        ModuleHandle result = typeof(b.ThisModule).Module.ModuleHandle;
+        ModuleHandle result = typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
         return result;
     }
 

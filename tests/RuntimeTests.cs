@@ -5,13 +5,13 @@ using Xunit;
 public unsafe class RuntimeTests {
     static string order = "";
 
-    static void Make(std.dd* s, string text) {
+    static void Make(std.basic_string_char* s, string text) {
         fixed (byte* p = Encoding.ASCII.GetBytes(text + "\0")) {
             Module1.StringInit(s, (sbyte*)p);
         }
     }
 
-    static string Text(std.dd* s) {
+    static string Text(std.basic_string_char* s) {
         return new string(Module1.StringCStr(s));
     }
 
@@ -21,7 +21,7 @@ public unsafe class RuntimeTests {
 
     [Fact]
     public void AppendSwitchesFromSmallBufferToHeap() {
-        std.dd s, tail;
+        std.basic_string_char s, tail;
         Make(&s, "short");
         Make(&tail, " and then much longer");
         Module1.StringAppend(&s, &tail);
@@ -33,7 +33,7 @@ public unsafe class RuntimeTests {
 
     [Fact]
     public void AppendOfOwnTextSurvivesGrowth() {
-        std.dd s;
+        std.basic_string_char s;
         Make(&s, "0123456789");
         Module1.StringAppend(&s, Module1.StringCStr(&s) + 4);
         Assert.Equal("0123456789456789", Text(&s));
@@ -42,7 +42,7 @@ public unsafe class RuntimeTests {
 
     [Fact]
     public void InsertAndEraseKeepTheRest() {
-        std.dd s, middle;
+        std.basic_string_char s, middle;
         Make(&s, "head tail");
         Make(&middle, "long middle part ");
         Module1.StringInsert(&s, 5U, &middle);
@@ -55,7 +55,7 @@ public unsafe class RuntimeTests {
 
     [Fact]
     public void AssignCopiesAndCompareOrders() {
-        std.dd a, b;
+        std.basic_string_char a, b;
         Make(&a, "abc");
         Make(&b, "a much longer text than fifteen");
         Module1.StringAssign(&a, &b, 2U, 4U);
@@ -71,8 +71,8 @@ public unsafe class RuntimeTests {
 
     [Fact]
     public void PositionOutOfRangeThrows() {
-        std.dd s;
-        std.dd* p = &s;
+        std.basic_string_char s;
+        std.basic_string_char* p = &s;
         Make(p, "abc");
         var e = Assert.Throws<SEHException>(() => { Module1.StringErase(p, 4U); });
         Assert.Equal("invalid string position", e.Message);
@@ -81,10 +81,10 @@ public unsafe class RuntimeTests {
 
     [Fact]
     public void WideStringGrowsToHeapAndBack() {
-        std.dp w;
+        std.basic_string_wchar w;
         Module1.WideStringTidy(&w, false, 0U);
         Module1.WideStringGrow(&w, 20U, false);
-        char* p = Module1.WideStringMutablePtr((std.fy*)&w);
+        char* p = Module1.WideStringMutablePtr((std._String_val_wchar*)&w);
         for (int i = 0; i < 20; i = i + 1) {
             p[i] = (char)('a' + i);
         }
@@ -92,13 +92,13 @@ public unsafe class RuntimeTests {
         Module1.WideStringErase(&w, 3U);
         Module1.WideStringGrow(&w, 3U, true);
         Assert.Equal(7U, *(uint*)((byte*)&w + 24));
-        Assert.Equal("abc", new string(Module1.WideStringPtr((std.fy*)&w)));
+        Assert.Equal("abc", new string(Module1.WideStringPtr((std._String_val_wchar*)&w)));
     }
 
     [Fact]
     public void VectorGrowthKeepsElements() {
-        std.ju v;
-        std.dd s;
+        std.vector_string v;
+        std.basic_string_char s;
         Module1.StringVectorInit(&v);
         for (int i = 0; i < 19; i = i + 1) {
             Make(&s, "frame " + i + new string('x', i));
