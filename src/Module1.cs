@@ -338,18 +338,15 @@ unsafe internal partial class Module1
     }
 
     internal static char* wmemcpy(char* _S1, char* _S2, uint _N) {
-        char* c = (char*)memcpy((void*)_S1, (void*)_S2, _N * 2U);
-        return c;
+        return (char*)memcpy((void*)_S1, (void*)_S2, _N * 2U);
     }
 
     internal static char* wmemmove(char* _S1, char* _S2, uint _N) {
-        char* c = (char*)memmove((void*)_S1, (void*)_S2, _N * 2U);
-        return c;
+        return (char*)memmove((void*)_S1, (void*)_S2, _N * 2U);
     }
 
     internal static void* @new(uint __unnamed000, void* _Where) {
-        void* _Ptr = _Where;
-        return _Ptr;
+        return _Where;
     }
 
     internal static void delete(void* A_0, void* A_1) {
@@ -425,8 +422,7 @@ unsafe internal partial class Module1
     }
 
     internal static int EofValue() {
-        int NegOne = -1;
-        return NegOne;
+        return -1;
     }
 
     internal static std._Container_proxy* ContainerProxyInit(std._Container_proxy* c) {
@@ -498,8 +494,7 @@ unsafe internal partial class Module1
 
     internal static std.error_condition* CategoryDefaultCondition(std.error_category* c, std.error_condition* d, int _Errval) {
         ErrorConditionInit(d, _Errval, c);
-        std.error_condition* e = d;
-        return e;
+        return d;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -569,8 +564,7 @@ unsafe internal partial class Module1
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
-        void* pvVar1 = (void*)c;
-        return pvVar1;
+        return c;
     }
 
     [SpecialName]
@@ -592,8 +586,7 @@ unsafe internal partial class Module1
     }
 
     internal static sbyte* StringCStr(std.basic_string_char* c) {
-        sbyte* pbVar1 = StringPtr((std._String_val_char*)c);
-        return pbVar1;
+        return StringPtr((std._String_val_char*)c);
     }
 
     internal static void StringIteratorDestroy(std._String_iterator_char* c) {
@@ -656,8 +649,7 @@ unsafe internal partial class Module1
 
     internal static std._Wrap_alloc_char* GetCharAllocator(std._String_alloc_char* c, std._Wrap_alloc_char* d) {
         CharAllocatorWrapInit(d);
-        std._Wrap_alloc_char* e = d;
-        return e;
+        return d;
     }
 
     internal static sbyte* StringPtr(std._String_val_char* c) {
@@ -680,8 +672,7 @@ unsafe internal partial class Module1
 
     internal static std._Wrap_alloc_wchar* GetWideAllocator(std._String_alloc_wchar* c, std._Wrap_alloc_wchar* d) {
         WideAllocatorWrapInit(d);
-        std._Wrap_alloc_wchar* e = d;
-        return e;
+        return d;
     }
 
     internal static char* WideStringPtr(std._String_val_wchar* c) {
@@ -709,8 +700,7 @@ unsafe internal partial class Module1
     }
 
     internal static std.basic_string_char* StringAppend(std.basic_string_char* c, std.basic_string_char* _Right) {
-        std.basic_string_char* pddVar1 = StringAppend(c, _Right, 0U, npos);
-        return pddVar1;
+        return StringAppend(c, _Right, 0U, npos);
     }
 
     internal static std.basic_string_char* StringErase(std.basic_string_char* c, uint _Off) {
@@ -718,8 +708,7 @@ unsafe internal partial class Module1
             StringThrowOutOfRange(c);
         }
         StringSetSize(c, _Off);
-        std.basic_string_char* pddVar1 = c;
-        return pddVar1;
+        return c;
     }
 
     internal static std.basic_string_char* StringErase(std.basic_string_char* c, uint _Off, uint _Count) {
@@ -737,8 +726,7 @@ unsafe internal partial class Module1
                 StringSetSize(c, _Num);
             }
         }
-        std.basic_string_char* pddVar1 = c;
-        return pddVar1;
+        return c;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -788,8 +776,7 @@ unsafe internal partial class Module1
 
     internal static std.allocator_char* SelectCharAllocator(std.allocator_char* c, std.allocator_char* _Al) {
         SelectCharAllocatorOnCopy(_Al, c);
-        std.allocator_char* e = c;
-        return e;
+        return c;
     }
 
     internal static sbyte* StringMutablePtr(std._String_val_char* c) {
@@ -827,8 +814,7 @@ unsafe internal partial class Module1
             WideStringThrowOutOfRange(c);
         }
         WideStringSetSize(c, _Off);
-        std.basic_string_wchar* pdpVar1 = c;
-        return pdpVar1;
+        return c;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -927,8 +913,7 @@ unsafe internal partial class Module1
 
     internal static std.allocator_char* SelectCharAllocatorOnCopy(std.allocator_char* c, std.allocator_char* d) {
         CharAllocatorInit(d, c);
-        std.allocator_char* e = d;
-        return e;
+        return d;
     }
 
     [SpecialName]
@@ -955,8 +940,7 @@ unsafe internal partial class Module1
                 WideStringSetSize(c, _Num);
             }
         }
-        std.basic_string_wchar* pdpVar1 = c;
-        return pdpVar1;
+        return c;
     }
 
     [SpecialName]
@@ -975,8 +959,7 @@ unsafe internal partial class Module1
 
     internal static std.allocator_wchar* SelectWideAllocator(std.allocator_wchar* c, std.allocator_wchar* _Al) {
         SelectWideAllocatorOnCopy(_Al, c);
-        std.allocator_wchar* e = c;
-        return e;
+        return c;
     }
 
     internal static std.allocator_proxy* ProxyAllocatorInit(std.allocator_proxy* c) {
@@ -988,74 +971,60 @@ unsafe internal partial class Module1
     }
 
     internal static std._Container_proxy* ProxyAllocatorAllocate(std.allocator_proxy* c, uint _Count) {
-        std._Container_proxy* pdVar1 = AllocateProxies(_Count, null);
-        return pdVar1;
+        return AllocateProxies(_Count, null);
     }
 
     internal static sbyte* CharAllocate(std._Wrap_alloc_char* c, uint _Count) {
-        sbyte* pbVar1 = CharAllocatorAllocate((std.allocator_char*)c, _Count);
-        return pbVar1;
+        return CharAllocatorAllocate((std.allocator_char*)c, _Count);
     }
 
     internal static uint CharMaxSize(std._Wrap_alloc_char* c) {
-        uint dVar1 = CharAllocatorMaxSize((std.allocator_char*)c);
-        return dVar1;
+        return CharAllocatorMaxSize((std.allocator_char*)c);
     }
 
     internal static std.allocator_wchar* SelectWideAllocatorOnCopy(std.allocator_wchar* c, std.allocator_wchar* d) {
         WideAllocatorInit(d, c);
-        std.allocator_wchar* e = d;
-        return e;
-    }
-
-    internal static char* WideAllocate(std._Wrap_alloc_wchar* c, uint _Count) {
-        char* pwVar1 = WideAllocatorAllocate((std.allocator_wchar*)c, _Count);
-        return pwVar1;
-    }
-
-    internal static uint WideMaxSize(std._Wrap_alloc_wchar* c) {
-        uint dVar1 = WideAllocatorMaxSize((std.allocator_wchar*)c);
-        return dVar1;
-    }
-
-    internal static sbyte* CharAllocatorAllocate(std.allocator_char* c, uint _Count) {
-        sbyte* pbVar1 = AllocateChars(_Count, null);
-        return pbVar1;
-    }
-
-    internal static uint CharAllocatorMaxSize(std.allocator_char* _Al) {
-        uint dVar1 = CharMaxSizeValue(_Al);
-        return dVar1;
-    }
-
-    internal static char* WideAllocatorAllocate(std.allocator_wchar* c, uint _Count) {
-        char* pwVar1 = AllocateWideChars(_Count, null);
-        return pwVar1;
-    }
-
-    internal static uint WideAllocatorMaxSize(std.allocator_wchar* _Al) {
-        uint dVar1 = WideMaxSizeValue(_Al);
-        return dVar1;
-    }
-
-    internal static uint CharMaxSizeValue(std.allocator_char* c) {
-        uint max_size = uint.MaxValue;
-        return max_size;
-    }
-
-    internal static uint WideMaxSizeValue(std.allocator_wchar* c) {
-        uint max_size = 2147483647U;
-        return max_size;
-    }
-
-    internal static std.basic_string_char* ForwardString(std.basic_string_char* _Arg) {
-        std.basic_string_char* d = _Arg;
         return d;
     }
 
+    internal static char* WideAllocate(std._Wrap_alloc_wchar* c, uint _Count) {
+        return WideAllocatorAllocate((std.allocator_wchar*)c, _Count);
+    }
+
+    internal static uint WideMaxSize(std._Wrap_alloc_wchar* c) {
+        return WideAllocatorMaxSize((std.allocator_wchar*)c);
+    }
+
+    internal static sbyte* CharAllocatorAllocate(std.allocator_char* c, uint _Count) {
+        return AllocateChars(_Count, null);
+    }
+
+    internal static uint CharAllocatorMaxSize(std.allocator_char* _Al) {
+        return CharMaxSizeValue(_Al);
+    }
+
+    internal static char* WideAllocatorAllocate(std.allocator_wchar* c, uint _Count) {
+        return AllocateWideChars(_Count, null);
+    }
+
+    internal static uint WideAllocatorMaxSize(std.allocator_wchar* _Al) {
+        return WideMaxSizeValue(_Al);
+    }
+
+    internal static uint CharMaxSizeValue(std.allocator_char* c) {
+        return uint.MaxValue;
+    }
+
+    internal static uint WideMaxSizeValue(std.allocator_wchar* c) {
+        return 2147483647U;
+    }
+
+    internal static std.basic_string_char* ForwardString(std.basic_string_char* _Arg) {
+        return _Arg;
+    }
+
     internal static void CharAllocConstruct(std._Wrap_alloc_char* c, sbyte** _Ptr, sbyte** _V0) {
-        sbyte** pbVar1 = ForwardCharPtr(_V0);
-        CharTraitsConstruct((std.allocator_char*)c, _Ptr, pbVar1);
+        CharTraitsConstruct((std.allocator_char*)c, _Ptr, ForwardCharPtr(_V0));
     }
 
     internal static void CharAllocDestroy(std._Wrap_alloc_char* c, sbyte** _Ptr) {
@@ -1063,13 +1032,11 @@ unsafe internal partial class Module1
     }
 
     internal static sbyte* CharAddress(sbyte* _Val) {
-        sbyte* d = _Val;
-        return d;
+        return _Val;
     }
 
     internal static void WideAllocConstruct(std._Wrap_alloc_wchar* c, char** _Ptr, char** _V0) {
-        char** pCVar1 = ForwardWidePtr(_V0);
-        WideTraitsConstruct((std.allocator_wchar*)c, _Ptr, pCVar1);
+        WideTraitsConstruct((std.allocator_wchar*)c, _Ptr, ForwardWidePtr(_V0));
     }
 
     internal static void WideAllocDestroy(std._Wrap_alloc_wchar* c, char** _Ptr) {
@@ -1077,8 +1044,7 @@ unsafe internal partial class Module1
     }
 
     internal static char* WideAddress(char* _Val) {
-        char* d = _Val;
-        return d;
+        return _Val;
     }
 
     internal static void IgnoreValue(std.jj* A_0) {
@@ -1097,8 +1063,7 @@ unsafe internal partial class Module1
                 ThrowBadAlloc();
             }
         }
-        std._Container_proxy* retval = (std._Container_proxy*)anyvar;
-        return retval;
+        return (std._Container_proxy*)anyvar;
     }
 
     internal static sbyte* AllocateChars(uint _Count, sbyte* __unnamed001) {
@@ -1111,8 +1076,7 @@ unsafe internal partial class Module1
                 ThrowBadAlloc();
             }
         }
-        sbyte* retval = (sbyte*)anyvar;
-        return retval;
+        return (sbyte*)anyvar;
     }
 
     internal static char* AllocateWideChars(uint _Count, char* __unnamed001) {
@@ -1125,13 +1089,11 @@ unsafe internal partial class Module1
                 ThrowBadAlloc();
             }
         }
-        char* retval = (char*)anyvar;
-        return retval;
+        return (char*)anyvar;
     }
 
     internal static std.basic_string_char* StringInsert(std.basic_string_char* c, uint _Off, std.basic_string_char* _Right) {
-        std.basic_string_char* pddVar1 = StringInsert(c, _Off, _Right, 0U, uint.MaxValue);
-        return pddVar1;
+        return StringInsert(c, _Off, _Right, 0U, uint.MaxValue);
     }
 
     internal static uint StringCapacity(std.basic_string_char* c) {
@@ -1179,18 +1141,15 @@ unsafe internal partial class Module1
     }
 
     internal static std.basic_string_char* ForwardStringRef(std.basic_string_char* _Arg) {
-        std.basic_string_char* d = _Arg;
-        return d;
+        return _Arg;
     }
 
     internal static sbyte** ForwardCharPtr(sbyte** _Arg) {
-        sbyte** d = _Arg;
-        return d;
+        return _Arg;
     }
 
     internal static void CharTraitsConstruct(std.allocator_char* _Al, sbyte** _Ptr, sbyte** _V0) {
-        sbyte** pbVar1 = ForwardCharPtr(_V0);
-        CharPtrConstruct(_Al, _Ptr, pbVar1);
+        CharPtrConstruct(_Al, _Ptr, ForwardCharPtr(_V0));
     }
 
     internal static void CharTraitsDestroy(std.allocator_char* _Al, sbyte** _Ptr) {
@@ -1198,13 +1157,11 @@ unsafe internal partial class Module1
     }
 
     internal static char** ForwardWidePtr(char** _Arg) {
-        char** d = _Arg;
-        return d;
+        return _Arg;
     }
 
     internal static void WideTraitsConstruct(std.allocator_wchar* _Al, char** _Ptr, char** _V0) {
-        char** pCVar1 = ForwardWidePtr(_V0);
-        WidePtrConstruct(_Al, _Ptr, pCVar1);
+        WidePtrConstruct(_Al, _Ptr, ForwardWidePtr(_V0));
     }
 
     internal static void WideTraitsDestroy(std.allocator_wchar* _Al, char** _Ptr) {
@@ -1212,8 +1169,7 @@ unsafe internal partial class Module1
     }
 
     internal static std._Container_proxy* ForwardProxy(std._Container_proxy* _Arg) {
-        std._Container_proxy* d = _Arg;
-        return d;
+        return _Arg;
     }
 
     internal static void CharPtrDestroy(std.allocator_char* c, sbyte** _Ptr) {
@@ -1235,8 +1191,7 @@ unsafe internal partial class Module1
     }
 
     internal static double round(double d) {
-        double pdVar1 = floor(d + 0.5);
-        return pdVar1;
+        return floor(d + 0.5);
     }
 
     internal static Picture* PictureInit(Picture* c) {
@@ -1366,8 +1321,7 @@ unsafe internal partial class Module1
         memcpy(*(void**)c, *(void**)src, (uint)(*(int*)((byte*)c + 20) * 3 * *(int*)((byte*)c + 24)));
         memcpy(*(void**)((byte*)c + 4), *(void**)((byte*)src + 4), (uint)(*(int*)((byte*)c + 12) * 3 * *(int*)((byte*)c + 16)));
         memcpy(*(void**)((byte*)c + 544), *(void**)((byte*)src + 544), (uint)(*(int*)((byte*)c + 12) * 12 * *(int*)((byte*)c + 16)));
-        Picture* result_93 = c;
-        return result_93;
+        return c;
     }
 
     [SpecialName]
@@ -1462,8 +1416,7 @@ unsafe internal partial class Module1
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
-        void* pvVar1 = (void*)c;
-        return pvVar1;
+        return c;
     }
 
     internal static void PictureListClear(PictureList* c) {
@@ -1526,13 +1479,11 @@ unsafe internal partial class Module1
         if (StringVectorSize(c) <= _Pos) {
             StringVectorThrowOutOfRange(c);
         }
-        std.basic_string_char* pddVar1 = (std.basic_string_char*)(*(byte**)((byte*)c + 4) + _Pos * 28U);
-        return pddVar1;
+        return (std.basic_string_char*)(*(byte**)((byte*)c + 4) + _Pos * 28U);
     }
 
     internal static std.basic_string_char* StringAppendOp(std.basic_string_char* c, std.basic_string_char* _Right) {
-        std.basic_string_char* pddVar1 = StringAppend(c, _Right);
-        return pddVar1;
+        return StringAppend(c, _Right);
     }
 
     internal static void StringVectorValDestroy(std._Vector_val_string* c) {
@@ -1541,8 +1492,7 @@ unsafe internal partial class Module1
 
     internal static std._Wrap_alloc_string* GetStringAllocator(std._Vector_alloc_string* c, std._Wrap_alloc_string* d) {
         StringAllocatorWrapInit(d);
-        std._Wrap_alloc_string* e = d;
-        return e;
+        return d;
     }
 
     internal static void StringVectorDeallocate(std._Wrap_alloc_string* c, std.basic_string_char* _Ptr, uint _Count) {
@@ -1568,8 +1518,7 @@ unsafe internal partial class Module1
     }
 
     internal static std.basic_string_char* StringAppendOp(std.basic_string_char* c, sbyte* _Ptr) {
-        std.basic_string_char* pddVar1 = StringAppend(c, _Ptr);
-        return pddVar1;
+        return StringAppend(c, _Ptr);
     }
 
     internal static void StringReserve(std.basic_string_char* c, uint _Newcap) {
@@ -1582,8 +1531,7 @@ unsafe internal partial class Module1
     }
 
     internal static std._Nonscalar_ptr_iterator_tag IteratorTag(std.basic_string_char* A_0, std.basic_string_char* A_1) {
-        std._Nonscalar_ptr_iterator_tag _Scalar_ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        return _Scalar_ptr_iterator_tag;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
     internal static void DestroyStringRange(std.basic_string_char* _First, std.basic_string_char* _Last, std._Wrap_alloc_string* _Al, std._Nonscalar_ptr_iterator_tag __unnamed003) {
@@ -1610,43 +1558,35 @@ unsafe internal partial class Module1
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
-        void* ptr_to_bool = (void*)c;
-        return ptr_to_bool;
+        return c;
     }
 
     internal static float expf(float _X) {
-        float aConvertTemp1 = (float)exp((double)_X);
-        return aConvertTemp1;
+        return (float)exp((double)_X);
     }
 
     internal static float sqrtf(float _X) {
-        float aConvertTemp1 = (float)sqrt((double)_X);
-        return aConvertTemp1;
+        return (float)sqrt((double)_X);
     }
 
     internal static double abs(double _X) {
-        double aConvertTemp1 = fabs(_X);
-        return aConvertTemp1;
+        return fabs(_X);
     }
 
     internal static double pow(double _X, int _Y) {
-        double aConvertTemp1 = PowInt(_X, _Y);
-        return aConvertTemp1;
+        return PowInt(_X, _Y);
     }
 
     internal static float exp(float _X) {
-        float aConvertTemp1 = expf(_X);
-        return aConvertTemp1;
+        return expf(_X);
     }
 
     internal static float pow(float _X, int _Y) {
-        float aConvertTemp1 = PowFloat(_X, _Y);
-        return aConvertTemp1;
+        return PowFloat(_X, _Y);
     }
 
     internal static float sqrt(float _X) {
-        float aConvertTemp1 = sqrtf(_X);
-        return aConvertTemp1;
+        return sqrtf(_X);
     }
 
     internal static int CharCompare(sbyte* _First1, sbyte* _First2, uint _Count) {
@@ -1664,8 +1604,7 @@ unsafe internal partial class Module1
     }
 
     internal static std._Iterator_base12** IteratorBaseNext(std._Iterator_base12* c) {
-        std._Iterator_base12** mynext = (std._Iterator_base12**)((byte*)c + 4);
-        return mynext;
+        return (std._Iterator_base12**)((byte*)c + 4);
     }
 
     internal static int MatrixRows(Matrix* c) {
@@ -1709,14 +1648,7 @@ unsafe internal partial class Module1
         result_97 = result_97 + pow((double)(((byte*)p1)[0] - ((byte*)p2)[0]), 2.0);
         result_97 = result_97 + pow((double)(((byte*)p1)[1] - ((byte*)p2)[1]), 2.0);
         result_97 = result_97 + pow((double)(((byte*)p1)[2] - ((byte*)p2)[2]), 2.0);
-        double eINLINE24_tmp;
-        if (result_97 > thres) {
-            eINLINE24_tmp = result_97;
-        } else {
-            eINLINE24_tmp = 0.0;
-        }
-        result_97 = eINLINE24_tmp;
-        return result_97;
+        return result_97 > thres ? result_97 : 0.0;
     }
 
     internal static double Gradient_Diff_2D(gradient2D* gradient, int x1, int y1, int x2, int y2) {
@@ -1765,8 +1697,7 @@ unsafe internal partial class Module1
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
-        void* pvVar1 = (void*)c;
-        return pvVar1;
+        return c;
     }
 
     internal static int DownsamplingIndex(int p, imageSize* target_size, imageSize* previous_size, double ratio) {
@@ -1822,8 +1753,7 @@ unsafe internal partial class Module1
     }
 
     internal static int StringCompare(std.basic_string_char* c, std.basic_string_char* _Right) {
-        int dVar1 = StringCompare(c, 0U, *(uint*)((byte*)c + 20), StringPtr((std._String_val_char*)_Right), StringSize(_Right));
-        return dVar1;
+        return StringCompare(c, 0U, *(uint*)((byte*)c + 20), StringPtr((std._String_val_char*)_Right), StringSize(_Right));
     }
 
     internal static void StringVectorSwap(std.vector_string* c, std.vector_string* _Right) {
@@ -1880,28 +1810,23 @@ unsafe internal partial class Module1
     }
 
     internal static std.basic_string_char* StringVectorAllocate(std._Wrap_alloc_string* c, uint _Count) {
-        std.basic_string_char* pddVar1 = StringAllocatorAllocate((std.allocator_string*)c, _Count);
-        return pddVar1;
+        return StringAllocatorAllocate((std.allocator_string*)c, _Count);
     }
 
     internal static uint StringVectorMaxSize(std._Wrap_alloc_string* c) {
-        uint dVar1 = StringAllocatorMaxSize((std.allocator_string*)c);
-        return dVar1;
+        return StringAllocatorMaxSize((std.allocator_string*)c);
     }
 
     internal static std.basic_string_char* StringAllocatorAllocate(std.allocator_string* c, uint _Count) {
-        std.basic_string_char* pddVar1 = AllocateStrings(_Count, null);
-        return pddVar1;
+        return AllocateStrings(_Count, null);
     }
 
     internal static uint StringAllocatorMaxSize(std.allocator_string* _Al) {
-        uint dVar1 = StringMaxCount(_Al);
-        return dVar1;
+        return StringMaxCount(_Al);
     }
 
     internal static uint StringMaxCount(std.allocator_string* c) {
-        uint max_size = 153391689U;
-        return max_size;
+        return 153391689U;
     }
 
     internal static double PowInt(double _X, int _Y) {
@@ -1970,28 +1895,23 @@ unsafe internal partial class Module1
     }
 
     internal static double PowIntBase(int _Left, double _Right) {
-        double aConvertTemp1 = pow((double)_Left, _Right);
-        return aConvertTemp1;
+        return pow((double)_Left, _Right);
     }
 
     internal static std.vector_string* ForwardStringVector(std.vector_string* _Arg) {
-        std.vector_string* d = _Arg;
-        return d;
+        return _Arg;
     }
 
     internal static std.basic_string_char* ForwardStringValue(std.basic_string_char* _Val) {
-        std.basic_string_char* d = _Val;
-        return d;
+        return _Val;
     }
 
     internal static void StringAllocConstruct(std._Wrap_alloc_string* c, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
-        std.basic_string_char* pddVar1 = ForwardStringConst(_V0);
-        StringTraitsConstruct((std.allocator_string*)c, _Ptr, pddVar1);
+        StringTraitsConstruct((std.allocator_string*)c, _Ptr, ForwardStringConst(_V0));
     }
 
     internal static void StringAllocConstructMove(std._Wrap_alloc_string* c, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
-        std.basic_string_char* pddVar1 = ForwardStringMove(_V0);
-        StringTraitsConstructMove((std.allocator_string*)c, _Ptr, pddVar1);
+        StringTraitsConstructMove((std.allocator_string*)c, _Ptr, ForwardStringMove(_V0));
     }
 
     internal static std.basic_string_char* AllocateStrings(uint _Count, std.basic_string_char* __unnamed001) {
@@ -2004,8 +1924,7 @@ unsafe internal partial class Module1
                 ThrowBadAlloc();
             }
         }
-        std.basic_string_char* retval = (std.basic_string_char*)anyvar;
-        return retval;
+        return (std.basic_string_char*)anyvar;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -2020,46 +1939,36 @@ unsafe internal partial class Module1
     }
 
     internal static std.basic_string_char* ForwardStringConst(std.basic_string_char* _Arg) {
-        std.basic_string_char* d = _Arg;
-        return d;
+        return _Arg;
     }
 
     internal static void StringTraitsConstruct(std.allocator_string* _Al, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
-        std.basic_string_char* pddVar1 = ForwardStringConst(_V0);
-        StringElementConstruct(_Al, _Ptr, pddVar1);
+        StringElementConstruct(_Al, _Ptr, ForwardStringConst(_V0));
     }
 
     internal static std.basic_string_char* ForwardStringMove(std.basic_string_char* _Arg) {
-        std.basic_string_char* d = _Arg;
-        return d;
+        return _Arg;
     }
 
     internal static void StringTraitsConstructMove(std.allocator_string* _Al, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
-        std.basic_string_char* pddVar1 = ForwardStringMove(_V0);
-        StringElementConstructMove(_Al, _Ptr, pddVar1);
+        StringElementConstructMove(_Al, _Ptr, ForwardStringMove(_V0));
     }
 
     internal static std.basic_string_char* UninitializedCopyStrings(std.basic_string_char* _First, std.basic_string_char* _Last, std.basic_string_char* _Dest, std._Wrap_alloc_string* _Al) {
-        std.basic_string_char* result;
         std._Nonscalar_ptr_iterator_tag _Result = IteratorTag(_First, _Dest);
-        result = UninitializedCopyStrings(_First, _Last, _Dest, _Al, NullStringPtr(_First), _Result);
-        return result;
+        return UninitializedCopyStrings(_First, _Last, _Dest, _Al, NullStringPtr(_First), _Result);
     }
 
     internal static std.basic_string_char* NullStringPtr(std.basic_string_char* A_0) {
-        std.basic_string_char* result;
-        result = null;
-        return result;
+        return null;
     }
 
     internal static void StringAllocConstructCopy(std._Wrap_alloc_string* c, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
-        std.basic_string_char* pddVar1 = ForwardString(_V0);
-        StringTraitsConstructCopy((std.allocator_string*)c, _Ptr, pddVar1);
+        StringTraitsConstructCopy((std.allocator_string*)c, _Ptr, ForwardString(_V0));
     }
 
     internal static void StringTraitsConstructCopy(std.allocator_string* _Al, std.basic_string_char* _Ptr, std.basic_string_char* _V0) {
-        std.basic_string_char* pddVar1 = ForwardString(_V0);
-        StringElementConstructCopy(_Al, _Ptr, pddVar1);
+        StringElementConstructCopy(_Al, _Ptr, ForwardString(_V0));
     }
 
     internal static void VideoSetName(Video* c, sbyte* newName) {
@@ -2131,8 +2040,7 @@ unsafe internal partial class Module1
     }
 
     internal static void* EnergyAddVariable(Energy* c) {
-        void* pvVar1 = GraphAddNode((Graph*)c);
-        return pvVar1;
+        return GraphAddNode((Graph*)c);
     }
 
     internal static void EnergyAddTerm1(Energy* c, void* x, double E0, double E1) {
@@ -2159,13 +2067,11 @@ unsafe internal partial class Module1
     }
 
     internal static double EnergyValue(Energy* c) {
-        double retval = *(double*)((byte*)c + 56) + GraphMaxflow((Graph*)c);
-        return retval;
+        return *(double*)((byte*)c + 56) + GraphMaxflow((Graph*)c);
     }
 
     internal static int EnergyGetVar(Energy* c, void* x) {
-        int iVar1 = (int)GraphWhatSegment((Graph*)c, x, Graph.termtype.SOURCE);
-        return iVar1;
+        return (int)GraphWhatSegment((Graph*)c, x, Graph.termtype.SOURCE);
     }
 
     internal static GCoptimization.DataCostFnFromArray* DataCostFnFromArrayInit(GCoptimization.DataCostFnFromArray* c, double* theArray, int num_labels) {
@@ -2208,8 +2114,7 @@ unsafe internal partial class Module1
     }
 
     internal static long GetTime(long* _Time) {
-        long dVar1 = _time64(_Time);
-        return dVar1;
+        return _time64(_Time);
     }
 
     internal static double RunExpansion(GCoptimization* c, int max_num_iterations) {
@@ -2234,8 +2139,7 @@ unsafe internal partial class Module1
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
-        void* pvVar1 = (void*)c;
-        return pvVar1;
+        return c;
     }
 
     internal static double RunSwap(GCoptimization* c, int max_num_iterations) {
@@ -2254,8 +2158,7 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool GridGraphReady(GCoptimizationGridGraph* c) {
         GCoptimizationCheckCosts((GCoptimization*)c);
-        bool result_97 = true;
-        return result_97;
+        return true;
     }
 
     internal static void GridGraphSetSmoothCostVH(GCoptimizationGridGraph* c, double* smoothArray, double* vCosts, double* hCosts) {
@@ -2267,15 +2170,13 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool MultiGridGraphReady(GCoptimizationMultiGridGraph* c) {
         GCoptimizationCheckCosts((GCoptimization*)c);
-        bool result_97 = true;
-        return result_97;
+        return true;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool Grid3DGraphReady(GCoptimization3DGridGraph* c) {
         GCoptimizationCheckCosts((GCoptimization*)c);
-        bool result_97 = true;
-        return result_97;
+        return true;
     }
 
     internal static void Grid3DGraphSetSmoothCostVHT(GCoptimization3DGridGraph* c, double* smoothArray, double* vCosts, double* hCosts, double* tCosts) {
@@ -2287,29 +2188,25 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool Seam2DGraphReady(GCoptimization2DSeamGraph* c) {
         GCoptimizationCheckCosts((GCoptimization*)c);
-        bool result_97 = true;
-        return result_97;
+        return true;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool FwdEnSeam2DGraphReady(GCoptimizationFwdEn2DSeamGraph* c) {
         GCoptimizationCheckCosts((GCoptimization*)c);
-        bool result_97 = true;
-        return result_97;
+        return true;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool Seam3DGraphReady(GCoptimization3DSeamGraph* c) {
         GCoptimizationCheckCosts((GCoptimization*)c);
-        bool result_97 = true;
-        return result_97;
+        return true;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool FwdEnSeam3DGraphReady(GCoptimizationFwdEn3DSeamGraph* c) {
         GCoptimizationCheckCosts((GCoptimization*)c);
-        bool result_97 = true;
-        return result_97;
+        return true;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -2318,8 +2215,7 @@ unsafe internal partial class Module1
         if (*((byte*)c + 80) != 0) {
             GeneralGraphFinishNeighbours(c);
         }
-        bool result_97 = true;
-        return result_97;
+        return true;
     }
 
     internal static void DeleteDataCostFunction(void* f) {
@@ -2388,8 +2284,7 @@ unsafe internal partial class Module1
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
-        void* pvVar1 = (void*)c;
-        return pvVar1;
+        return c;
     }
 
     internal static void* ArcBlockDeletingDestroy(ArcBlock* c, uint A_0) {
@@ -2397,16 +2292,14 @@ unsafe internal partial class Module1
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
-        void* pvVar1 = (void*)c;
-        return pvVar1;
+        return c;
     }
 
     internal static void* GraphAddNode(Graph* c) {
         Graph.node_st* node_pointer = NodeBlockNew(*(NodeBlock**)c, 1);
         *(int*)node_pointer = 0;
         *(double*)((byte*)node_pointer + 24) = 0.0;
-        void* pvVar1 = (void*)node_pointer;
-        return pvVar1;
+        return node_pointer;
     }
 
     internal static void GraphAddEdge(Graph* c, void* from, void* to, double cap, double rev_cap) {
@@ -2529,8 +2422,7 @@ unsafe internal partial class Module1
         if ((A_0 & 1U) != 0U) {
             delete((void*)c);
         }
-        void* pvVar1 = (void*)c;
-        return pvVar1;
+        return c;
     }
 
     internal static Graph.termtype GraphWhatSegment(Graph* c, void* i, Graph.termtype defaultTerm) {
@@ -2645,8 +2537,7 @@ unsafe internal partial class Module1
     [SecuritySafeCritical]
     internal static Guid ToGuid(_GUID* guid) {
         byte* bytes = (byte*)guid;
-        Guid retval = new Guid(*(uint*)guid, *(ushort*)(bytes + 4), *(ushort*)(bytes + 6), bytes[8], bytes[9], bytes[10], bytes[11], bytes[12], bytes[13], bytes[14], bytes[15]);
-        return retval;
+        return new Guid(*(uint*)guid, *(ushort*)(bytes + 4), *(ushort*)(bytes + 6), bytes[8], bytes[9], bytes[10], bytes[11], bytes[12], bytes[13], bytes[14], bytes[15]);
     }
 
     [SecuritySafeCritical]
@@ -2669,8 +2560,7 @@ unsafe internal partial class Module1
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsAppDomainInitialized() {
-        bool result = initializedPerAppDomain;
-        return result;
+        return initializedPerAppDomain;
     }
 
     internal static void ClearDomainInitialized() {
@@ -2834,16 +2724,14 @@ unsafe internal partial class Module1
         IntPtr self = new IntPtr(*(void**)c);
         GCHandle handle = (GCHandle)self;
         handle.Target = t;
-        gcroot_string* result_101 = c;
-        return result_101;
+        return c;
     }
 
     [SecuritySafeCritical]
     internal static string GcHandleTarget(gcroot_string* c) {
         IntPtr self = new IntPtr(*(void**)c);
         GCHandle handle = (GCHandle)self;
-        string result_101 = (string)handle.Target;
-        return result_101;
+        return (string)handle.Target;
     }
 
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
@@ -2952,8 +2840,7 @@ unsafe internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool InitializeLock() {
         AddLockRef();
-        bool result = IsLockInitialized();
-        return result;
+        return IsLockInitialized();
     }
 
     [SecurityCritical]
@@ -3058,8 +2945,7 @@ unsafe internal partial class Module1
 
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle() {
-        ModuleHandle result = typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
-        return result;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     [DebuggerStepThrough]
@@ -3068,7 +2954,6 @@ unsafe internal partial class Module1
         ModuleHandle module = GetThisModuleHandle();
         RuntimeMethodHandle methodHandle = module.ResolveMethodHandle((int)methodToken);
         IntPtr functionPointer = methodHandle.GetFunctionPointer();
-        delegate*<void*> pvVar1 = (delegate*<void*>)functionPointer.ToPointer();
-        return pvVar1;
+        return (delegate*<void*>)functionPointer.ToPointer();
     }
 }
