@@ -1403,11 +1403,8 @@ unsafe internal partial class Module1
 
     internal static void PictureListDestroy(PictureList* c) {
         Picture* mylist = *(Picture**)((byte*)c + 536);
-        void* anyvar;
         if (mylist != null) {
-            anyvar = PictureArrayDeletingDestroy(mylist, 3U);
-        } else {
-            anyvar = null;
+            PictureArrayDeletingDestroy(mylist, 3U);
         }
     }
 
@@ -1449,11 +1446,8 @@ unsafe internal partial class Module1
         PictureListClear(c);
         if (*(int*)((byte*)c + 536) != 0) {
             Picture* mylist = *(Picture**)((byte*)c + 536);
-            void* anyvar;
             if (mylist != null) {
-                anyvar = PictureArrayDeletingDestroy(mylist, 3U);
-            } else {
-                anyvar = null;
+                PictureArrayDeletingDestroy(mylist, 3U);
             }
         }
         *(Picture**)((byte*)c + 536) = list;
@@ -1792,13 +1786,7 @@ unsafe internal partial class Module1
 
     internal static uint StringVectorGrowTo(std.vector_string* c, uint _Count) {
         uint _Grow = StringVectorCapacity(c);
-        int eINLINE26_tmp;
-        if (StringVectorMaxSize(c) - _Grow / 2U < _Grow) {
-            eINLINE26_tmp = 0;
-        } else {
-            eINLINE26_tmp = (int)(_Grow + _Grow / 2U);
-        }
-        _Grow = (uint)eINLINE26_tmp;
+        _Grow = StringVectorMaxSize(c) - _Grow / 2U < _Grow ? 0U : _Grow + _Grow / 2U;
         if (_Grow < _Count) {
             _Grow = _Count;
         }
@@ -1847,13 +1835,7 @@ unsafe internal partial class Module1
             }
             _X = _X * _X;
         }
-        double eINLINE25_tmp;
-        if (_Y < 0) {
-            eINLINE25_tmp = 1.0 / _Wp;
-        } else {
-            eINLINE25_tmp = _Wp;
-        }
-        return eINLINE25_tmp;
+        return _Y < 0 ? 1.0 / _Wp : _Wp;
     }
 
     internal static float PowFloat(float _X, int _Y) {
@@ -1874,13 +1856,7 @@ unsafe internal partial class Module1
             }
             _X = (float)((double)_X * (double)_X);
         }
-        float eINLINE25_tmp;
-        if (_Y < 0) {
-            eINLINE25_tmp = (float)(1.0 / _Wp);
-        } else {
-            eINLINE25_tmp = _Wp;
-        }
-        return eINLINE25_tmp;
+        return _Y < 0 ? (float)(1.0 / _Wp) : _Wp;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1988,11 +1964,8 @@ unsafe internal partial class Module1
 
     internal static void VideoDestroy(Video* c) {
         Picture* mylist = *(Picture**)((byte*)c + 528);
-        void* anyvar;
         if (mylist != null) {
-            anyvar = PictureArrayDeletingDestroy(mylist, 3U);
-        } else {
-            anyvar = null;
+            PictureArrayDeletingDestroy(mylist, 3U);
         }
     }
 
@@ -2024,11 +1997,8 @@ unsafe internal partial class Module1
         VideoClear(c);
         if (*(int*)((byte*)c + 528) != 0) {
             Picture* mylist = *(Picture**)((byte*)c + 528);
-            void* anyvar;
             if (mylist != null) {
-                anyvar = PictureArrayDeletingDestroy(mylist, 3U);
-            } else {
-                anyvar = null;
+                PictureArrayDeletingDestroy(mylist, 3U);
             }
         }
         *(Picture**)((byte*)c + 528) = frames;
@@ -2265,17 +2235,12 @@ unsafe internal partial class Module1
 
     internal static void GraphDestroy(Graph* c) {
         NodeBlock* nodes = *(NodeBlock**)c;
-        void* anyvar;
         if (nodes != null) {
-            anyvar = NodeBlockDeletingDestroy(nodes, 1U);
-        } else {
-            anyvar = null;
+            NodeBlockDeletingDestroy(nodes, 1U);
         }
         ArcBlock* arcs = *(ArcBlock**)((byte*)c + 4);
         if (arcs != null) {
-            anyvar = ArcBlockDeletingDestroy(arcs, 1U);
-        } else {
-            anyvar = null;
+            ArcBlockDeletingDestroy(arcs, 1U);
         }
     }
 
@@ -2318,13 +2283,7 @@ unsafe internal partial class Module1
     }
 
     internal static void GraphSetTweights(Graph* c, void* i, double cap_source, double cap_sink) {
-        double eINLINE25_tmp;
-        if (cap_source < cap_sink) {
-            eINLINE25_tmp = cap_source;
-        } else {
-            eINLINE25_tmp = cap_sink;
-        }
-        *(double*)((byte*)c + 16) = *(double*)((byte*)c + 16) + eINLINE25_tmp;
+        *(double*)((byte*)c + 16) = *(double*)((byte*)c + 16) + (cap_source < cap_sink ? cap_source : cap_sink);
         *(double*)((byte*)i + 24) = cap_source - cap_sink;
     }
 
@@ -2335,13 +2294,7 @@ unsafe internal partial class Module1
         } else {
             cap_sink = cap_sink - altered_cap;
         }
-        double eINLINE29_tmp;
-        if (cap_source < cap_sink) {
-            eINLINE29_tmp = cap_source;
-        } else {
-            eINLINE29_tmp = cap_sink;
-        }
-        *(double*)((byte*)c + 16) = *(double*)((byte*)c + 16) + eINLINE29_tmp;
+        *(double*)((byte*)c + 16) = *(double*)((byte*)c + 16) + (cap_source < cap_sink ? cap_source : cap_sink);
         *(double*)((byte*)i + 24) = cap_source - cap_sink;
     }
 
