@@ -7,7 +7,7 @@ unsafe internal partial class Module1
 {
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern uint fread(void* p0, uint p1, uint p2, _iobuf* p3);
+    internal static extern uint fread(void* _DstBuf, uint _ElementSize, uint _Count, _iobuf* _File);
 
     internal static sbyte* readBinary = CString("rb");
     internal static sbyte* writeBinary = CString("wb");
@@ -63,9 +63,9 @@ unsafe internal partial class Module1
         return pictures;
     }
 
-    internal static void* PictureArrayDeletingDestroy(Picture* c, uint A_0) {
+    internal static void* PictureArrayDeletingDestroy(Picture* c, uint flags) {
         void* block = (void*)c;
-        if ((A_0 & 2U) != 0U) {
+        if ((flags & 2U) != 0U) {
             block = (void*)((int*)c - 1);
             for (int i = *(int*)block - 1; i >= 0; i = i - 1) {
                 PictureDestroy((Picture*)((byte*)c + i * 548));
@@ -73,7 +73,7 @@ unsafe internal partial class Module1
         } else {
             PictureDestroy(c);
         }
-        if ((A_0 & 1U) != 0U) {
+        if ((flags & 1U) != 0U) {
             delete(block);
         }
         return block;

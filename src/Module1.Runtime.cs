@@ -281,7 +281,7 @@ unsafe internal partial class Module1
         StringCopy(_Ptr, _V0);
     }
 
-    internal static std.basic_string_char* UninitializedCopyStrings(std.basic_string_char* _First, std.basic_string_char* _Last, std.basic_string_char* _Dest, std._Wrap_alloc_string* _Al, std.basic_string_char* A_4, std._Nonscalar_ptr_iterator_tag A_5) {
+    internal static std.basic_string_char* UninitializedCopyStrings(std.basic_string_char* _First, std.basic_string_char* _Last, std.basic_string_char* _Dest, std._Wrap_alloc_string* _Al, std.basic_string_char* _Type, std._Nonscalar_ptr_iterator_tag _Tag) {
         for (; _First != _Last; _First = (std.basic_string_char*)((byte*)_First + 28)) {
             StringAllocConstruct(_Al, _Dest, _First);
             _Dest = (std.basic_string_char*)((byte*)_Dest + 28);

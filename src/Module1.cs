@@ -53,107 +53,107 @@ unsafe internal partial class Module1
     internal static extern uint _mainCRTStartup();
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std._Container_base12* ContainerBaseInit(std._Container_base12* p0);
+    internal static extern std._Container_base12* ContainerBaseInit(std._Container_base12* c);
 
     [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void ContainerBaseRelease(std._Container_base12* p0);
+    internal static extern void ContainerBaseRelease(std._Container_base12* c);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void ContainerBaseOrphanAll(std._Container_base12* p0);
+    internal static extern void ContainerBaseOrphanAll(std._Container_base12* c);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.locale.id* LocaleIdInit(std.locale.id* p0, uint p1);
+    internal static extern std.locale.id* LocaleIdInit(std.locale.id* c, uint _Val);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static extern bool IosBaseCheck(std.ios_base* p0);
+    internal static extern bool IosBaseCheck(std.ios_base* c);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern int IosBaseFlags(std.ios_base* p0);
+    internal static extern int IosBaseFlags(std.ios_base* c);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern long IosBaseWidth(std.ios_base* p0);
+    internal static extern long IosBaseWidth(std.ios_base* c);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern long IosBaseWidth(std.ios_base* p0, long p1);
+    internal static extern long IosBaseWidth(std.ios_base* c, long _Newwidth);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void IosSetState(std.basic_ios_char* p0, int p1, [MarshalAs(UnmanagedType.U1)] bool p2);
+    internal static extern void IosSetState(std.basic_ios_char* c, int _State, [MarshalAs(UnmanagedType.U1)] bool _Reraise);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.basic_streambuf_char* IosRdbuf(std.basic_ios_char* p0);
+    internal static extern std.basic_streambuf_char* IosRdbuf(std.basic_ios_char* c);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.basic_ostream_char* OstreamInsert(std.basic_ostream_char* p0, double p1);
+    internal static extern std.basic_ostream_char* OstreamInsert(std.basic_ostream_char* c, double _Val);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.basic_ostream_char* OstreamFlush(std.basic_ostream_char* p0);
+    internal static extern std.basic_ostream_char* OstreamFlush(std.basic_ostream_char* c);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern int StreamBufPutc(std.basic_streambuf_char* p0, sbyte p1);
+    internal static extern int StreamBufPutc(std.basic_streambuf_char* c, sbyte _Ch);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern sbyte IosFill(std.basic_ios_char* p0);
+    internal static extern sbyte IosFill(std.basic_ios_char* c);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.basic_ostream_char* IosTie(std.basic_ios_char* p0);
+    internal static extern std.basic_ostream_char* IosTie(std.basic_ios_char* c);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void OstreamOsfx(std.basic_ostream_char* p0);
+    internal static extern void OstreamOsfx(std.basic_ostream_char* c);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern long StreamBufPutn(std.basic_streambuf_char* p0, sbyte* p1, long p2);
+    internal static extern long StreamBufPutn(std.basic_streambuf_char* c, sbyte* _Ptr, long _Count);
 
     [DllImport("msvcrt", EntryPoint = "malloc")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void* @new(uint p0);
+    internal static extern void* @new(uint _Size);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern int __CxxQueryExceptionSize();
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern int __CxxDetectRethrow(void* p0);
+    internal static extern int __CxxDetectRethrow(void* ppExcept);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
+    internal static extern void _CxxThrowException(void* pExceptionObject, _s__ThrowInfo* pThrowInfo);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void __CxxUnregisterExceptionObject(void* p0, int p1);
+    internal static extern void __CxxUnregisterExceptionObject(void* pStorage, int rethrow);
 
     [DllImport("msvcrt", EntryPoint = "free")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void delete(void* p0);
+    internal static extern void delete(void* _Ptr);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
+    internal static extern int __CxxExceptionFilter(void* ppExcept, void* pType, int adjectives, void* pBuildObj);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void DestroyExceptionObject(void* p0);
+    internal static extern void DestroyExceptionObject(void* pExceptionObject);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern int __CxxRegisterExceptionObject(void* p0, void* p1);
-
-    [DllImport("msvcrt")]
-    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern uint strlen(sbyte* p0);
+    internal static extern int __CxxRegisterExceptionObject(void* ppExcept, void* pStorage);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern double pow(double p0, double p1);
+    internal static extern uint strlen(sbyte* _Str);
+
+    [DllImport("msvcrt")]
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern double pow(double _X, double _Y);
 
     [DllImport("msvcrt", EntryPoint = "malloc")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void* NewArray(uint p0);
+    internal static extern void* NewArray(uint _Size);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void* memmove(void* p0, void* p1, uint p2);
+    internal static extern void* memmove(void* _Dst, void* _Src, uint _Size);
 
     [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void __ExceptionPtrCopy(void* p0, void* p1);
+    internal static extern void __ExceptionPtrCopy(void* _Dest, void* _Src);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -161,24 +161,24 @@ unsafe internal partial class Module1
 
     [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void ThrowLengthError(sbyte* p0);
+    internal static extern void ThrowLengthError(sbyte* _Message);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std._Lockit* LockitInit(std._Lockit* p0, int p1);
+    internal static extern std._Lockit* LockitInit(std._Lockit* c, int _Kind);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void LockitRelease(std._Lockit* p0);
-
-    [DllImport("stubs")]
-    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void ThrowOutOfRange(sbyte* p0);
-
-    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.exception* ExceptionCopy(std.exception* p0, std.exception* p1);
+    internal static extern void LockitRelease(std._Lockit* c);
 
     [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void ExceptionDestroy(std.exception* p0);
+    internal static extern void ThrowOutOfRange(sbyte* _Message);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern std.exception* ExceptionCopy(std.exception* c, std.exception* _Right);
+
+    [DllImport("stubs")]
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern void ExceptionDestroy(std.exception* c);
 
     [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
@@ -186,114 +186,114 @@ unsafe internal partial class Module1
 
     [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern sbyte* GenericErrorName(int p0);
+    internal static extern sbyte* GenericErrorName(int _Errval);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void InvalidParameterWide(char* p0, char* p1, uint p2);
+    internal static extern void InvalidParameterWide(char* _Expression, char* _File, uint _Line);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.fpos_int* FposInit(std.fpos_int* p0, long p1);
+    internal static extern std.fpos_int* FposInit(std.fpos_int* c, long _Off);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern sbyte* SystemErrorName(int p0);
-
-    [DllImport("msvcrt")]
-    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void* memcpy(void* p0, void* p1, uint p2);
+    internal static extern sbyte* SystemErrorName(int _Errval);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern double fabs(double p0);
+    internal static extern void* memcpy(void* _Dst, void* _Src, uint _Size);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern int fclose(_iobuf* p0);
-
-    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern int abs(int p0);
+    internal static extern double fabs(double _X);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern uint fwrite(void* p0, uint p1, uint p2, _iobuf* p3);
+    internal static extern int fclose(_iobuf* _File);
+
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern int abs(int _X);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern double floor(double p0);
+    internal static extern uint fwrite(void* _Str, uint _Size, uint _Count, _iobuf* _File);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void* memset(void* p0, int p1, uint p2);
+    internal static extern double floor(double _X);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern _iobuf* fopen(sbyte* p0, sbyte* p1);
+    internal static extern void* memset(void* _Dst, int _Val, uint _Size);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern sbyte* strncpy(sbyte* p0, sbyte* p1, uint p2);
+    internal static extern _iobuf* fopen(sbyte* _Filename, sbyte* _Mode);
+
+    [DllImport("msvcrt")]
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern sbyte* strncpy(sbyte* _Dest, sbyte* _Source, uint _Count);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern double ceil(double p0);
+    internal static extern double ceil(double _X);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern sbyte* strcat(sbyte* p0, sbyte* p1);
+    internal static extern sbyte* strcat(sbyte* _Dest, sbyte* _Source);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void _wassert(char* p0, char* p1, uint p2);
+    internal static extern void _wassert(char* _Message, char* _File, uint _Line);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std._Iterator_base12** ContainerBaseFirstIterator(std._Container_base12* p0);
+    internal static extern std._Iterator_base12** ContainerBaseFirstIterator(std._Container_base12* c);
 
     [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void ContainerBaseSwap(std._Container_base12* p0, std._Container_base12* p1);
+    internal static extern void ContainerBaseSwap(std._Container_base12* c, std._Container_base12* _Right);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern std.basic_ostream_char* OstreamInsert(std.basic_ostream_char* p0, int p1);
+    internal static extern std.basic_ostream_char* OstreamInsert(std.basic_ostream_char* c, int _Val);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void exit(int p0);
+    internal static extern void exit(int _Code);
 
     [DllImport("KERNEL32.dll")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern int FindNextFileA(void* p0, _WIN32_FIND_DATAA* p1);
+    internal static extern int FindNextFileA(void* hFindFile, _WIN32_FIND_DATAA* lpFindFileData);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern double exp(double p0);
+    internal static extern double exp(double _X);
 
     [DllImport("KERNEL32.dll")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void* FindFirstFileA(sbyte* p0, _WIN32_FIND_DATAA* p1);
+    internal static extern void* FindFirstFileA(sbyte* lpFileName, _WIN32_FIND_DATAA* lpFindFileData);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern int strcmp(sbyte* p0, sbyte* p1);
+    internal static extern int strcmp(sbyte* _Str1, sbyte* _Str2);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void* memchr(void* p0, int p1, uint p2);
+    internal static extern void* memchr(void* _Buf, int _Val, uint _MaxCount);
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern double log(double p0);
-
-    [DllImport("msvcrt")]
-    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern int memcmp(void* p0, void* p1, uint p2);
+    internal static extern double log(double _X);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern double sqrt(double p0);
+    internal static extern int memcmp(void* _Buf1, void* _Buf2, uint _Size);
+
+    [DllImport("msvcrt")]
+    [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
+    internal static extern double sqrt(double _X);
 
     [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern sbyte* itoa(int p0, sbyte* p1, int p2);
+    internal static extern sbyte* itoa(int _Value, sbyte* _Dest, int _Radix);
 
     [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern long _time64(long* p0);
+    internal static extern long _time64(long* _Time);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void srand(uint p0);
+    internal static extern void srand(uint _Seed);
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
@@ -301,14 +301,14 @@ unsafe internal partial class Module1
 
     [DllImport("msvcrt")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern double atof(sbyte* p0);
+    internal static extern double atof(sbyte* _String);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void* _getFiberPtrId();
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void _amsg_exit(int p0);
+    internal static extern void _amsg_exit(int rterrnum);
 
     [DllImport("stubs")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -316,14 +316,14 @@ unsafe internal partial class Module1
     internal static extern void __security_init_cookie();
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern void Sleep(uint p0);
+    internal static extern void Sleep(uint dwMilliseconds);
 
     [DllImport("stubs")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern void _cexit();
 
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+    internal static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* pExPtrs);
 
     [DllImport("msvcrt", EntryPoint = "abort")]
     [SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged)]
@@ -345,11 +345,11 @@ unsafe internal partial class Module1
         return (char*)memmove((void*)_S1, (void*)_S2, _N * 2U);
     }
 
-    internal static void* @new(uint __unnamed000, void* _Where) {
+    internal static void* @new(uint _Size, void* _Where) {
         return _Where;
     }
 
-    internal static void delete(void* A_0, void* A_1) {
+    internal static void delete(void* _Ptr, void* _Where) {
     }
 
     internal static char* WideCopy(char* _First1, char* _First2, uint _Count) {
@@ -440,7 +440,7 @@ unsafe internal partial class Module1
     }
 
     [SpecialName]
-    internal static std.dc* DcCopy(std.dc* c, std.dc* A_0) {
+    internal static std.dc* DcCopy(std.dc* c, std.dc* _Right) {
         return c;
     }
 
@@ -492,9 +492,9 @@ unsafe internal partial class Module1
         return result;
     }
 
-    internal static std.error_condition* CategoryDefaultCondition(std.error_category* c, std.error_condition* d, int _Errval) {
-        ErrorConditionInit(d, _Errval, c);
-        return d;
+    internal static std.error_condition* CategoryDefaultCondition(std.error_category* c, std.error_condition* _Ret, int _Errval) {
+        ErrorConditionInit(_Ret, _Errval, c);
+        return _Ret;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -520,14 +520,14 @@ unsafe internal partial class Module1
         GenericCategoryDestroy((std._Generic_error_category*)c);
     }
 
-    internal static std.error_condition* SystemCategoryDefaultCondition(std._System_error_category* c, std.error_condition* d, int _Errval) {
+    internal static std.error_condition* SystemCategoryDefaultCondition(std._System_error_category* c, std.error_condition* _Ret, int _Errval) {
         std.error_condition* result;
         if (GenericErrorName(_Errval) != null) {
-            ErrorConditionInit(d, _Errval, GenericCategory());
-            result = d;
+            ErrorConditionInit(_Ret, _Errval, GenericCategory());
+            result = _Ret;
         } else {
-            ErrorConditionInit(d, _Errval, SystemCategory());
-            result = d;
+            ErrorConditionInit(_Ret, _Errval, SystemCategory());
+            result = _Ret;
         }
         return result;
     }
@@ -559,29 +559,29 @@ unsafe internal partial class Module1
         return c;
     }
 
-    internal static void* MatrixDeletingDestroy(Matrix* c, uint A_0) {
+    internal static void* MatrixDeletingDestroy(Matrix* c, uint flags) {
         MatrixDestroy(c);
-        if ((A_0 & 1U) != 0U) {
+        if ((flags & 1U) != 0U) {
             delete((void*)c);
         }
         return c;
     }
 
     [SpecialName]
-    internal static NotInvertibleMatrixException* NotInvertibleMatrixCopy(NotInvertibleMatrixException* c, NotInvertibleMatrixException* A_0) {
-        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)A_0);
+    internal static NotInvertibleMatrixException* NotInvertibleMatrixCopy(NotInvertibleMatrixException* c, NotInvertibleMatrixException* src) {
+        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)src);
         return c;
     }
 
     [SpecialName]
-    internal static IndexOutOfBoundsException* IndexOutOfBoundsCopy(IndexOutOfBoundsException* c, IndexOutOfBoundsException* A_0) {
-        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)A_0);
+    internal static IndexOutOfBoundsException* IndexOutOfBoundsCopy(IndexOutOfBoundsException* c, IndexOutOfBoundsException* src) {
+        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)src);
         return c;
     }
 
     [SpecialName]
-    internal static IncompatibleMatricesException* IncompatibleMatricesCopy(IncompatibleMatricesException* c, IncompatibleMatricesException* A_0) {
-        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)A_0);
+    internal static IncompatibleMatricesException* IncompatibleMatricesCopy(IncompatibleMatricesException* c, IncompatibleMatricesException* src) {
+        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)src);
         return c;
     }
 
@@ -602,8 +602,8 @@ unsafe internal partial class Module1
     }
 
     [SpecialName]
-    internal static std._Iterator012_char* StringIteratorBaseCopy(std._Iterator012_char* c, std._Iterator012_char* A_0) {
-        IteratorBaseCopy((std._Iterator_base12*)c, (std._Iterator_base12*)A_0);
+    internal static std._Iterator012_char* StringIteratorBaseCopy(std._Iterator012_char* c, std._Iterator012_char* _Right) {
+        IteratorBaseCopy((std._Iterator_base12*)c, (std._Iterator_base12*)_Right);
         return c;
     }
 
@@ -647,9 +647,9 @@ unsafe internal partial class Module1
         return c;
     }
 
-    internal static std._Wrap_alloc_char* GetCharAllocator(std._String_alloc_char* c, std._Wrap_alloc_char* d) {
-        CharAllocatorWrapInit(d);
-        return d;
+    internal static std._Wrap_alloc_char* GetCharAllocator(std._String_alloc_char* c, std._Wrap_alloc_char* _Ret) {
+        CharAllocatorWrapInit(_Ret);
+        return _Ret;
     }
 
     internal static sbyte* StringPtr(std._String_val_char* c) {
@@ -670,9 +670,9 @@ unsafe internal partial class Module1
         return c;
     }
 
-    internal static std._Wrap_alloc_wchar* GetWideAllocator(std._String_alloc_wchar* c, std._Wrap_alloc_wchar* d) {
-        WideAllocatorWrapInit(d);
-        return d;
+    internal static std._Wrap_alloc_wchar* GetWideAllocator(std._String_alloc_wchar* c, std._Wrap_alloc_wchar* _Ret) {
+        WideAllocatorWrapInit(_Ret);
+        return _Ret;
     }
 
     internal static char* WideStringPtr(std._String_val_wchar* c) {
@@ -694,8 +694,8 @@ unsafe internal partial class Module1
     }
 
     [SpecialName]
-    internal static std._Iterator012_wchar* WideIteratorBaseCopy(std._Iterator012_wchar* c, std._Iterator012_wchar* A_0) {
-        IteratorBaseCopy((std._Iterator_base12*)c, (std._Iterator_base12*)A_0);
+    internal static std._Iterator012_wchar* WideIteratorBaseCopy(std._Iterator012_wchar* c, std._Iterator012_wchar* _Right) {
+        IteratorBaseCopy((std._Iterator_base12*)c, (std._Iterator_base12*)_Right);
         return c;
     }
 
@@ -735,7 +735,7 @@ unsafe internal partial class Module1
             StringThrowLengthError(c);
         }
         uint _Num;
-        bool result_91;
+        bool result;
         if (*(uint*)((byte*)c + 24) < _Newsize) {
             StringReallocate(c, _Newsize, *(uint*)((byte*)c + 20));
         } else {
@@ -753,11 +753,11 @@ unsafe internal partial class Module1
             }
         }
         if (0U < _Newsize) {
-            result_91 = true;
+            result = true;
         } else {
-            result_91 = false;
+            result = false;
         }
-        return result_91;
+        return result;
     }
 
     internal static std._Wrap_alloc_char* CharAllocatorWrapInit(std._Wrap_alloc_char* c) {
@@ -823,7 +823,7 @@ unsafe internal partial class Module1
             WideStringThrowLengthError(c);
         }
         uint _Num;
-        bool result_92;
+        bool result;
         if (*(uint*)((byte*)c + 24) < _Newsize) {
             WideStringReallocate(c, _Newsize, *(uint*)((byte*)c + 20));
         } else {
@@ -841,11 +841,11 @@ unsafe internal partial class Module1
             }
         }
         if (0U < _Newsize) {
-            result_92 = true;
+            result = true;
         } else {
-            result_92 = false;
+            result = false;
         }
-        return result_92;
+        return result;
     }
 
     internal static std._Wrap_alloc_wchar* WideAllocatorWrapInit(std._Wrap_alloc_wchar* c) {
@@ -868,14 +868,14 @@ unsafe internal partial class Module1
     }
 
     [SpecialName]
-    internal static std._String_iterator_char* StringIteratorCopy(std._String_iterator_char* c, std._String_iterator_char* A_0) {
-        StringConstIteratorCopy((std._String_const_iterator_char*)c, (std._String_const_iterator_char*)A_0);
+    internal static std._String_iterator_char* StringIteratorCopy(std._String_iterator_char* c, std._String_iterator_char* _Right) {
+        StringConstIteratorCopy((std._String_const_iterator_char*)c, (std._String_const_iterator_char*)_Right);
         return c;
     }
 
     [SpecialName]
-    internal static std._String_iterator_wchar* WideIteratorCopy(std._String_iterator_wchar* c, std._String_iterator_wchar* A_0) {
-        WideConstIteratorCopy((std._String_const_iterator_wchar*)c, (std._String_const_iterator_wchar*)A_0);
+    internal static std._String_iterator_wchar* WideIteratorCopy(std._String_iterator_wchar* c, std._String_iterator_wchar* _Right) {
+        WideConstIteratorCopy((std._String_const_iterator_wchar*)c, (std._String_const_iterator_wchar*)_Right);
         return c;
     }
 
@@ -911,17 +911,17 @@ unsafe internal partial class Module1
         return result;
     }
 
-    internal static std.allocator_char* SelectCharAllocatorOnCopy(std.allocator_char* c, std.allocator_char* d) {
-        CharAllocatorInit(d, c);
-        return d;
+    internal static std.allocator_char* SelectCharAllocatorOnCopy(std.allocator_char* c, std.allocator_char* _Ret) {
+        CharAllocatorInit(_Ret, c);
+        return _Ret;
     }
 
     [SpecialName]
-    internal static std.allocator_char* CharAllocatorInit(std.allocator_char* c, std.allocator_char* A_0) {
+    internal static std.allocator_char* CharAllocatorInit(std.allocator_char* c, std.allocator_char* _Right) {
         return c;
     }
 
-    internal static void CharAllocatorDeallocate(std.allocator_char* c, sbyte* _Ptr, uint __unnamed001) {
+    internal static void CharAllocatorDeallocate(std.allocator_char* c, sbyte* _Ptr, uint _Count) {
         delete((void*)_Ptr);
     }
 
@@ -944,11 +944,11 @@ unsafe internal partial class Module1
     }
 
     [SpecialName]
-    internal static std.allocator_wchar* WideAllocatorInit(std.allocator_wchar* c, std.allocator_wchar* A_0) {
+    internal static std.allocator_wchar* WideAllocatorInit(std.allocator_wchar* c, std.allocator_wchar* _Right) {
         return c;
     }
 
-    internal static void WideAllocatorDeallocate(std.allocator_wchar* c, char* _Ptr, uint __unnamed001) {
+    internal static void WideAllocatorDeallocate(std.allocator_wchar* c, char* _Ptr, uint _Count) {
         delete((void*)_Ptr);
     }
 
@@ -966,7 +966,7 @@ unsafe internal partial class Module1
         return c;
     }
 
-    internal static void ProxyAllocatorDeallocate(std.allocator_proxy* c, std._Container_proxy* _Ptr, uint __unnamed001) {
+    internal static void ProxyAllocatorDeallocate(std.allocator_proxy* c, std._Container_proxy* _Ptr, uint _Count) {
         delete((void*)_Ptr);
     }
 
@@ -982,9 +982,9 @@ unsafe internal partial class Module1
         return CharAllocatorMaxSize((std.allocator_char*)c);
     }
 
-    internal static std.allocator_wchar* SelectWideAllocatorOnCopy(std.allocator_wchar* c, std.allocator_wchar* d) {
-        WideAllocatorInit(d, c);
-        return d;
+    internal static std.allocator_wchar* SelectWideAllocatorOnCopy(std.allocator_wchar* c, std.allocator_wchar* _Ret) {
+        WideAllocatorInit(_Ret, c);
+        return _Ret;
     }
 
     internal static char* WideAllocate(std._Wrap_alloc_wchar* c, uint _Count) {
@@ -1047,49 +1047,49 @@ unsafe internal partial class Module1
         return _Val;
     }
 
-    internal static void IgnoreValue(std.jj* A_0) {
+    internal static void IgnoreValue(std.jj* _Val) {
     }
 
     internal static void ProxyDestroy(std.allocator_proxy* c, std._Container_proxy* _Ptr) {
     }
 
-    internal static std._Container_proxy* AllocateProxies(uint _Count, std._Container_proxy* __unnamed001) {
-        void* anyvar = null;
+    internal static std._Container_proxy* AllocateProxies(uint _Count, std._Container_proxy* _Type) {
+        void* _Ptr = null;
         if (_Count != 0U) {
             if (536870911U >= _Count) {
-                anyvar = @new(_Count * 8U);
+                _Ptr = @new(_Count * 8U);
             }
-            if (anyvar == null) {
+            if (_Ptr == null) {
                 ThrowBadAlloc();
             }
         }
-        return (std._Container_proxy*)anyvar;
+        return (std._Container_proxy*)_Ptr;
     }
 
-    internal static sbyte* AllocateChars(uint _Count, sbyte* __unnamed001) {
-        void* anyvar = null;
+    internal static sbyte* AllocateChars(uint _Count, sbyte* _Type) {
+        void* _Ptr = null;
         if (_Count != 0U) {
             if (uint.MaxValue >= _Count) {
-                anyvar = @new(_Count);
+                _Ptr = @new(_Count);
             }
-            if (anyvar == null) {
+            if (_Ptr == null) {
                 ThrowBadAlloc();
             }
         }
-        return (sbyte*)anyvar;
+        return (sbyte*)_Ptr;
     }
 
-    internal static char* AllocateWideChars(uint _Count, char* __unnamed001) {
-        void* anyvar = null;
+    internal static char* AllocateWideChars(uint _Count, char* _Type) {
+        void* _Ptr = null;
         if (_Count != 0U) {
             if (2147483647U >= _Count) {
-                anyvar = @new(_Count * 2U);
+                _Ptr = @new(_Count * 2U);
             }
-            if (anyvar == null) {
+            if (_Ptr == null) {
                 ThrowBadAlloc();
             }
         }
-        return (char*)anyvar;
+        return (char*)_Ptr;
     }
 
     internal static std.basic_string_char* StringInsert(std.basic_string_char* c, uint _Off, std.basic_string_char* _Right) {
@@ -1224,8 +1224,8 @@ unsafe internal partial class Module1
     }
 
     [SpecialName]
-    internal static FileNotFoundException* FileNotFoundCopy(FileNotFoundException* c, FileNotFoundException* A_0) {
-        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)A_0);
+    internal static FileNotFoundException* FileNotFoundCopy(FileNotFoundException* c, FileNotFoundException* src) {
+        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)src);
         return c;
     }
 
@@ -1286,13 +1286,13 @@ unsafe internal partial class Module1
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool PictureContains(Picture* c, int x, int y) {
-        bool result_95;
+        bool result;
         if (x >= 0 && x < *(int*)((byte*)c + 12) && y >= 0 && y < *(int*)((byte*)c + 16)) {
-            result_95 = true;
+            result = true;
         } else {
-            result_95 = false;
+            result = false;
         }
-        return result_95;
+        return result;
     }
 
     internal static Picture* PictureAssign(Picture* c, Picture* src) {
@@ -1325,8 +1325,8 @@ unsafe internal partial class Module1
     }
 
     [SpecialName]
-    internal static IncompatibleDimensionsException* IncompatibleDimensionsCopy(IncompatibleDimensionsException* c, IncompatibleDimensionsException* A_0) {
-        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)A_0);
+    internal static IncompatibleDimensionsException* IncompatibleDimensionsCopy(IncompatibleDimensionsException* c, IncompatibleDimensionsException* src) {
+        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)src);
         return c;
     }
 
@@ -1396,8 +1396,8 @@ unsafe internal partial class Module1
     }
 
     [SpecialName]
-    internal static FolderNotFoundException* FolderNotFoundCopy(FolderNotFoundException* c, FolderNotFoundException* A_0) {
-        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)A_0);
+    internal static FolderNotFoundException* FolderNotFoundCopy(FolderNotFoundException* c, FolderNotFoundException* src) {
+        StringCopy((std.basic_string_char*)c, (std.basic_string_char*)src);
         return c;
     }
 
@@ -1408,9 +1408,9 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static void* PictureDeletingDestroy(Picture* c, uint A_0) {
+    internal static void* PictureDeletingDestroy(Picture* c, uint flags) {
         PictureDestroy(c);
-        if ((A_0 & 1U) != 0U) {
+        if ((flags & 1U) != 0U) {
             delete((void*)c);
         }
         return c;
@@ -1460,13 +1460,13 @@ unsafe internal partial class Module1
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool StringVectorEmpty(std.vector_string* c) {
-        bool result_96;
+        bool result;
         if (*(int*)((byte*)c + 4) == *(int*)((byte*)c + 8)) {
-            result_96 = true;
+            result = true;
         } else {
-            result_96 = false;
+            result = false;
         }
-        return result_96;
+        return result;
     }
 
     internal static std.basic_string_char* StringVectorAt(std.vector_string* c, uint _Pos) {
@@ -1484,16 +1484,16 @@ unsafe internal partial class Module1
         ContainerBaseRelease((std._Container_base12*)c);
     }
 
-    internal static std._Wrap_alloc_string* GetStringAllocator(std._Vector_alloc_string* c, std._Wrap_alloc_string* d) {
-        StringAllocatorWrapInit(d);
-        return d;
+    internal static std._Wrap_alloc_string* GetStringAllocator(std._Vector_alloc_string* c, std._Wrap_alloc_string* _Ret) {
+        StringAllocatorWrapInit(_Ret);
+        return _Ret;
     }
 
     internal static void StringVectorDeallocate(std._Wrap_alloc_string* c, std.basic_string_char* _Ptr, uint _Count) {
         StringAllocatorDeallocate((std.allocator_string*)c, _Ptr, _Count);
     }
 
-    internal static void StringAllocatorDeallocate(std.allocator_string* c, std.basic_string_char* _Ptr, uint __unnamed001) {
+    internal static void StringAllocatorDeallocate(std.allocator_string* c, std.basic_string_char* _Ptr, uint _Count) {
         delete((void*)_Ptr);
     }
 
@@ -1524,11 +1524,11 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static std._Nonscalar_ptr_iterator_tag IteratorTag(std.basic_string_char* A_0, std.basic_string_char* A_1) {
+    internal static std._Nonscalar_ptr_iterator_tag IteratorTag(std.basic_string_char* _First, std.basic_string_char* _Dest) {
         return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    internal static void DestroyStringRange(std.basic_string_char* _First, std.basic_string_char* _Last, std._Wrap_alloc_string* _Al, std._Nonscalar_ptr_iterator_tag __unnamed003) {
+    internal static void DestroyStringRange(std.basic_string_char* _First, std.basic_string_char* _Last, std._Wrap_alloc_string* _Al, std._Nonscalar_ptr_iterator_tag _Tag) {
         while (_First != _Last) {
             StringAllocDestroy(_Al, _First);
             _First = (std.basic_string_char*)((byte*)_First + 28);
@@ -1547,9 +1547,9 @@ unsafe internal partial class Module1
         StringDeletingDestroy(_Ptr, 0U);
     }
 
-    internal static void* StringDeletingDestroy(std.basic_string_char* c, uint A_0) {
+    internal static void* StringDeletingDestroy(std.basic_string_char* c, uint flags) {
         StringDestroy(c);
-        if ((A_0 & 1U) != 0U) {
+        if ((flags & 1U) != 0U) {
             delete((void*)c);
         }
         return c;
@@ -1638,31 +1638,31 @@ unsafe internal partial class Module1
     }
 
     internal static double Color_Diff(pixelType* p1, pixelType* p2, double thres) {
-        double result_97 = 0.0;
-        result_97 = result_97 + pow((double)(((byte*)p1)[0] - ((byte*)p2)[0]), 2.0);
-        result_97 = result_97 + pow((double)(((byte*)p1)[1] - ((byte*)p2)[1]), 2.0);
-        result_97 = result_97 + pow((double)(((byte*)p1)[2] - ((byte*)p2)[2]), 2.0);
-        return result_97 > thres ? result_97 : 0.0;
+        double result = 0.0;
+        result = result + pow((double)(((byte*)p1)[0] - ((byte*)p2)[0]), 2.0);
+        result = result + pow((double)(((byte*)p1)[1] - ((byte*)p2)[1]), 2.0);
+        result = result + pow((double)(((byte*)p1)[2] - ((byte*)p2)[2]), 2.0);
+        return result > thres ? result : 0.0;
     }
 
     internal static double Gradient_Diff_2D(gradient2D* gradient, int x1, int y1, int x2, int y2) {
         Matrix* gradX = *(Matrix**)gradient;
         Matrix* gradY = *(Matrix**)((byte*)gradient + 4);
-        double result_98 = 0.0;
-        result_98 = result_98 + pow(MatrixGet(gradX, y1 + 1, x1 + 1) - MatrixGet(gradX, y2 + 1, x2 + 1), 2.0);
-        result_98 = result_98 + pow(MatrixGet(gradY, y1 + 1, x1 + 1) - MatrixGet(gradY, y2 + 1, x2 + 1), 2.0);
-        return result_98;
+        double result = 0.0;
+        result = result + pow(MatrixGet(gradX, y1 + 1, x1 + 1) - MatrixGet(gradX, y2 + 1, x2 + 1), 2.0);
+        result = result + pow(MatrixGet(gradY, y1 + 1, x1 + 1) - MatrixGet(gradY, y2 + 1, x2 + 1), 2.0);
+        return result;
     }
 
     internal static double Gradient_Diff_3D(gradient3D* gradient, int x1, int y1, int t1, int x2, int y2, int t2) {
         byte* gradX = *(byte**)gradient;
         byte* gradY = *(byte**)((byte*)gradient + 4);
         byte* gradT = *(byte**)((byte*)gradient + 8);
-        double result_99 = 0.0;
-        result_99 = result_99 + pow(MatrixGet((Matrix*)(gradX + t1 * 12), y1 + 1, x1 + 1) - MatrixGet((Matrix*)(gradX + t2 * 12), y2 + 1, x2 + 1), 2.0);
-        result_99 = result_99 + pow(MatrixGet((Matrix*)(gradY + t1 * 12), y1 + 1, x1 + 1) - MatrixGet((Matrix*)(gradY + t2 * 12), y2 + 1, x2 + 1), 2.0);
-        result_99 = result_99 + pow(MatrixGet((Matrix*)(gradT + t1 * 12), y1 + 1, x1 + 1) - MatrixGet((Matrix*)(gradT + t2 * 12), y2 + 1, x2 + 1), 2.0);
-        return result_99;
+        double result = 0.0;
+        result = result + pow(MatrixGet((Matrix*)(gradX + t1 * 12), y1 + 1, x1 + 1) - MatrixGet((Matrix*)(gradX + t2 * 12), y2 + 1, x2 + 1), 2.0);
+        result = result + pow(MatrixGet((Matrix*)(gradY + t1 * 12), y1 + 1, x1 + 1) - MatrixGet((Matrix*)(gradY + t2 * 12), y2 + 1, x2 + 1), 2.0);
+        result = result + pow(MatrixGet((Matrix*)(gradT + t1 * 12), y1 + 1, x1 + 1) - MatrixGet((Matrix*)(gradT + t2 * 12), y2 + 1, x2 + 1), 2.0);
+        return result;
     }
 
     internal static double GradientContrast(gradient3D* gradient, int time, int x, int y, int t) {
@@ -1686,9 +1686,9 @@ unsafe internal partial class Module1
         return GradValSum;
     }
 
-    internal static void* PictureListDeletingDestroy(PictureList* c, uint A_0) {
+    internal static void* PictureListDeletingDestroy(PictureList* c, uint flags) {
         PictureListDestroy(c);
-        if ((A_0 & 1U) != 0U) {
+        if ((flags & 1U) != 0U) {
             delete((void*)c);
         }
         return c;
@@ -1890,17 +1890,17 @@ unsafe internal partial class Module1
         StringTraitsConstructMove((std.allocator_string*)c, _Ptr, ForwardStringMove(_V0));
     }
 
-    internal static std.basic_string_char* AllocateStrings(uint _Count, std.basic_string_char* __unnamed001) {
-        void* anyvar = null;
+    internal static std.basic_string_char* AllocateStrings(uint _Count, std.basic_string_char* _Type) {
+        void* _Ptr = null;
         if (_Count != 0U) {
             if (153391689U >= _Count) {
-                anyvar = @new(_Count * 28U);
+                _Ptr = @new(_Count * 28U);
             }
-            if (anyvar == null) {
+            if (_Ptr == null) {
                 ThrowBadAlloc();
             }
         }
-        return (std.basic_string_char*)anyvar;
+        return (std.basic_string_char*)_Ptr;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1935,7 +1935,7 @@ unsafe internal partial class Module1
         return UninitializedCopyStrings(_First, _Last, _Dest, _Al, NullStringPtr(_First), _Result);
     }
 
-    internal static std.basic_string_char* NullStringPtr(std.basic_string_char* A_0) {
+    internal static std.basic_string_char* NullStringPtr(std.basic_string_char* _First) {
         return null;
     }
 
@@ -2104,9 +2104,9 @@ unsafe internal partial class Module1
         *(int*)((byte*)c + 24) = (RANDOM_LABEL_ORDER ? 1 : 0);
     }
 
-    internal static void* EnergyDeletingDestroy(Energy* c, uint A_0) {
+    internal static void* EnergyDeletingDestroy(Energy* c, uint flags) {
         EnergyDestroy(c);
-        if ((A_0 & 1U) != 0U) {
+        if ((flags & 1U) != 0U) {
             delete((void*)c);
         }
         return c;
@@ -2244,17 +2244,17 @@ unsafe internal partial class Module1
         }
     }
 
-    internal static void* NodeBlockDeletingDestroy(NodeBlock* c, uint A_0) {
+    internal static void* NodeBlockDeletingDestroy(NodeBlock* c, uint flags) {
         NodeBlockDestroy(c);
-        if ((A_0 & 1U) != 0U) {
+        if ((flags & 1U) != 0U) {
             delete((void*)c);
         }
         return c;
     }
 
-    internal static void* ArcBlockDeletingDestroy(ArcBlock* c, uint A_0) {
+    internal static void* ArcBlockDeletingDestroy(ArcBlock* c, uint flags) {
         ArcBlockDestroy(c);
-        if ((A_0 & 1U) != 0U) {
+        if ((flags & 1U) != 0U) {
             delete((void*)c);
         }
         return c;
@@ -2370,9 +2370,9 @@ unsafe internal partial class Module1
         *(int*)((byte*)c + 48) = 0;
     }
 
-    internal static void* NodePtrBlockDeletingDestroy(NodePtrBlock* c, uint A_0) {
+    internal static void* NodePtrBlockDeletingDestroy(NodePtrBlock* c, uint flags) {
         NodePtrBlockDestroy(c);
-        if ((A_0 & 1U) != 0U) {
+        if ((flags & 1U) != 0U) {
             delete((void*)c);
         }
         return c;
@@ -2399,9 +2399,9 @@ unsafe internal partial class Module1
             result = null;
         } else {
             *(byte**)((byte*)c + 16) = *(byte**)((byte*)c + 12) + 16;
-            Graph.node_st* eINLINE27_tmp = *(Graph.node_st**)((byte*)c + 16);
+            Graph.node_st* first = *(Graph.node_st**)((byte*)c + 16);
             *(byte**)((byte*)c + 16) = *(byte**)((byte*)c + 16) + 32;
-            result = eINLINE27_tmp;
+            result = first;
         }
         return result;
     }
@@ -2414,17 +2414,17 @@ unsafe internal partial class Module1
     internal static double GradientDiff(gradient2D* gradient, int x1, int y1, int x2, int y2, int l1, int l2) {
         Matrix* gradX = *(Matrix**)gradient;
         Matrix* gradY = *(Matrix**)((byte*)gradient + 4);
-        double result_98 = 0.0;
+        double result = 0.0;
         int cols = MatrixCols(gradX);
         int rows = MatrixRows(gradX);
-        int xdiff_1 = x2 - x1;
-        int ydiff_1 = y2 - y1;
-        if (x2 + l2 > 0 && x2 + l2 <= cols && x1 + l1 + xdiff_1 > 0 && x1 + l1 + xdiff_1 <= cols) {
-            result_98 = result_98 + (pow(MatrixGet(gradX, y2, x2 + l2) - MatrixGet(gradX, y1 + ydiff_1, x1 + l1 + xdiff_1), 2) + pow(MatrixGet(gradY, y2, x2 + l2) - MatrixGet(gradY, y1 + ydiff_1, x1 + l1 + xdiff_1), 2));
+        int xdiff = x2 - x1;
+        int ydiff = y2 - y1;
+        if (x2 + l2 > 0 && x2 + l2 <= cols && x1 + l1 + xdiff > 0 && x1 + l1 + xdiff <= cols) {
+            result = result + (pow(MatrixGet(gradX, y2, x2 + l2) - MatrixGet(gradX, y1 + ydiff, x1 + l1 + xdiff), 2) + pow(MatrixGet(gradY, y2, x2 + l2) - MatrixGet(gradY, y1 + ydiff, x1 + l1 + xdiff), 2));
         } else {
-            result_98 = result_98 + 10000.0;
+            result = result + 10000.0;
         }
-        return result_98;
+        return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -2502,13 +2502,13 @@ unsafe internal partial class Module1
     [SecuritySafeCritical]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsReadyToInitialize() {
-        bool result_100;
+        bool result;
         if ((!HasPerProcessInitializers() || initializedPerProcess) && (!HasNativeInitializers() || initializedNative || __native_startup_state != __enative_startup_state.__uninitialized)) {
-            result_100 = false;
+            result = false;
         } else {
-            result_100 = true;
+            result = true;
         }
-        return result_100;
+        return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
