@@ -331,18 +331,16 @@ unsafe internal partial class Module1
 
     [SpecialName]
     internal static std.exception_ptr* ExceptionPtrAssign(std.exception_ptr* c, std.exception_ptr* _Rhs) {
-        void* _Dest = (void*)c;
-        void* _Src = (void*)_Rhs;
-        __ExceptionPtrCopy(_Dest, _Src);
+        __ExceptionPtrCopy(c, _Rhs);
         return c;
     }
 
     internal static char* wmemcpy(char* _S1, char* _S2, uint _N) {
-        return (char*)memcpy((void*)_S1, (void*)_S2, _N * 2U);
+        return (char*)memcpy(_S1, _S2, _N * 2U);
     }
 
     internal static char* wmemmove(char* _S1, char* _S2, uint _N) {
-        return (char*)memmove((void*)_S1, (void*)_S2, _N * 2U);
+        return (char*)memmove(_S1, _S2, _N * 2U);
     }
 
     internal static void* @new(uint _Size, void* _Where) {
@@ -391,7 +389,7 @@ unsafe internal partial class Module1
         if (_Count == 0U) {
             result = _First1;
         } else {
-            result = (sbyte*)memcpy((void*)_First1, (void*)_First2, _Count);
+            result = (sbyte*)memcpy(_First1, _First2, _Count);
         }
         return result;
     }
@@ -401,7 +399,7 @@ unsafe internal partial class Module1
         if (_Count == 0U) {
             result = _First1;
         } else {
-            result = (sbyte*)memmove((void*)_First1, (void*)_First2, _Count);
+            result = (sbyte*)memmove(_First1, _First2, _Count);
         }
         return result;
     }
@@ -562,7 +560,7 @@ unsafe internal partial class Module1
     internal static void* MatrixDeletingDestroy(Matrix* c, uint flags) {
         MatrixDestroy(c);
         if ((flags & 1U) != 0U) {
-            delete((void*)c);
+            delete(c);
         }
         return c;
     }
@@ -922,7 +920,7 @@ unsafe internal partial class Module1
     }
 
     internal static void CharAllocatorDeallocate(std.allocator_char* c, sbyte* _Ptr, uint _Count) {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     internal static std.basic_string_wchar* WideStringErase(std.basic_string_wchar* c, uint _Off, uint _Count) {
@@ -949,7 +947,7 @@ unsafe internal partial class Module1
     }
 
     internal static void WideAllocatorDeallocate(std.allocator_wchar* c, char* _Ptr, uint _Count) {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     internal static std._Wrap_alloc_wchar* WideAllocatorWrapInit(std._Wrap_alloc_wchar* c, std.allocator_wchar* _Right) {
@@ -967,7 +965,7 @@ unsafe internal partial class Module1
     }
 
     internal static void ProxyAllocatorDeallocate(std.allocator_proxy* c, std._Container_proxy* _Ptr, uint _Count) {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     internal static std._Container_proxy* ProxyAllocatorAllocate(std.allocator_proxy* c, uint _Count) {
@@ -1411,7 +1409,7 @@ unsafe internal partial class Module1
     internal static void* PictureDeletingDestroy(Picture* c, uint flags) {
         PictureDestroy(c);
         if ((flags & 1U) != 0U) {
-            delete((void*)c);
+            delete(c);
         }
         return c;
     }
@@ -1494,7 +1492,7 @@ unsafe internal partial class Module1
     }
 
     internal static void StringAllocatorDeallocate(std.allocator_string* c, std.basic_string_char* _Ptr, uint _Count) {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     internal static std._Wrap_alloc_string* StringAllocatorWrapInit(std._Wrap_alloc_string* c) {
@@ -1550,7 +1548,7 @@ unsafe internal partial class Module1
     internal static void* StringDeletingDestroy(std.basic_string_char* c, uint flags) {
         StringDestroy(c);
         if ((flags & 1U) != 0U) {
-            delete((void*)c);
+            delete(c);
         }
         return c;
     }
@@ -1588,7 +1586,7 @@ unsafe internal partial class Module1
         if (_Count == 0U) {
             result = 0;
         } else {
-            result = memcmp((void*)_First1, (void*)_First2, _Count);
+            result = memcmp(_First1, _First2, _Count);
         }
         return result;
     }
@@ -1689,7 +1687,7 @@ unsafe internal partial class Module1
     internal static void* PictureListDeletingDestroy(PictureList* c, uint flags) {
         PictureListDestroy(c);
         if ((flags & 1U) != 0U) {
-            delete((void*)c);
+            delete(c);
         }
         return c;
     }
@@ -2107,7 +2105,7 @@ unsafe internal partial class Module1
     internal static void* EnergyDeletingDestroy(Energy* c, uint flags) {
         EnergyDestroy(c);
         if ((flags & 1U) != 0U) {
-            delete((void*)c);
+            delete(c);
         }
         return c;
     }
@@ -2247,7 +2245,7 @@ unsafe internal partial class Module1
     internal static void* NodeBlockDeletingDestroy(NodeBlock* c, uint flags) {
         NodeBlockDestroy(c);
         if ((flags & 1U) != 0U) {
-            delete((void*)c);
+            delete(c);
         }
         return c;
     }
@@ -2255,7 +2253,7 @@ unsafe internal partial class Module1
     internal static void* ArcBlockDeletingDestroy(ArcBlock* c, uint flags) {
         ArcBlockDestroy(c);
         if ((flags & 1U) != 0U) {
-            delete((void*)c);
+            delete(c);
         }
         return c;
     }
@@ -2373,7 +2371,7 @@ unsafe internal partial class Module1
     internal static void* NodePtrBlockDeletingDestroy(NodePtrBlock* c, uint flags) {
         NodePtrBlockDestroy(c);
         if ((flags & 1U) != 0U) {
-            delete((void*)c);
+            delete(c);
         }
         return c;
     }
