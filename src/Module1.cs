@@ -1091,7 +1091,7 @@ unsafe internal partial class Module1
     }
 
     internal static std.basic_string_char* StringInsert(std.basic_string_char* c, uint _Off, std.basic_string_char* _Right) {
-        return StringInsert(c, _Off, _Right, 0U, uint.MaxValue);
+        return StringInsert(c, _Off, _Right, 0U, npos);
     }
 
     internal static uint StringCapacity(std.basic_string_char* c) {
