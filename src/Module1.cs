@@ -375,13 +375,13 @@ unsafe internal partial class Module1
     }
 
     internal static uint CharLength(sbyte* _First) {
-        uint c;
+        uint result;
         if (*_First == 0) {
-            c = 0U;
+            result = 0U;
         } else {
-            c = strlen(_First);
+            result = strlen(_First);
         }
-        return c;
+        return result;
     }
 
     internal static sbyte* CharCopy(sbyte* _First1, sbyte* _First2, uint _Count) {
@@ -1505,8 +1505,8 @@ unsafe internal partial class Module1
     }
 
     internal static void DestroyStringRange(std.basic_string_char* _First, std.basic_string_char* _Last, std._Wrap_alloc_string* _Al) {
-        std._Nonscalar_ptr_iterator_tag _Result = IteratorTag(_First, _Last);
-        DestroyStringRange(_First, _Last, _Al, _Result);
+        std._Nonscalar_ptr_iterator_tag _Tag = IteratorTag(_First, _Last);
+        DestroyStringRange(_First, _Last, _Al, _Tag);
     }
 
     internal static std.basic_string_char* StringAppendOp(std.basic_string_char* c, sbyte* _Ptr) {
@@ -1929,8 +1929,8 @@ unsafe internal partial class Module1
     }
 
     internal static std.basic_string_char* UninitializedCopyStrings(std.basic_string_char* _First, std.basic_string_char* _Last, std.basic_string_char* _Dest, std._Wrap_alloc_string* _Al) {
-        std._Nonscalar_ptr_iterator_tag _Result = IteratorTag(_First, _Dest);
-        return UninitializedCopyStrings(_First, _Last, _Dest, _Al, NullStringPtr(_First), _Result);
+        std._Nonscalar_ptr_iterator_tag _Tag = IteratorTag(_First, _Dest);
+        return UninitializedCopyStrings(_First, _Last, _Dest, _Al, NullStringPtr(_First), _Tag);
     }
 
     internal static std.basic_string_char* NullStringPtr(std.basic_string_char* _First) {
@@ -2086,16 +2086,16 @@ unsafe internal partial class Module1
     }
 
     internal static double RunExpansion(GCoptimization* c, int max_num_iterations) {
-        double tmp;
+        double energy;
         int i = 1;
-        tmp = GCoptimizationComputeEnergy(c);
-        double thisRoundResult = tmp + 1.0;
-        while (thisRoundResult > tmp && i <= max_num_iterations) {
-            thisRoundResult = tmp;
-            tmp = GCoptimizationExpansionIteration(c);
+        energy = GCoptimizationComputeEnergy(c);
+        double thisRoundResult = energy + 1.0;
+        while (thisRoundResult > energy && i <= max_num_iterations) {
+            thisRoundResult = energy;
+            energy = GCoptimizationExpansionIteration(c);
             i = i + 1;
         }
-        return tmp;
+        return energy;
     }
 
     internal static void SetLabelOrder(GCoptimization* c, [MarshalAs(UnmanagedType.U1)] bool RANDOM_LABEL_ORDER) {
@@ -2111,16 +2111,16 @@ unsafe internal partial class Module1
     }
 
     internal static double RunSwap(GCoptimization* c, int max_num_iterations) {
-        double tmp;
+        double energy;
         int i = 1;
-        tmp = GCoptimizationComputeEnergy(c);
-        double thisRoundResult = tmp + 1.0;
-        while (thisRoundResult > tmp && i <= max_num_iterations) {
-            thisRoundResult = tmp;
-            tmp = GCoptimizationSwapIteration(c);
+        energy = GCoptimizationComputeEnergy(c);
+        double thisRoundResult = energy + 1.0;
+        while (thisRoundResult > energy && i <= max_num_iterations) {
+            thisRoundResult = energy;
+            energy = GCoptimizationSwapIteration(c);
             i = i + 1;
         }
-        return tmp;
+        return energy;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -2823,9 +2823,9 @@ unsafe internal partial class Module1
                                 }
                                 IntPtr ptrReallocSize = new IntPtr((int)(*__pexit_list_size * 4U + a_ulSize));
                                 IntPtr ptrFromFixedPtr = new IntPtr((void*)__onexitbase);
-                                IntPtr ptrTemp2 = Marshal.ReAllocHGlobal(ptrFromFixedPtr, ptrReallocSize);
-                                __onexittop = (void**)((byte*)ptrTemp2.ToPointer() + ((byte*)__onexittop - (byte*)__onexitbase));
-                                __onexitbase = (void**)ptrTemp2.ToPointer();
+                                IntPtr ptrRealloc = Marshal.ReAllocHGlobal(ptrFromFixedPtr, ptrReallocSize);
+                                __onexittop = (void**)((byte*)ptrRealloc.ToPointer() + ((byte*)__onexittop - (byte*)__onexitbase));
+                                __onexitbase = (void**)ptrRealloc.ToPointer();
                                 uint size_inc;
                                 if (512U < *__pexit_list_size) {
                                     size_inc = 512U;
@@ -2837,9 +2837,9 @@ unsafe internal partial class Module1
                             catch (OutOfMemoryException) {
                                 IntPtr ptrReallocSize = new IntPtr((int)(*__pexit_list_size * 4U + 16U));
                                 IntPtr ptrFromFixedPtr = new IntPtr((void*)__onexitbase);
-                                IntPtr ptrTemp2 = Marshal.ReAllocHGlobal(ptrFromFixedPtr, ptrReallocSize);
-                                __onexittop = (void**)((byte*)ptrTemp2.ToPointer() + ((byte*)__onexittop - (byte*)__onexitbase));
-                                __onexitbase = (void**)ptrTemp2.ToPointer();
+                                IntPtr ptrRealloc = Marshal.ReAllocHGlobal(ptrFromFixedPtr, ptrReallocSize);
+                                __onexittop = (void**)((byte*)ptrRealloc.ToPointer() + ((byte*)__onexittop - (byte*)__onexitbase));
+                                __onexitbase = (void**)ptrRealloc.ToPointer();
                                 *__pexit_list_size = *__pexit_list_size + 4U;
                             }
                         }
